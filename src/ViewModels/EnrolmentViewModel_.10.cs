@@ -1,0 +1,506 @@
+using Common;
+using Common.Extensions;
+using Common.Helpers;
+using Common.Models.Settings;
+using Common.Shared;
+using Common.ViewModels;
+using SettingsModel = global::Common.Models.Settings.Settings;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using System.Windows;
+using Microsoft.CSharp.RuntimeBinder;
+using System.IO;
+using System.DirectoryServices.ActiveDirectory;
+using System.Security.Policy;
+using System.Data.SQLite;
+using System.Security.Claims;
+using System.ServiceModel;
+using IdentityModel.Client;
+using System.Net.Mail;
+using AdmissionsPlus.Helpers;
+using AdmissionsPlus.Interface;
+using AdmissionsPlus.Models;
+using AdmissionsPlus.Models.CacheKey;
+using AdmissionsPlus.Models.Common;
+using AdmissionsPlus.Models.DataGrid;
+using AdmissionsPlus.Models.LiveSync;
+using AdmissionsPlus.Models.LiveArchived;
+using AdmissionsPlus.Models.Session;
+using AdmissionsPlus.Models.SMTP;
+using AdmissionsPlus.Models.Uploads;
+using AdmissionsPlus.Models.UploadContracts.CandidatesOnOfferHlrStatistics;
+using AdmissionsPlus.Models.UploadContracts.OnGoingOffersCountExport;
+using AdmissionsPlus.Shared;
+using AdmissionsPlus.Views.Modals;
+using ConnectionInfo = AdmissionsPlus.Models.ConnectionInfo;
+using Cache = AdmissionsPlus.Models.Cache.Cache;
+using SMTPConnectionInfo = AdmissionsPlus.Models.SMTP.SMTPConnectionInfo;
+
+namespace AdmissionsPlus.ViewModels
+{
+    public partial class EnrolmentViewModel : BaseViewModel
+    {
+        #region Public Members
+
+        /// <summary>
+        /// Downloads every page of live school history through the liveSync API and returns the
+        /// records in page order. It returns an empty list, never null, when syncing is off at the
+        /// start or before any page, or when any exception is thrown.
+        /// </summary>
+        public List<LiveSchoolHistory> DownloadSchoolHistoryData()
+        {
+            try 
+            {
+                if (!Session.IsSyncing) return new List<LiveSchoolHistory>();
+
+                // Starting at 1 means the first page is always requested before the server's
+                // TotalPages is known. If that first request fails, the bound stays at 1, the loop
+                // ends after one pass and the method returns an empty list.
+                int totalPagesToPage = 1;
+                var LiveSchoolHistoryResult = new List<LiveSchoolHistory>();
+                var ReturnFinalLiveSchoolHistoryResult = new List<LiveSchoolHistory>();
+                int currentPageCounter = 1;
+                // The loop makes one pass per page, bounded by the latest TotalPages. With every
+                // request succeeding and TotalPages = 3, passes 0, 1 and 2 fetch pages 1, 2 and 3,
+                // which is up to 3000 records at size 1000.
+                for (int page = 0; page < totalPagesToPage; page++)
+                {
+                    // This check runs before every page. Switching syncing off mid-download
+                    // returns an empty list and discards the pages already collected, rather than
+                    // returning a partial set.
+                    if (!Session.IsSyncing) return new List<LiveSchoolHistory>();
+
+                    // NOTE // WE CHAIN THE CALL HERE TO ENSURE THAT IT IS ALWAYS RUN ASYNCHRONOUSLY BUT ALSO INLINE WITH THIS SYNCHRONOUS FUNCTION HERE
+                    if (currentPageCounter <= totalPagesToPage)
+                    {
+                        // The API key and secret are sent with every page request. Page numbers
+                        // start at 1, while the loop counter starts at 0.
+                        var queryParams = new
+                        {
+                            apiKey = Session.LiveSyncApiKey,
+                            apiSecret = Session.LiveSyncApiSecret,
+                            page = currentPageCounter,
+                            size = 1000,
+                        };
+                        // .Result blocks this thread until the request completes. A fault surfaces
+                        // as an AggregateException, which the catch below turns into an empty
+                        // list, dropping any pages gathered so far. Only Item1 of the returned
+                        // tuple is read.
+                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveSchoolHistories>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveSchoolHistoryDownload))).Result;
+                        var LiveSchoolHistory = callToBackendServer.Item1;
+
+                        // A null response and a response whose list is null are logged with
+                        // different messages. Neither sets ErrorMessage or stops the loop.
+                        if (LiveSchoolHistory == null)
+                        {
+                            Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                        }
+                        else if (LiveSchoolHistory.UpdatedSchoolHistories == null)
+                        {
+                            Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                        }
+                        else
+                        {
+                            LiveSchoolHistoryResult = LiveSchoolHistoryResult.Concat(LiveSchoolHistory.UpdatedSchoolHistories.ToList()).ToList();
+                            // TotalPages from the latest successful response replaces the bound. A
+                            // value of 0 or less ends the loop after this page.
+                            totalPagesToPage = LiveSchoolHistory.TotalPages;
+                            // The page number advances only on success, so after a failed request
+                            // the next pass asks for the same page again. Every pass still counts
+                            // toward totalPagesToPage: with TotalPages = 3 and page 2 failing
+                            // once, the passes fetch pages 1, 2 and 2 and then stop.
+                            currentPageCounter++;
+                        }
+                    }
+                }
+                ReturnFinalLiveSchoolHistoryResult.AddRange(LiveSchoolHistoryResult);
+                return ReturnFinalLiveSchoolHistoryResult;
+            }
+            catch (Exception e)
+            {
+                // ErrorMessage is set only here, for exceptions. Failed pages handled inside the
+                // loop leave it untouched.
+                ErrorMessage = "Cannot download live school history data";
+                Log.Event(ErrorMessage, e, SharedEnums.LogLevel.Error);
+                return new List<LiveSchoolHistory>();
+            }
+        }
+
+        /// <summary>
+        /// Download the Admission Offer through the liveSync API in the backend
+        /// </summary>
+        List<LiveAdmissionOffer> DownloadAdmissionOfferData()
+        {
+            // This uses the same paging, syncing checks and error handling as
+            // DownloadSchoolHistoryData. Only this download takes its page size from Session and
+            // sends the initial-sync flag and the last-sync time with each request.
+            try 
+            {
+                if (!Session.IsSyncing) return new List<LiveAdmissionOffer>();
+
+                int totalPagesToPage = 1;
+                var LiveAdmissionOfferResult = new List<LiveAdmissionOffer>();
+                var ReturnFinalLiveAdmissionOfferResult = new List<LiveAdmissionOffer>();
+                int currentPageCounter = 1;
+                for (int page = 0; page < totalPagesToPage; page++)
+                {
+                    if (!Session.IsSyncing) return new List<LiveAdmissionOffer>();
+
+                    // NOTE // WE CHAIN THE CALL HERE TO ENSURE THAT IT IS ALWAYS RUN ASYNCHRONOUSLY BUT ALSO INLINE WITH THIS SYNCHRONOUS FUNCTION HERE
+                    if (currentPageCounter <= totalPagesToPage)
+                    {
+                        // Both sync fields are the same for every page of one download, so all
+                        // pages are requested under the same conditions.
+                        var queryParams = new
+                        {
+                            apiKey = Session.LiveSyncApiKey,
+                            apiSecret = Session.LiveSyncApiSecret,
+                            page = currentPageCounter,
+                            size = Session.LiveSyncAdmissionOfferPaginationSize,
+                            isInitialAdmissionOfferSync = _isInitialAdmissionOfferSync.ToString().ToLowerTrim(),
+                            admissionOfferLastSyncAt = _admissionOfferLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
+                        };
+                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveAdmissionOffers>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveAdmissionOfferDownload))).Result;
+                        var LiveAdmissionOffer = callToBackendServer.Item1;
+
+                        if (LiveAdmissionOffer == null)
+                        {
+                            Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                        }
+                        else if (LiveAdmissionOffer.UpdatedAdmissionOffers == null)
+                        {
+                            Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                        }
+                        else
+                        {
+                            // Records are appended in the order the pages arrive, so a page
+                            // fetched again after a failure is appended at that later point.
+                            LiveAdmissionOfferResult = LiveAdmissionOfferResult.Concat(LiveAdmissionOffer.UpdatedAdmissionOffers.ToList()).ToList();
+                            totalPagesToPage = LiveAdmissionOffer.TotalPages;
+                            currentPageCounter++;
+                        }
+                    }
+                }
+                ReturnFinalLiveAdmissionOfferResult.AddRange(LiveAdmissionOfferResult);
+                return ReturnFinalLiveAdmissionOfferResult;
+            }
+            catch (Exception e)
+            {
+                ErrorMessage = "Cannot download live admission offer data";
+                Log.Event(ErrorMessage, e, SharedEnums.LogLevel.Error);
+                return new List<LiveAdmissionOffer>();
+            }
+        }
+
+        /// <summary>
+        /// Download the Student Detail through the liveSync API in the backend
+        /// </summary>
+        public List<LiveStudentDetail> DownloadStudentDetailData()
+        {
+            // This uses the same paging, syncing checks and error handling as
+            // DownloadSchoolHistoryData, with a fixed page size of 1000.
+            try 
+            {
+                if (!Session.IsSyncing) return new List<LiveStudentDetail>();
+
+                int totalPagesToPage = 1;
+                var liveStudentDetailResult = new List<LiveStudentDetail>();
+                var returnFinalLiveStudentDetailResult = new List<LiveStudentDetail>();
+                int currentPageCounter = 1;
+                for (int page = 0; page < totalPagesToPage; page++)
+                {
+                    if (!Session.IsSyncing) return new List<LiveStudentDetail>();
+
+                    // NOTE // WE CHAIN THE CALL HERE TO ENSURE THAT IT IS ALWAYS RUN ASYNCHRONOUSLY BUT ALSO INLINE WITH THIS SYNCHRONOUS FUNCTION HERE
+                    if (currentPageCounter <= totalPagesToPage)
+                    {
+                        var queryParams = new
+                        {
+                            apiKey = Session.LiveSyncApiKey,
+                            apiSecret = Session.LiveSyncApiSecret,
+                            page = currentPageCounter,
+                            size = 1000,
+                        };
+                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveStudentDetails>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveStudentDetailsDownload))).Result;
+                        var liveStudentDetail = callToBackendServer.Item1;
+
+                        if (liveStudentDetail == null)
+                        {
+                            Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                        }
+                        else if (liveStudentDetail.UpdatedStudentDetails == null)
+                        {
+                            Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                        }
+                        else
+                        {
+                            liveStudentDetailResult = liveStudentDetailResult.Concat(liveStudentDetail.UpdatedStudentDetails.ToList()).ToList();
+                            totalPagesToPage = liveStudentDetail.TotalPages;
+                            currentPageCounter++;
+                        }
+                    }
+                }
+                returnFinalLiveStudentDetailResult.AddRange(liveStudentDetailResult);
+                return returnFinalLiveStudentDetailResult;
+            }
+            catch (Exception e)
+            {
+                ErrorMessage = "Cannot download live student detail data";
+                Log.Event(ErrorMessage, e, SharedEnums.LogLevel.Error);
+                return new List<LiveStudentDetail>();
+            }
+        }
+
+        /// <summary>
+        /// Download the Course Specific Requirements through the liveSync API in the backend
+        /// </summary>
+        public List<LiveCourseSpecificRequirement> DownloadCourseSpecificRequirementData()
+        {
+            // This uses the same paging, syncing checks and error handling as
+            // DownloadSchoolHistoryData, with a fixed page size of 1000. Like the reference,
+            // reference record and qualification downloads, it passes an extra argument to the
+            // request helper that the school history, admission offer and student detail downloads
+            // do not.
+            try
+            {
+                if (!Session.IsSyncing) return new List<LiveCourseSpecificRequirement>();
+
+                int totalPagesToPage = 1;
+                var liveCourseSpecificRequirementResult = new List<LiveCourseSpecificRequirement>();
+                var returnFinalLiveCourseSpecificRequirementResult = new List<LiveCourseSpecificRequirement>();
+                int currentPageCounter = 1;
+                for (int page = 0; page < totalPagesToPage; page++)
+                {
+                    if (!Session.IsSyncing) return new List<LiveCourseSpecificRequirement>();
+
+                    // NOTE // WE CHAIN THE CALL HERE TO ENSURE THAT IT IS ALWAYS RUN ASYNCHRONOUSLY BUT ALSO INLINE WITH THIS SYNCHRONOUS FUNCTION HERE
+                    if (currentPageCounter <= totalPagesToPage)
+                    {
+                        var queryParams = new
+                        {
+                            apiKey = Session.LiveSyncApiKey,
+                            apiSecret = Session.LiveSyncApiSecret,
+                            page = currentPageCounter,
+                            size = 1000,
+                        };
+                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveCourseSpecificRequirements>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveCourseSpecificRequirementDownload), 5)).Result;
+                        var liveCourseSpecificRequirement= callToBackendServer.Item1;
+
+                        if (liveCourseSpecificRequirement == null)
+                        {
+                            Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                        }
+                        else if (liveCourseSpecificRequirement.UpdatedCourseSpecificRequirements == null)
+                        {
+                            Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                        }
+                        else
+                        {
+                            liveCourseSpecificRequirementResult = liveCourseSpecificRequirementResult.Concat(liveCourseSpecificRequirement.UpdatedCourseSpecificRequirements.ToList()).ToList();
+                            totalPagesToPage = liveCourseSpecificRequirement.TotalPages;
+                            currentPageCounter++;
+                        }
+                    }
+                }
+                returnFinalLiveCourseSpecificRequirementResult.AddRange(liveCourseSpecificRequirementResult);
+                return returnFinalLiveCourseSpecificRequirementResult;
+            }
+            catch (Exception e)
+            {
+                ErrorMessage = "Cannot download live course specific requirement data";
+                Log.Event(ErrorMessage, e, SharedEnums.LogLevel.Error);
+                return new List<LiveCourseSpecificRequirement>();
+            }
+        }
+
+        /// <summary>
+        /// Download the Student Reference records through the liveSync API in the backend
+        /// </summary>
+        public List<LiveStudentReferenceRecord> DownloadStudentReferenceRecordData()
+        {
+            // This uses the same paging, syncing checks and error handling as
+            // DownloadSchoolHistoryData, with a fixed page size of 1000 and the same extra request
+            // argument as the course requirement download.
+            try 
+            {
+                if (!Session.IsSyncing) return new List<LiveStudentReferenceRecord>();
+
+                int totalPagesToPage = 1;
+                var liveStudentReferenceRecordResult = new List<LiveStudentReferenceRecord>();
+                var returnFinalLiveStudentReferenceRecordResult = new List<LiveStudentReferenceRecord>();
+                int currentPageCounter = 1;
+                for (int page = 0; page < totalPagesToPage; page++)
+                {
+                    if (!Session.IsSyncing) return new List<LiveStudentReferenceRecord>();
+
+                    // NOTE // WE CHAIN THE CALL HERE TO ENSURE THAT IT IS ALWAYS RUN ASYNCHRONOUSLY BUT ALSO INLINE WITH THIS SYNCHRONOUS FUNCTION HERE
+                    if (currentPageCounter <= totalPagesToPage)
+                    {
+                        var queryParams = new
+                        {
+                            apiKey = Session.LiveSyncApiKey,
+                            apiSecret = Session.LiveSyncApiSecret,
+                            page = currentPageCounter,
+                            size = 1000,
+                        };
+                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveStudentReferenceRecords>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveStudentReferenceRecordsDownload), 5)).Result;
+                        var liveStudentReferenceRecord = callToBackendServer.Item1;
+
+                        if (liveStudentReferenceRecord == null)
+                        {
+                            Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                        }
+                        else if (liveStudentReferenceRecord.UpdatedStudentReferenceRecords == null)
+                        {
+                            Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                        }
+                        else
+                        {
+                            liveStudentReferenceRecordResult = liveStudentReferenceRecordResult.Concat(liveStudentReferenceRecord.UpdatedStudentReferenceRecords.ToList()).ToList();
+                            totalPagesToPage = liveStudentReferenceRecord.TotalPages;
+                            currentPageCounter++;
+                        }
+                    }
+                }
+                returnFinalLiveStudentReferenceRecordResult.AddRange(liveStudentReferenceRecordResult);
+                return returnFinalLiveStudentReferenceRecordResult;
+            }
+            catch (Exception e)
+            {
+                ErrorMessage = "Cannot download live student reference record data";
+                Log.Event(ErrorMessage, e, SharedEnums.LogLevel.Error);
+                return new List<LiveStudentReferenceRecord>();
+            }
+        }
+
+        /// <summary>
+        /// Download the Student References through the liveSync API in the backend
+        /// </summary>
+        public List<LiveStudentReference> DownloadStudentReferenceData()
+        {
+            // This uses the same paging, syncing checks and error handling as
+            // DownloadSchoolHistoryData, with a fixed page size of 1000 and the same extra request
+            // argument as the course requirement download.
+            try 
+            {
+                if (!Session.IsSyncing) return new List<LiveStudentReference>();
+
+                int totalPagesToPage = 1;
+                var liveStudentReferenceResult = new List<LiveStudentReference>();
+                var returnFinalLiveStudentReferenceResult= new List<LiveStudentReference>();
+                int currentPageCounter = 1;
+                for (int page = 0; page < totalPagesToPage; page++)
+                {
+                    if (!Session.IsSyncing) return new List<LiveStudentReference>();
+
+                    // NOTE // WE CHAIN THE CALL HERE TO ENSURE THAT IT IS ALWAYS RUN ASYNCHRONOUSLY BUT ALSO INLINE WITH THIS SYNCHRONOUS FUNCTION HERE
+                    if (currentPageCounter <= totalPagesToPage)
+                    {
+                        var queryParams = new
+                        {
+                            apiKey = Session.LiveSyncApiKey,
+                            apiSecret = Session.LiveSyncApiSecret,
+                            page = currentPageCounter,
+                            size = 1000,
+                        };
+                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveStudentReferences>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveStudentReferenceDownload), 5)).Result;
+                        var liveStudentReference = callToBackendServer.Item1;
+
+                        if (liveStudentReference == null)
+                        {
+                            Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                        }
+                        else if (liveStudentReference.UpdatedStudentReferences == null)
+                        {
+                            Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                        }
+                        else
+                        {
+                            liveStudentReferenceResult = liveStudentReferenceResult.Concat(liveStudentReference.UpdatedStudentReferences.ToList()).ToList();
+                            totalPagesToPage = liveStudentReference.TotalPages;
+                            currentPageCounter++;
+                        }
+                    }
+                }
+                returnFinalLiveStudentReferenceResult.AddRange(liveStudentReferenceResult);
+                return returnFinalLiveStudentReferenceResult;
+            }
+            catch (Exception e)
+            {
+                ErrorMessage = "Cannot download live student reference data";
+                Log.Event(ErrorMessage, e, SharedEnums.LogLevel.Error);
+                return new List<LiveStudentReference>();
+            }
+        }
+        
+
+        /// <summary>
+        /// Download the Qualifications through the liveSync API in the backend
+        /// </summary>
+        public List<LiveQualification> DownloadQualificationData()
+        {
+            // This uses the same paging, syncing checks and error handling as
+            // DownloadSchoolHistoryData, with a fixed page size of 1000 and the same extra request
+            // argument as the course requirement download.
+            try 
+            {
+                if (!Session.IsSyncing) return new List<LiveQualification>();
+
+                int totalPagesToPage = 1;
+                var liveQualificationResult = new List<LiveQualification>();
+                var returnFinalLiveQualificationResult = new List<LiveQualification>();
+                int currentPageCounter = 1;
+                for (int page = 0; page < totalPagesToPage; page++)
+                {
+                    if (!Session.IsSyncing) return new List<LiveQualification>();
+
+                    // NOTE // WE CHAIN THE CALL HERE TO ENSURE THAT IT IS ALWAYS RUN ASYNCHRONOUSLY BUT ALSO INLINE WITH THIS SYNCHRONOUS FUNCTION HERE
+                    if (currentPageCounter <= totalPagesToPage)
+                    {
+                        var queryParams = new
+                        {
+                            apiKey = Session.LiveSyncApiKey,
+                            apiSecret = Session.LiveSyncApiSecret,
+                            page = currentPageCounter,
+                            size = 1000,
+                        };
+                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveQualifications>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveQualificationDownload), 5)).Result;
+                        var liveQualification = callToBackendServer.Item1;
+
+                        if (liveQualification == null)
+                        {
+                            Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                        }
+                        else if (liveQualification.UpdatedQualifications == null)
+                        {
+                            Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                        }
+                        else
+                        {
+                            liveQualificationResult = liveQualificationResult.Concat(liveQualification.UpdatedQualifications.ToList()).ToList();
+                            totalPagesToPage = liveQualification.TotalPages;
+                            currentPageCounter++;
+                        }
+                    }
+                }
+                returnFinalLiveQualificationResult.AddRange(liveQualificationResult);
+                return returnFinalLiveQualificationResult;
+            }
+            catch (Exception e)
+            {
+                ErrorMessage = "Cannot download live qualification data";
+                Log.Event(ErrorMessage, e, SharedEnums.LogLevel.Error);
+                return new List<LiveQualification>();
+            }
+        }
+
+        #endregion
+
+
+    }
+}

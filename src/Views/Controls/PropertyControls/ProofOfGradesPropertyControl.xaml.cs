@@ -1,0 +1,89 @@
+using Common.Extensions;
+using AdmissionsPlus.Controls;
+using AdmissionsPlus.Models.Databases;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace AdmissionsPlus.Views.Controls.PropertyControls
+{
+    /// <summary>
+    /// Interaction logic for ProofOfGradesPropertyControl.xaml
+    /// </summary>
+    public partial class ProofOfGradesPropertyControl : PropertyControl
+    {
+        /// <summary>
+        /// Null when the constructor received a null student; the checkbox handlers still write
+        /// through it, so a toggle on such a control would throw.
+        /// </summary>
+        private readonly Student _student;
+
+        public ProofOfGradesPropertyControl(Student student)
+        {
+            InitializeComponent();
+
+            ColumnSize = 3;
+
+            if (student == null)
+                return;
+
+            _student = student;
+
+            CdPropertyTitle.Width = new GridLength(320);
+            TxblTitle.Text = string.Empty;
+
+            // Checkbox states come from a case- and whitespace-insensitive match of each stored
+            // entry against the checkbox's visible label, so the label text is the stored value.
+            var proofOfGrades = student.ProofOfGrades.Clone();
+            ChkAttachment.IsChecked = proofOfGrades.Any(pg => pg.ToLowerTrim() == GetCheckBoxText(ChkAttachment).ToLowerTrim());
+            ChkSchoolExamSlip.IsChecked = proofOfGrades.Any(pg => pg.ToLowerTrim() == GetCheckBoxText(ChkSchoolExamSlip).ToLowerTrim());
+            ChkSchoolDatabase.IsChecked = proofOfGrades.Any(pg => pg.ToLowerTrim() == GetCheckBoxText(ChkSchoolDatabase).ToLowerTrim());
+            ChkExamCertificate.IsChecked = proofOfGrades.Any(pg => pg.ToLowerTrim() == GetCheckBoxText(ChkExamCertificate).ToLowerTrim());
+        }
+
+        /// <summary>
+        /// Returns empty when the checkbox content is not a TextBlock, which would make that option
+        /// never match a stored entry.
+        /// </summary>
+        private string GetCheckBoxText(CheckBox checkBox)
+        {
+            return checkBox?.Content is TextBlock txbl ? txbl.Text : string.Empty;
+        }
+
+        /// <summary>
+        /// Rebuilds the list from scratch on every toggle, so stored entries that match no checkbox
+        /// are dropped and the order always follows the checkbox order.
+        /// </summary>
+        private void UpdateProofOfGrades()
+        {
+            _student.ProofOfGrades = new List<string>();
+
+            if (ChkAttachment.IsChecked.ToBoolean())
+                _student.ProofOfGrades.Add(GetCheckBoxText(ChkAttachment));
+
+            if (ChkSchoolExamSlip.IsChecked.ToBoolean())
+                _student.ProofOfGrades.Add(GetCheckBoxText(ChkSchoolExamSlip));
+
+            if (ChkSchoolDatabase.IsChecked.ToBoolean())
+                _student.ProofOfGrades.Add(GetCheckBoxText(ChkSchoolDatabase));
+
+            if (ChkExamCertificate.IsChecked.ToBoolean())
+                _student.ProofOfGrades.Add(GetCheckBoxText(ChkExamCertificate));
+        }
+
+        /// <summary>
+        /// Setting IsChecked in the constructor raises this too, which rewrites the student's list
+        /// during construction.
+        /// </summary>
+        private void ChkProofOfGrades_OnChecked(object sender, RoutedEventArgs e)
+        {
+            UpdateProofOfGrades();
+        }
+
+        private void ChkProofOfGrades_OnUnchecked(object sender, RoutedEventArgs e)
+        {
+            UpdateProofOfGrades();
+        }
+    }
+}
