@@ -1,5 +1,4 @@
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Views.Administration;
 using Common;
 using Common.Extensions;
 using Common.Helpers;
@@ -516,14 +515,14 @@ namespace AdmissionsPlus.Models.Databases
         /// </value>
         public string CurrentSchoolName { get; set; }
 
-        private bool _isRedFlag;
+        private bool? _isRedFlag;
         /// <summary>
         /// Gets or sets a value indicating whether this instance is red flag.
         /// </summary>
         /// <value>
         ///   <c>true</c> if this instance is red flag; otherwise, <c>false</c>.
         /// </value>
-        public bool IsRedFlag
+        public bool? IsRedFlag
         {
             get => _isRedFlag;
             set

@@ -81,5 +81,11 @@ namespace AdmissionsPlus.Models.Databases
         /// </summary>
         [NotMapped]
         public bool IsUpdated { get; set; }
+
+        /// <summary>
+        /// The field this value answers; runtime only.
+        /// </summary>
+        [NotMapped]
+        public Property Property { get; set; }
     }
 }

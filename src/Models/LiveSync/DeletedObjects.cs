@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of deletion notices that the local copy applies alongside the update pages.
@@ -44,5 +44,13 @@ namespace GalroLin.Models.LiveSync
 
         [JsonProperty("updated_at")]
         public DateTime? UpdatedAt { get; set; }
+
+        /// <summary>
+        /// The live-sync ids this notice deletes; empty when it lists none.
+        /// </summary>
+        public IEnumerable<string> LiveSyncIds()
+        {
+            return this.DeletedObjectIds ?? new List<string>();
+        }
     }
 }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed classes.
@@ -22,15 +22,15 @@ namespace GalroLin.Models.LiveSync
     }
 
     /// <summary>
-    /// A class belongs to a course through GalroLinCourseId.
+    /// A class belongs to a course through AdmissionsPlusCourseId.
     /// </summary>
     public class LiveClass
     {
         [JsonProperty("id")]
-        public string GalroLinClassId { get; set; }
+        public string AdmissionsPlusClassId { get; set; }
 
         [JsonProperty("course_id")]
-        public string GalroLinCourseId { get; set; }
+        public string AdmissionsPlusCourseId { get; set; }
 
         [JsonProperty("name")]
         public string Name { get; set; }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of block-to-class links.
@@ -28,12 +28,12 @@ namespace GalroLin.Models.LiveSync
     public class LiveClassBlock
     {
         [JsonProperty("id")]
-        public string GalroLinClassBlockId { get; set; }
+        public string AdmissionsPlusClassBlockId { get; set; }
 
         [JsonProperty("block_id")]
-        public string GalroLinBlockId { get; set; }
+        public string AdmissionsPlusBlockId { get; set; }
 
         [JsonProperty("clazz_id")]
-        public string GalroLinClassId { get; set; }
+        public string AdmissionsPlusClassId { get; set; }
     }
 }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of grade conversion rows.
@@ -27,7 +27,7 @@ namespace GalroLin.Models.LiveSync
     public class LiveConversionGrade
     {
         [JsonProperty("id")]
-        public string GalroLinConversionGradeId { get; set; }
+        public string AdmissionsPlusConversionGradeId { get; set; }
 
         [JsonProperty("origin_grade")]
         public string OriginGrade { get; set; }

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed enrolment settings.
@@ -35,7 +35,7 @@ namespace GalroLin.Models.LiveSync
         /// The JSON key carries an "aplus_" prefix, unlike the other form id keys.
         /// </summary>
         [JsonProperty("aplus_application_form_id")]
-        public string GalroLinApplicationFormId { get; set; }
+        public string AdmissionsPlusApplicationFormId { get; set; }
 
         [JsonProperty("internal_restrict_apply_by_entry_requirement_by_teacher")]
         public bool? InternalRestrictApplyByEntryRequirementByTeacher { get; set; }

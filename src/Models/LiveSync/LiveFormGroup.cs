@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed form groups.
@@ -27,7 +27,7 @@ namespace GalroLin.Models.LiveSync
     public class LiveFormGroup
     {
         [JsonProperty("id")]
-        public string GalroLinFormGroupId { get; set; }
+        public string AdmissionsPlusFormGroupId { get; set; }
 
         [JsonProperty("name")]
         public string Name { get; set; }
@@ -54,7 +54,7 @@ namespace GalroLin.Models.LiveSync
         public string Description { get; set; }
 
         [JsonProperty("application_form_id")]
-        public string GalroLinApplicationFormId { get; set; }
+        public string AdmissionsPlusApplicationFormId { get; set; }
 
         /// <summary>
         /// Nullable; ordering code has to handle groups without a position.

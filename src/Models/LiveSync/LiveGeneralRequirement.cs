@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed general requirements.
@@ -22,15 +22,15 @@ namespace GalroLin.Models.LiveSync
     }
 
     /// <summary>
-    /// Belongs to an application form and optionally to a course through GalroLinCourseId.
+    /// Belongs to an application form and optionally to a course through AdmissionsPlusCourseId.
     /// </summary>
     public class LiveGeneralRequirement
     {
         [JsonProperty("id")]
-        public string GalroLinGeneralRequirementId { get; set; }
+        public string AdmissionsPlusGeneralRequirementId { get; set; }
 
         [JsonProperty("application_form_id")]
-        public string GalroLinApplicationFormId { get; set; }
+        public string AdmissionsPlusApplicationFormId { get; set; }
 
         [JsonProperty("level")]
         public string Level { get; set; }
@@ -60,6 +60,6 @@ namespace GalroLin.Models.LiveSync
         public List<string> Types { get; set; }
 
         [JsonProperty("course_id")]
-        public string GalroLinCourseId { get; set; }
+        public string AdmissionsPlusCourseId { get; set; }
     }
 }

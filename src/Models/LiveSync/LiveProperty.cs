@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One form field as sent by the service; unlike the paged types, no wrapper for it is shown
@@ -9,7 +9,7 @@ namespace GalroLin.Models.LiveSync
     public class LiveProperty
     {
         [JsonProperty("id")]
-        public string GalroLinPropertyId { get; set; }
+        public string AdmissionsPlusPropertyId { get; set; }
 
         [JsonProperty("code")]
         public string Code { get; set; }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed answer options.
@@ -22,15 +22,15 @@ namespace GalroLin.Models.LiveSync
     }
 
     /// <summary>
-    /// An option belongs to a property through GalroLinPropertyId.
+    /// An option belongs to a property through AdmissionsPlusPropertyId.
     /// </summary>
     public class LivePropertyOption
     {
         [JsonProperty("id")]
-        public string GalroLinPropertyOptionId { get; set; }
+        public string AdmissionsPlusPropertyOptionId { get; set; }
 
         [JsonProperty("property_id")]
-        public string GalroLinPropertyId { get; set; }
+        public string AdmissionsPlusPropertyId { get; set; }
 
         [JsonProperty("label")]
         public string Label { get; set; }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed sections.
@@ -22,18 +22,18 @@ namespace GalroLin.Models.LiveSync
     }
 
     /// <summary>
-    /// A section sits under a step through GalroLinStepId.
+    /// A section sits under a step through AdmissionsPlusStepId.
     /// </summary>
     public class LiveSection
     {
         [JsonProperty("id")]
-        public string GalroLinSectionId { get; set; }
+        public string AdmissionsPlusSectionId { get; set; }
 
         /// <summary>
         /// JSON key is "application_step_id".
         /// </summary>
         [JsonProperty("application_step_id")]
-        public string GalroLinStepId { get; set; }
+        public string AdmissionsPlusStepId { get; set; }
 
         [JsonProperty("name")]
         public string Name { get; set; }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed section fields; the page counters let the caller keep fetching until
@@ -28,16 +28,16 @@ namespace GalroLin.Models.LiveSync
     public class LiveSectionProperty
     {
         [JsonProperty("id")]
-        public string GalroLinSectionPropertyId { get; set; }
+        public string AdmissionsPlusSectionPropertyId { get; set; }
 
         /// <summary>
         /// The JSON name is "custom_form_id" but the value is matched against a section id.
         /// </summary>
         [JsonProperty("custom_form_id")]
-        public string GalroLinSectionId { get; set; }
+        public string AdmissionsPlusSectionId { get; set; }
 
         [JsonProperty("property_id")]
-        public string GalroLinPropertyId { get; set; }
+        public string AdmissionsPlusPropertyId { get; set; }
 
         [JsonProperty("name")]
         public string Name { get; set; }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed specific requirements, paged like the other Live* wrappers.
@@ -27,7 +27,7 @@ namespace GalroLin.Models.LiveSync
     public class LiveSpecificRequirement
     {
         [JsonProperty("id")]
-        public string GalroLinSpecificRequirementId { get; set; }
+        public string AdmissionsPlusSpecificRequirementId { get; set; }
 
         [JsonProperty("name")]
         public string Name { get; set; }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of group-to-requirement links.
@@ -27,9 +27,9 @@ namespace GalroLin.Models.LiveSync
     public class LiveSpecificRequirementGroup
     {
         [JsonProperty("id")]
-        public string GalroLinSpecificRequirementGroupId { get; set; }
+        public string AdmissionsPlusSpecificRequirementGroupId { get; set; }
 
         [JsonProperty("specific_requirement_id")]
-        public string GalroLinSpecificRequirementId { get; set; }
+        public string AdmissionsPlusSpecificRequirementId { get; set; }
     }
 }

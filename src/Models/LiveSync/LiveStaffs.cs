@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed staff, paged the same way as the other Live* wrappers.

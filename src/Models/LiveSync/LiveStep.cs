@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of changed application steps.
@@ -27,10 +27,10 @@ namespace GalroLin.Models.LiveSync
     public class LiveStep
     {
         [JsonProperty("id")]
-        public string GalroLinStepId { get; set; }
+        public string AdmissionsPlusStepId { get; set; }
 
         [JsonProperty("application_form_id")]
-        public string GalroLinApplicationFormId { get; set; }
+        public string AdmissionsPlusApplicationFormId { get; set; }
 
         [JsonProperty("name")]
         public string Name { get; set; }

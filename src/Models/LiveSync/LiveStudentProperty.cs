@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace GalroLin.Models.LiveSync
+namespace AdmissionsPlus.Models.LiveSync
 {
     /// <summary>
     /// One page of stored answer values.
@@ -27,16 +27,16 @@ namespace GalroLin.Models.LiveSync
     public class LiveStudentProperty
     {
         [JsonProperty("id")]
-        public string GalroLinStudentPropertyId { get; set; }
+        public string AdmissionsPlusStudentPropertyId { get; set; }
 
         [JsonProperty("property_id")]
-        public string GalroLinPropertyId { get; set; }
+        public string AdmissionsPlusPropertyId { get; set; }
 
         /// <summary>
         /// Read together with Model; the id alone does not say which kind of record it is.
         /// </summary>
         [JsonProperty("atcontainer_id")]
-        public string GalroLinModelId { get; set; }
+        public string AdmissionsPlusModelId { get; set; }
 
         [JsonProperty("atcontainer_type")]
         public string Model { get; set; }
