@@ -170,6 +170,8 @@ public class Constants
     public const string API_LIVE_SYNC_STUDENT_STATUS = "ready_to_sync_students";
     public const string API_LIVE_SYNC_SIBLINGS = "admission_siblings";
     public const string API_LIVE_ADMISSIONS_PLUS_SERVER_STATUS = "database_status";
+    public const string API_LIVE_SYNC_SUPPORT_TICKET = "support_tickets";
+    public const string API_LIVE_SYNC_APP_VERSIONS = "app_versions";
 
     /// <summary>
     /// The number of records asked for per page. Fetching 2,300 records at 1000 per page takes 3

@@ -4,7 +4,6 @@ using Common.Shared;
 using Common.ViewModels;
 using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models.Databases;
-using AdmissionsPlus.Models.Shared;
 using AdmissionsPlus.Processes;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models.Databases;
 using Common;
 using Common.Extensions;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 using Common.ViewModels;
 
 #endregion

@@ -12,19 +12,9 @@ using EnrolmentStatusModel = AdmissionsPlus.Models.App.EnrolmentStatus;
 
 namespace AdmissionsPlus.ViewModels
 {
-    public class EnrolmentViewModel : BaseViewModel
+    public partial class EnrolmentViewModel : BaseViewModel
     {
         #region Load data
-
-        public ObservableCollection<Student> AllStudents { get; set; }
-        public ObservableCollection<Student> PendingStudents { get; set; }
-        public ObservableCollection<Student> DetailsToBeCheckedStudents { get; set; }
-        public ObservableCollection<Student> ReadyToEnrolStudents { get; set; }
-        public ObservableCollection<Student> EnrolledStudents { get; set; }
-        public ObservableCollection<Student> EnrolmentWaitingStudents { get; set; } 
-        public ObservableCollection<Student> EnrolmentDeclinedStudents { get; set; }
-
-        public ObservableCollection<EnrolmentStatusModel> EnrolmentStatuses { get; set; }
 
         /// <summary>
         /// Returns null when the context reports an error, when the query throws (logged only) or
@@ -208,7 +198,7 @@ namespace AdmissionsPlus.ViewModels
                         // the Enrolled name. Every other student is still saved, but its status is
                         // not pushed.
                         var IsUpdateStudentEnrollmentStatusToLiveSync = cmsStudent.EnrollmentStatus == AdmissionsPlus.Helpers.Enums.EnrolmentStatus.Enrolled.ToString();// only upload if status is enrolled
-                        enrolmentProcessViewModel.SaveStudentDataToLiveSync(isUpdateStudentToLiveSync: IsUpdateStudentEnrollmentStatusToLiveSync);
+                        enrolmentProcessViewModel.SaveStudentDataToLiveSync(isEnrol: IsUpdateStudentEnrollmentStatusToLiveSync);
 
                         var liveSyncStudentViewModel = enrolmentProcessViewModel.Student;
 

@@ -1,57 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AdmissionsPlus.Enums.Session;
 using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Process;
 using Common;
 using Common.Extensions;
 using Common.ViewModels;
 using Telerik.Windows.Controls;
 using System.Windows.Input;
-using AdmissionsPlus.Services;
 using Window = System.Windows.Window;
 using System.Windows.Threading;
-using AdmissionsPlus.Models.JsonObjects;
 using System.Threading.Tasks;
-using AdmissionsPlus.Models.JsonObjects.Schools;
 using Telerik.Windows.Data;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.GridView.Commands;
 using Common.Shared;
-using AdmissionsPlus.Properties;
 using MenuItem = System.Windows.Controls.MenuItem;
-using Notification = Telerik.Windows.Controls.Notification;
 using System.Windows.Media.Animation;
 using System.Data.Entity;
 using System.Windows;
 using System.Windows.Controls;
-using AdmissionsPlus.Exceptions;
-using AdmissionsPlus.Services.DataSync;
-using Autofac;
-using Common.Ioc;
-using Common.Ioc.Enums;
-using AdmissionsPlus.Interfaces;
-using AdmissionsPlus.Mapping.Converters;
-using AdmissionsPlus.Models.JsonObjects.EmailSetups;
-using AdmissionsPlus.Models.JsonObjects.Pathway;
-using AdmissionsPlus.Models.JsonObjects.SchoolForms;
-using AdmissionsPlus.Models.JsonObjects.SchoolForms.GridDataItem;
-using Common.Extensions.JsonExtension;
-using AdmissionsPlus.Commands;
-using AdmissionsPlus.Models.JsonObjects.Pathway.GridDataItem;
-using AdmissionsPlus.Models.UsiApiModels;
-using AdmissionsPlus.Models.UsiApiModels.Request;
-using AdmissionsPlus.Models.UsiApiModels.Response;
-using AdmissionsPlus.Services.Ssp;
-using AdmissionsPlus.Services.Ssp.Factory;
-using AdmissionsPlus.Services.Ssp.Http;
-using AdmissionsPlus.Services.Ssp.Wrapper.Exceptions;
-using AdmissionsPlus.Process.StudentCourseDeleter;
-using AdmissionsPlus.Services.AdobeSign;
 
 namespace AdmissionsPlus.ViewModels
 {
@@ -86,7 +55,7 @@ namespace AdmissionsPlus.ViewModels
                     var updatedStudentGrades = updatedLiveGradeResults
                         .Where(sc => sc.LiveSyncStudentId != null &&
                                      sc.AdmissionsPlusResultableId != null &&
-                                     sc.ResultableType == nameof(User))
+                                     sc.ResultableType == "User")
                         .GroupBy(sc => sc.LiveSyncStudentId)
                         .ToList();
 
@@ -138,7 +107,7 @@ namespace AdmissionsPlus.ViewModels
                             ReUpdateExistingStudentInList(existingStudent, existingStudent);
                             // Update grade results
                             gradeResultsForRemoving.AddRange(localGradeResults
-                                .Where(gr => gr.ResultableType == nameof(User) 
+                                .Where(gr => gr.ResultableType == "User" 
                                           && gr.AppResultableId != null 
                                           && existingStudent.AppId != null
                                           && gr.AppResultableId == existingStudent.AppId));
@@ -165,7 +134,7 @@ namespace AdmissionsPlus.ViewModels
                                     QualificationLevel = sg.QualificationLevel,
                                     Level = sg.Level,
                                     GradeByReferee = sg.GradeByReferee,
-                                    ResultableType = nameof(User),
+                                    ResultableType = "User",
                                     CreatedAt = sg.CreatedAt,
                                     UpdatedAt = sg.UpdatedAt,
                                     AdmissionsPlusId = sg.AdmissionsPlusGradeResultId
@@ -327,12 +296,11 @@ namespace AdmissionsPlus.ViewModels
                         var startDate = _studentCourseLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'");
                         var queryParams = new
                         {
-                            apiKey = Session.LiveSyncApiKey,
-                            apiSecret = Session.LiveSyncApiSecret,
-                            currentPage = page,
-                            pageSize = Session.LiveSyncStudentCoursePaginationSize,
-                            initial = _isInitialStudentCourseSync.ToString().ToLowerTrim(),
-                            startDate = startDate
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
+                            page = page,
+                            per_list = Session.LiveSyncStudentCoursePaginationSize,
+                            updated_after = _isInitialStudentCourseSync ? null : startDate
                         };
 
                         // Blocks the calling thread until the service call finishes; Task.Run
@@ -340,7 +308,7 @@ namespace AdmissionsPlus.ViewModels
                         // it here does not deadlock. A failed call surfaces as an
                         // AggregateException from Result and lands in the catch below, which
                         // discards every page gathered so far.
-                        var result = Task.Run(() => LiveSyncCaller.SyncStudentCourse(queryParams)).Result.Data;
+                        var result = Task.Run(() => ApiExtensions.Get<LiveStudentCourses>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_COURSES, queryParams)).Result.Item1;
 
                         // On a null or unparsable response the page counter and total are left
                         // unchanged, so the next pass retries the same page; since no pass adds to

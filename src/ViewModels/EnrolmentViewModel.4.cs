@@ -1,11 +1,7 @@
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Models.DatabaseEntities;
-using AdmissionsPlus.Models.DTOs;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Stores;
 using Common;
 using Common.Extensions;
-using Common.Interfaces;
 using Common.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -66,15 +62,15 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            ApiKey = Session.LiveSyncApiKey,
-                            ApiSecret = Session.LiveSyncApiSecret,
-                            currentPage = pageNumber,
-                            pageLength = 1000
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
+                            page = pageNumber,
+                            per_list = 1000
                         };
                         // Run on the thread pool and blocked on with .Result, so this method is
                         // synchronous for its caller. A fault in the call surfaces here as an
                         // AggregateException and is handled by the catch below.
-                        DependentCoursesData = Task.Run(() => new ApiCallBack(AdmissionsPlus.Properties.Settings.Default.DependentCourse_Endpoint).MakeCall<LiveDependentCourses>(queryParams)).Result.apiResult;
+                        DependentCoursesData = Task.Run(() => ApiExtensions.Get<LiveDependentCourses>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_DEPENDENT_COURSES, queryParams)).Result.Item1;
 
                         // A null result means no usable response. The same page number is asked
                         // for again on the next pass, if one remains.
@@ -152,15 +148,15 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            ApiKey = Session.LiveSyncApiKey,
-                            ApiSecret = Session.LiveSyncApiSecret,
-                            currentPage = pageNumber,
-                            pageLength = 1000
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
+                            page = pageNumber,
+                            per_list = 1000
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
                         // below.
-                        SpecificRequirementsData = Task.Run(() => new ApiCallBack(AdmissionsPlus.Properties.Settings.Default.SpecificRequirement_Endpoint).MakeCall<LiveSpecificRequirements>(queryParams)).Result.apiResult;
+                        SpecificRequirementsData = Task.Run(() => ApiExtensions.Get<LiveSpecificRequirements>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_SPECIFIC_REQUIREMENTS, queryParams)).Result.Item1;
 
                         if (SpecificRequirementsData == null)
                         {
@@ -229,15 +225,15 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            ApiKey = Session.LiveSyncApiKey,
-                            ApiSecret = Session.LiveSyncApiSecret,
-                            currentPage = pageNumber,
-                            pageLength = 1000
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
+                            page = pageNumber,
+                            per_list = 1000
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
                         // below.
-                        SpecificRequirementsGroupData = Task.Run(() => new ApiCallBack(AdmissionsPlus.Properties.Settings.Default.SpecificRequirementGroup_Endpoint).MakeCall<LiveSpecificRequirementGroups>(queryParams)).Result.apiResult;
+                        SpecificRequirementsGroupData = Task.Run(() => ApiExtensions.Get<LiveSpecificRequirementGroups>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_SPECIFIC_REQUIREMENT_GROUPS, queryParams)).Result.Item1;
 
                         if (SpecificRequirementsGroupData == null)
                         {
@@ -304,15 +300,15 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            ApiKey = Session.LiveSyncApiKey,
-                            ApiSecret = Session.LiveSyncApiSecret,
-                            currentPage = pageNumber,
-                            pageLength = 1000
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
+                            page = pageNumber,
+                            per_list = 1000
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
                         // below.
-                        ConversionGradeData = Task.Run(() => new ApiCallBack(AdmissionsPlus.Properties.Settings.Default.ConversionGrade_Endpoint).MakeCall<LiveConversionGrades>(queryParams)).Result.apiResult;
+                        ConversionGradeData = Task.Run(() => ApiExtensions.Get<LiveConversionGrades>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_CONVERSION_GRADES, queryParams)).Result.Item1;
 
                         if (ConversionGradeData == null)
                         {
@@ -379,15 +375,15 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            ApiKey = Session.LiveSyncApiKey,
-                            ApiSecret = Session.LiveSyncApiSecret,
-                            currentPage = pageNumber,
-                            pageLength = 1000
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
+                            page = pageNumber,
+                            per_list = 1000
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
                         // below.
-                        FormGroupData = Task.Run(() => new ApiCallBack(AdmissionsPlus.Properties.Settings.Default.FormGroup_Endpoint).MakeCall<LiveFormGroups>(queryParams)).Result.apiResult;
+                        FormGroupData = Task.Run(() => ApiExtensions.Get<LiveFormGroups>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_FORM_GROUPS, queryParams)).Result.Item1;
 
                         if (FormGroupData == null)
                         {
@@ -454,15 +450,15 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            ApiKey = Session.LiveSyncApiKey,
-                            ApiSecret = Session.LiveSyncApiSecret,
-                            currentPage = pageNumber,
-                            pageLength = 1000
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
+                            page = pageNumber,
+                            per_list = 1000
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
                         // below.
-                        BlockData = Task.Run(() => new ApiCallBack(AdmissionsPlus.Properties.Settings.Default.Block_Endpoint).MakeCall<LiveBlocks>(queryParams)).Result.apiResult;
+                        BlockData = Task.Run(() => ApiExtensions.Get<LiveBlocks>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_BLOCKS, queryParams)).Result.Item1;
 
                         if (BlockData == null)
                         {
@@ -529,15 +525,15 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            ApiKey = Session.LiveSyncApiKey,
-                            ApiSecret = Session.LiveSyncApiSecret,
-                            currentPage = pageNumber,
-                            pageLength = 1000
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
+                            page = pageNumber,
+                            per_list = 1000
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
                         // below.
-                        ClassBlockData = Task.Run(() => new ApiCallBack(AdmissionsPlus.Properties.Settings.Default.ClassBlock_Endpoint).MakeCall<LiveClassBlocks>(queryParams)).Result.apiResult;
+                        ClassBlockData = Task.Run(() => ApiExtensions.Get<LiveClassBlocks>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_CLASS_BLOCKS, queryParams)).Result.Item1;
 
                         if (ClassBlockData == null)
                         {

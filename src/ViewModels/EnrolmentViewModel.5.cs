@@ -3,7 +3,7 @@ using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Models.LiveSync;
 using Common;
 using Common.Extensions;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +16,7 @@ namespace AdmissionsPlus.ViewModels
     /// View model that copies live Admissions+ records into the local database, committing each
     /// sync with one SaveChanges so a cancel or failure before it writes nothing.
     /// </summary>
-    public class EnrolmentViewModel : Common.ViewModels.BaseViewModel
+    public partial class EnrolmentViewModel : Common.ViewModels.BaseViewModel
     {
         /// <summary>
         /// Sync student detail data as per details in the updated version

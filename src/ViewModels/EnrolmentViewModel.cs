@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models.Databases;
-using AdmissionsPlus.Properties;
 using Common.Extensions;
 using Common.ViewModels;
 

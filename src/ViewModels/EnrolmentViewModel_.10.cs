@@ -1,10 +1,8 @@
 using Common;
 using Common.Extensions;
 using Common.Helpers;
-using Common.Models.Settings;
 using Common.Shared;
 using Common.ViewModels;
-using SettingsModel = global::Common.Models.Settings.Settings;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -20,26 +18,10 @@ using System.Security.Policy;
 using System.Data.SQLite;
 using System.Security.Claims;
 using System.ServiceModel;
-using IdentityModel.Client;
 using System.Net.Mail;
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Interface;
 using AdmissionsPlus.Models;
-using AdmissionsPlus.Models.CacheKey;
-using AdmissionsPlus.Models.Common;
-using AdmissionsPlus.Models.DataGrid;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Models.LiveArchived;
-using AdmissionsPlus.Models.Session;
-using AdmissionsPlus.Models.SMTP;
-using AdmissionsPlus.Models.Uploads;
-using AdmissionsPlus.Models.UploadContracts.CandidatesOnOfferHlrStatistics;
-using AdmissionsPlus.Models.UploadContracts.OnGoingOffersCountExport;
-using AdmissionsPlus.Shared;
-using AdmissionsPlus.Views.Modals;
-using ConnectionInfo = AdmissionsPlus.Models.ConnectionInfo;
-using Cache = AdmissionsPlus.Models.Cache.Cache;
-using SMTPConnectionInfo = AdmissionsPlus.Models.SMTP.SMTPConnectionInfo;
 
 namespace AdmissionsPlus.ViewModels
 {
@@ -82,16 +64,16 @@ namespace AdmissionsPlus.ViewModels
                         // start at 1, while the loop counter starts at 0.
                         var queryParams = new
                         {
-                            apiKey = Session.LiveSyncApiKey,
-                            apiSecret = Session.LiveSyncApiSecret,
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            size = 1000,
+                            per_list = 1000,
                         };
                         // .Result blocks this thread until the request completes. A fault surfaces
                         // as an AggregateException, which the catch below turns into an empty
                         // list, dropping any pages gathered so far. Only Item1 of the returned
                         // tuple is read.
-                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveSchoolHistories>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveSchoolHistoryDownload))).Result;
+                        var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveSchoolHistories>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_SCHOOL_HISTORIES, queryParams)).Result;
                         var LiveSchoolHistory = callToBackendServer.Item1;
 
                         // A null response and a response whose list is null are logged with
@@ -138,7 +120,7 @@ namespace AdmissionsPlus.ViewModels
         {
             // This uses the same paging, syncing checks and error handling as
             // DownloadSchoolHistoryData. Only this download takes its page size from Session and
-            // sends the initial-sync flag and the last-sync time with each request.
+            // sends the last-sync time with each request (none on an initial sync).
             try 
             {
                 if (!Session.IsSyncing) return new List<LiveAdmissionOffer>();
@@ -158,14 +140,13 @@ namespace AdmissionsPlus.ViewModels
                         // pages are requested under the same conditions.
                         var queryParams = new
                         {
-                            apiKey = Session.LiveSyncApiKey,
-                            apiSecret = Session.LiveSyncApiSecret,
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            size = Session.LiveSyncAdmissionOfferPaginationSize,
-                            isInitialAdmissionOfferSync = _isInitialAdmissionOfferSync.ToString().ToLowerTrim(),
-                            admissionOfferLastSyncAt = _admissionOfferLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
+                            per_list = Session.LiveSyncAdmissionOfferPaginationSize,
+                            updated_after = _isInitialAdmissionOfferSync ? null : _admissionOfferLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
                         };
-                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveAdmissionOffers>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveAdmissionOfferDownload))).Result;
+                        var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveAdmissionOffers>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_ADMISSION_OFFERS, queryParams)).Result;
                         var LiveAdmissionOffer = callToBackendServer.Item1;
 
                         if (LiveAdmissionOffer == null)
@@ -221,12 +202,12 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            apiKey = Session.LiveSyncApiKey,
-                            apiSecret = Session.LiveSyncApiSecret,
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            size = 1000,
+                            per_list = 1000,
                         };
-                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveStudentDetails>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveStudentDetailsDownload))).Result;
+                        var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveStudentDetails>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_DETAILS, queryParams)).Result;
                         var liveStudentDetail = callToBackendServer.Item1;
 
                         if (liveStudentDetail == null)
@@ -262,10 +243,7 @@ namespace AdmissionsPlus.ViewModels
         public List<LiveCourseSpecificRequirement> DownloadCourseSpecificRequirementData()
         {
             // This uses the same paging, syncing checks and error handling as
-            // DownloadSchoolHistoryData, with a fixed page size of 1000. Like the reference,
-            // reference record and qualification downloads, it passes an extra argument to the
-            // request helper that the school history, admission offer and student detail downloads
-            // do not.
+            // DownloadSchoolHistoryData, with a fixed page size of 1000.
             try
             {
                 if (!Session.IsSyncing) return new List<LiveCourseSpecificRequirement>();
@@ -283,12 +261,12 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            apiKey = Session.LiveSyncApiKey,
-                            apiSecret = Session.LiveSyncApiSecret,
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            size = 1000,
+                            per_list = 1000,
                         };
-                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveCourseSpecificRequirements>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveCourseSpecificRequirementDownload), 5)).Result;
+                        var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveCourseSpecificRequirements>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_COURSE_SPECIFIC_REQUIREMENTS, queryParams)).Result;
                         var liveCourseSpecificRequirement= callToBackendServer.Item1;
 
                         if (liveCourseSpecificRequirement == null)
@@ -343,12 +321,12 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            apiKey = Session.LiveSyncApiKey,
-                            apiSecret = Session.LiveSyncApiSecret,
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            size = 1000,
+                            per_list = 1000,
                         };
-                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveStudentReferenceRecords>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveStudentReferenceRecordsDownload), 5)).Result;
+                        var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveStudentReferenceRecords>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_REFERENCE_RECORDS, queryParams)).Result;
                         var liveStudentReferenceRecord = callToBackendServer.Item1;
 
                         if (liveStudentReferenceRecord == null)
@@ -403,12 +381,12 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            apiKey = Session.LiveSyncApiKey,
-                            apiSecret = Session.LiveSyncApiSecret,
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            size = 1000,
+                            per_list = 1000,
                         };
-                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveStudentReferences>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveStudentReferenceDownload), 5)).Result;
+                        var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveStudentReferences>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_REFERENCES, queryParams)).Result;
                         var liveStudentReference = callToBackendServer.Item1;
 
                         if (liveStudentReference == null)
@@ -464,12 +442,12 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            apiKey = Session.LiveSyncApiKey,
-                            apiSecret = Session.LiveSyncApiSecret,
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            size = 1000,
+                            per_list = 1000,
                         };
-                        var callToBackendServer = Task.Run(async () => await CommunicationProviderHandler.GetInformationFromServerWithRedirects<LiveQualifications>(queryParams, Path.Combine(Session.PodWebsiteUrl, ServerUri.PostLiveQualificationDownload), 5)).Result;
+                        var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveQualifications>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_QUALIFICATIONS, queryParams)).Result;
                         var liveQualification = callToBackendServer.Item1;
 
                         if (liveQualification == null)

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using static AdmissionsPlus.Helpers.General;
 using static Common.Shared.SharedEnums;
 using Task = System.Threading.Tasks.Task;
 
@@ -51,12 +50,12 @@ namespace AdmissionsPlus.ViewModels
                         return new List<LiveCourse>();
                     }
 
-                    var queryParams = new { apiKey = Session.LiveSyncApiKey, apiSecret = Session.LiveSyncApiSecret, page = startPage, perPage = 1000 };
+                    var queryParams = new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = startPage, per_list = 1000 };
                     // Running the call on the thread pool and blocking on Result keeps the async
                     // continuation off the calling (UI) synchronisation context, which a direct
                     // .Result on an awaited call from the UI thread could deadlock on. Only Item1
                     // of the returned tuple is used.
-                    var apiResult = Task.Run(() => _liveSyncHandler.GetCoursesAsync(queryParams)).Result.Item1;
+                    var apiResult = Task.Run(() => ApiExtensions.Get<LiveCourses>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_COURSES, queryParams)).Result.Item1;
                     // A failed or unparsable response leaves startPage unchanged, so the same page
                     // is asked for again on the next pass, and that pass still counts toward
                     // pages.

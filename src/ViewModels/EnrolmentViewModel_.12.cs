@@ -1,23 +1,13 @@
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Helpers.Enums;
-using AdmissionsPlus.Helpers.Translators;
-using AdmissionsPlus.Http;
-using AdmissionsPlus.Http.Requests;
+using static AdmissionsPlus.Helpers.Enums;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Models.Yaml;
-using AdmissionsPlus.Properties;
-using AdmissionsPlus.Supports;
-using AdmissionsPlus.Supports.DrillDownColumn;
 using AdmissionsPlus.Views;
 using AdmissionsPlus.Views.Dialogs;
-using AdmissionsPlus.Views.Panels;
-using AdmissionsPlus.Work;
 using Common;
 using Common.Extensions;
 using Common.Models;
 using Common.ViewModels;
-using Common.Windows;
 using MaterialDesignThemes.Wpf;
 using Microsoft.VisualBasic.FileIO;
 using Newtonsoft.Json;
@@ -36,11 +26,8 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using UiBindings = AdmissionsPlus.Work.UiBindings;
 using Process = System.Diagnostics.Process;
 using Student = AdmissionsPlus.Models.Databases.Student;
-using AdmissionsPlus.Views.Panels.AdmissionsPlusHolisticTab;
-using AdmissionsPlus.Views.Panels.AdmissionsPlusMultiAcademyTabPanel;
 
 namespace AdmissionsPlus.ViewModels
 {

@@ -1,12 +1,10 @@
 using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Models.Results;
 using Common;
 using Common.Extensions;
 using Common.Helpers;
 using Common.ViewModels;
-using Formsite;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -388,8 +386,9 @@ namespace AdmissionsPlus.ViewModels
                     // in this pass and reflects the renames just saved. Archived forms are left
                     // out, and the rest are ordered by Position; the same list is assigned to the
                     // field and to the main view model.
-                    App.MainWindow.MainViewModel.ApplicationForms = _applicationForms = dbContext.Set<ApplicationForm>()
+                    _applicationForms = dbContext.Set<ApplicationForm>()
                         .Where(af => !af.IsArchived).OrderBy(af => af.Position).ToList();
+                    UpdateMainViewModelApplicationForms();
                 }
             }
             catch (Exception ex)

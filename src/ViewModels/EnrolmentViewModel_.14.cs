@@ -1,21 +1,11 @@
-using AdmissionsPlus.Assets.Custom_Controls;
 using Common;
-using Common.Comparers;
 using Common.Extensions;
-using Common.Models.ASP;
-using Common.Models.LiveSync;
-using Common.Services;
 using Common.Shared;
 using Common.ViewModels;
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Models.ASP;
-using AdmissionsPlus.Models.Default;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Properties;
-using AdmissionsPlus.Services;
 using AdmissionsPlus.Views;
 using MaterialDesignThemes.Wpf;
-using DiplomaFile = AdmissionsPlus.Models.Default.DiplomaFile;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -27,14 +17,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using ASPQualification = AdmissionsPlus.Models.ASP.Qualification;
-using QualificationStage = AdmissionsPlus.Models.Default.QualificationStage;
-using ASPModuleInstance = AdmissionsPlus.Models.ASP.ModuleInstance;
-using ModuleInstance = AdmissionsPlus.Models.Default.ModuleInstance;
-using AdmissionsPlus.ViewModels.Helpers;
-using AdmissionsPlus.UserControls;
 using AdmissionsPlus.Controls;
-using AdmissionsPlus.Pages.UserControls.Dialogs;
 using Newtonsoft.Json;
 using Microsoft.VisualBasic;
 using static Common.Shared.SharedEnums;
@@ -77,11 +60,11 @@ namespace AdmissionsPlus.ViewModels
                     // check only matters once page has moved past the server's count.
                     if (page <= totalPages)
                     {
-                        var queryParams = new Tuple<string, string, int, int>(Session.LiveSyncApiKey, Session.LiveSyncApiSecret, page, 1000);
+                        var queryParams = new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = page, per_list = 1000 };
 
                         // Task.Run with .Result blocks this thread until the reply arrives. A
                         // fault in the call surfaces as an exception and lands in the catch below.
-                        var result = Task.Run(() => LiveSyncApiService.GetClasses(queryParams)).Result;
+                        var result = Task.Run(() => ApiExtensions.Get<LiveClasses>(Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_CLASSES, queryParams)).Result;
                         var liveClasses = result.Item1;
                         if (liveClasses == null)
                         {
@@ -148,13 +131,12 @@ namespace AdmissionsPlus.ViewModels
 
                     if (page <= totalPages)
                     {
-                        // The flag is sent as lower-case text. The last-sync time carries
-                        // milliseconds and a literal Z suffix, and it is null when no earlier sync
-                        // time is held.
-                        var queryParams = new Tuple<string, string, int, int, string, string>(Session.LiveSyncApiKey, Session.LiveSyncApiSecret, page, Session.LiveSyncDeletedObjectsPaginationSize,
-                            _isInitialDeletedObjectsSync.ToString().ToLowerTrim(), _deletedObjectsLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'"));
+                        // The last-sync time carries milliseconds and a literal Z suffix, and it
+                        // is null on an initial sync or when no earlier sync time is held.
+                        var queryParams = new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = page, per_list = Session.LiveSyncDeletedObjectsPaginationSize,
+                            updated_after = _isInitialDeletedObjectsSync ? null : _deletedObjectsLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'") };
 
-                        var result = Task.Run(() => LiveSyncApiService.GetDeleteObjects(queryParams)).Result;
+                        var result = Task.Run(() => ApiExtensions.Get<DeletedObjects>(Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_DELETED_OBJECTS, queryParams)).Result;
                         var liveDeletedObjects = result.Item1;
                         if (liveDeletedObjects == null)
                         {

@@ -6,44 +6,20 @@ using AdmissionsPlus.Views;
 using AdmissionsPlus.Models;
 using System.Diagnostics;
 using MaterialDesignThemes.Wpf;
-using AdmissionsPlus.Controller;
 using Telerik.Windows.Controls;
 using System.Windows.Controls;
-using AdmissionsPlus.Models.API;
-using AdmissionsPlus.Util.Email;
-using AdmissionsPlus.Helpers.Tasks;
-using Common.Constants.Enums.Types;
-using AdmissionsPlus.Models.Configs;
 using System.Collections.Generic;
 
 using Common;
-using Common.Config;
 using Common.Extensions;
 using Common.Controls;
 using Common.Shared;
 using Common.ViewModels;
-using Common.ViewModels.Base;
-using Common.Constants.Vars;
 
-using AdmissionsPlus.Core;
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Helpers.Databases;
-using AdmissionsPlus.Helpers.Files.IO;
 
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Models.Educators;
-using AdmissionsPlus.Models.Administrators;
-
-using AdmissionsPlus.Models.LiveSync.Enum;
-using AdmissionsPlus.ViewModels.VersionUI;
-using AdmissionsPlus.ViewModels.ClosingDay;
-using AdmissionsPlus.ViewModels.Pelvania.Api;
-using AdmissionsPlus.ViewModels.FieldDataCont;
-using AdmissionsPlus.Models.Enrolment.Planning;
-using AdmissionsPlus.Models.Enrolment.WebSetups;
-
-
 
 namespace AdmissionsPlus.ViewModels
 {
@@ -62,7 +38,7 @@ namespace AdmissionsPlus.ViewModels
             try
             {
 
-                var groupedByDeletedObject = deletedObjects.GroupBy(d => d.DeletedObject);
+                var groupedByDeletedObject = deletedObjects.GroupBy(d => d.ObjectType);
 
                 using (var dbContext = new DbContext())
                 {
@@ -145,8 +121,8 @@ namespace AdmissionsPlus.ViewModels
 
                         // Update the app deleted objects Since we do not override appSettings with web data
                         var appSettings = dbContext.Set<AppSetting>().ToList();
-                        var appDeletedObjectSetting = appSettings.FirstOrDefault(a => a.Key == AppSettingsConstants.DeletedObjectsLastSyncAt);
-                        var webDeletedObjectSetting = appSettings.FirstOrDefault(a => a.Key == AppSettingsConstants.WebDeletedObjectsLastSyncAt);
+                        var appDeletedObjectSetting = appSettings.FirstOrDefault(a => a.Key == "App Deleted Objects Last Sync At");
+                        var webDeletedObjectSetting = appSettings.FirstOrDefault(a => a.Key == "Web Deleted Objects Last Sync At");
 
                         if (appDeletedObjectSetting is not null && _appDeletedObjectsLastSyncAt.HasValue)
                             appDeletedObjectSetting.Value = _appDeletedObjectsLastSyncAt.Value.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'");

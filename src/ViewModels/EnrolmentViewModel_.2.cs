@@ -3,19 +3,15 @@ using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Processes;
 using Common;
 using Common.Extensions;
-using Common.Http;
 using Common.Shared;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System;
 using Common.ViewModels;
-using AdmissionsPlus.Services;
-using AdmissionsPlus.Helpers.Enums;
+using static AdmissionsPlus.Helpers.Enums;
 using AdmissionsPlus.Models.LiveSync;
-using static AdmissionsPlus.Helpers.Constants.ErrorMessages;
 using System.Threading.Tasks;
-using Common.Shared.Objects;
 
 namespace AdmissionsPlus.ViewModels
 {
@@ -167,6 +163,12 @@ namespace AdmissionsPlus.ViewModels
         /// </summary>
         public void ReUpdateExistingStudentInList(Student student, Student calculatingStudent)
         {
+            // The lists are published together by LoadData; before it (the first download) none is shown.
+            if (Session.AllStudents == null)
+            {
+                return;
+            }
+
             Session.AllStudents.ForEach(s =>
             {
                 if (s.AppId == student.AppId)
@@ -357,22 +359,21 @@ namespace AdmissionsPlus.ViewModels
         {
             try
             {
-                var queryParams = new Tuple<string, string>(Session.LiveSyncApiKey, Session.LiveSyncApiSecret);
+                var queryParams = new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret };
                 // The request runs on the thread pool and is waited on synchronously. Reading
-                // Result blocks the caller until the retrying request finishes, and failures
+                // Result blocks the caller until the request finishes, and failures
                 // inside the task arrive as an AggregateException in the catch below.
-                var task = Task.Run(async () =>
+                var task = Task.Run(() =>
                 {
-                    return await HttpsClientHandlerService.Instance.SendGetRequestWithRetryAsync<AdmissionsPlusStatus>(
-                        Endpoints.AdmissionsPlus_Status_Get_Endpoint,
-                        queryParams,
-                        message: Syncing_Admissions_Plus_server_status);
+                    return ApiExtensions.Get<Models.App.AdmissionsPlusStatus>(Session.SchoolLiveSyncApiUrl,
+                        Constants.API_LIVE_ADMISSIONS_PLUS_SERVER_STATUS,
+                        queryParams);
                 });
 
                 var checkAdmissionsPlusServerStatusResponse = task.Result;
                 var admissionsPlusStatus = checkAdmissionsPlusServerStatusResponse.Item1;
 
-                // A null payload means the request failed after its retries, and it is reported as
+                // A null payload means the request failed, and it is reported as
                 // the server not being ready.
                 if (admissionsPlusStatus == null)
                 {

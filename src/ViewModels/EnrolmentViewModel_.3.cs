@@ -3,7 +3,6 @@ using Common.Extensions;
 using Common.ViewModels;
 using Ookii.Dialogs.Wpf;
 using Telerik.Windows.Controls.Navigation;
-using Telerik.Windows.Controls.TabView;
 using System;
 using System.Data.SQLite;
 using System.Diagnostics;
@@ -17,23 +16,10 @@ using AdmissionsPlus.Models.Databases;
 using System.Net.Http;
 using AdmissionsPlus.Models.App;
 using Common.Shared;
-using static AdmissionsPlus.Helpers.Api;
-using Common.Http;
-using Common.Extensions.StringEncrypt;
 using Telerik.Windows.Data;
-using Common.Shared.Serialization;
-using Common.Serialization.Yaml.Deserializing;
-using Common.Serialization.Native;
-using Common.WinAPIs;
-using Common.Serialization.Json;
 using Telerik.Windows.Controls;
-using Components.Main;
-using Components.Search;
-using Components.Dashboards;
 using AdmissionsPlus.Models;
-using AdmissionsPlus.Models.Databases.Keys;
 using AdmissionsPlus.Views;
-using AdmissionsPlus.Models.Enrolment;
 using System.Net.Http.Headers;
 using MaterialDesignThemes.Wpf;
 using Telerik.Windows.Controls.GridView;
@@ -134,8 +120,8 @@ namespace AdmissionsPlus.ViewModels {
                 // Awaiting inside Task.Run keeps the continuation off the calling thread's
                 // synchronization context, so blocking here on the UI thread does not deadlock.
                 // Any fault surfaces as an AggregateException, which the catch below handles.
-                var task = Task.Run(async() =>                 {
-                    return await Api.Telemetry("check-sync-status", queryParams);
+                var task = Task.Run(() =>                 {
+                    return ApiExtensions.Get<SyncStatus>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_CHECK_STATUS, queryParams);
                 });
                 var syncStatus = task.Result.Item1;
                 if (syncStatus == null) {

@@ -8,7 +8,6 @@ using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using AdmissionsPlus.SQLite.Scripts;
 using Ookii.Dialogs.Wpf;
 using Telerik.Windows.Controls;
 using AdmissionsPlus.Models.Databases;
@@ -18,14 +17,12 @@ using Common.Extensions;
 using Common.Helpers;
 using Common.Shared;
 using Common.ViewModels;
-using static Common.Shared.SharedClasses;
 using static Common.Shared.SharedEnums;
 using IOPath = System.IO.Path;
 using AdmissionsPlus.Helpers;
 using YamlDotNet.Serialization.NamingConventions;
 using Formatting = Newtonsoft.Json.Formatting;
 using YamlDotNet.Serialization;
-using Common.Clients;
 
 namespace AdmissionsPlus.ViewModels
 {
@@ -225,6 +222,26 @@ namespace AdmissionsPlus.ViewModels
             var coldTime = TimeSpan.Zero;
             var warmTime = TimeSpan.Zero;
             var hotTime = TimeSpan.Zero;
+
+            // Runs one download and adds its time to the "cold", "warm" or "hot" total.
+            void ExecuteDataDownload(Action download, string category)
+            {
+                var sw = Stopwatch.StartNew();
+                download();
+                sw.Stop();
+                switch (category)
+                {
+                    case "cold":
+                        coldTime += sw.Elapsed;
+                        break;
+                    case "warm":
+                        warmTime += sw.Elapsed;
+                        break;
+                    case "hot":
+                        hotTime += sw.Elapsed;
+                        break;
+                }
+            }
 
             #region Show Status Bar
 
@@ -433,6 +450,9 @@ namespace AdmissionsPlus.ViewModels
                 ExecuteDataDownload(() =>
                     updatedAdmissionGroups = DownloadAdmissionGroupData(),
                     "warm");
+                ExecuteDataDownload(() =>
+                    updatedAdmissionGroupNotes = DownloadAdmissionGroupNoteData(),
+                    "warm");
             }
 
             if (isInitialSync || _needDownloadSchoolHistoryData)
@@ -524,12 +544,64 @@ namespace AdmissionsPlus.ViewModels
             if (_needDownloadDeletedObjectsData)
             {
                 ExecuteDataDownload(() =>
-                    deletedObjects = DownloadDeleteObjectData(), "hot");
+                    deletedObjects = DownloadDeletedObjectData(), "hot");
             }
 
-            // hotTime, warmTime and coldTime are never added to in this method, so the seconds
-            // read here are all zero unless the variables are changed elsewhere before this point;
-            // totalSeconds covers every download step.
+            #region Apply downloaded data
+
+            // Each non-empty list is applied in the order of EnrolmentViewModel.7 (forms and students
+            // before the rows that point at them); deleted objects go last.
+            if (updatedApplicationForms.IsNotEmpty()) SyncApplicationFormData(updatedApplicationForms);
+            if (updatedFormGroups.IsNotEmpty()) SyncFormGroupData(updatedFormGroups);
+            if (updatedStudents.IsNotEmpty()) SyncStudentData(updatedStudents);
+            if (updatedSpecificRequirementGroups.IsNotEmpty()) SyncSpecificRequirementGroupData(updatedSpecificRequirementGroups);
+            if (updatedGrades.IsNotEmpty()) SyncGradeData(updatedGrades);
+            if (updatedGuardians.IsNotEmpty()) SyncGuardianData(updatedGuardians);
+            if (updatedSteps.IsNotEmpty()) SyncStepData(updatedSteps);
+            if (updatedSections.IsNotEmpty()) SyncSectionData(updatedSections);
+            if (updatedProperties.IsNotEmpty()) SyncPropertyData(updatedProperties);
+            if (updatedSectionProperties.IsNotEmpty()) SyncSectionPropertyData(updatedSectionProperties);
+            if (updatedStudentProperties.IsNotEmpty()) SyncStudentPropertyData(updatedStudentProperties);
+            if (updatedPropertyFiles.IsNotEmpty()) SyncPropertyFileData(updatedPropertyFiles);
+            if (updatedPropertyOptions.IsNotEmpty()) SyncPropertyOptionData(updatedPropertyOptions);
+            if (updatedCourses.IsNotEmpty()) SyncCourseData(updatedCourses);
+            if (updatedClasses.IsNotEmpty()) SyncClassData(updatedClasses);
+            if (updatedStudentCourses.IsNotEmpty()) SyncStudentCourseData(updatedStudentCourses);
+            if (updatedStudentClasses.IsNotEmpty()) SyncStudentClassData(updatedStudentClasses);
+            if (updatedStudentDetails.IsNotEmpty()) SyncStudentDetailData(updatedStudentDetails);
+            if (updatedSiblings.IsNotEmpty()) SyncSiblingData(updatedSiblings);
+            if (updatedDocuments.IsNotEmpty()) SyncDocumentData(updatedDocuments);
+            if (updatedTelephones.IsNotEmpty()) SyncTelephoneData(updatedTelephones);
+            if (updatedGeneralRequirements.IsNotEmpty()) SyncGeneralRequirementData(updatedGeneralRequirements);
+            if (updatedAdmissionGroups.IsNotEmpty() && updatedAdmissionGroupNotes.IsNotEmpty()) SyncAdmissionGroupData(updatedAdmissionGroups, updatedAdmissionGroupNotes);
+            if (updatedSchoolHistories.IsNotEmpty()) SyncSchoolHistoryData(updatedSchoolHistories);
+            if (updatedAdmissionOffers.IsNotEmpty()) SyncAdmissionOfferData(updatedAdmissionOffers);
+            if (updatedStudentReferences.IsNotEmpty()) SyncStudentReferenceData(updatedStudentReferences);
+            if (updatedStudentReferenceRecords.IsNotEmpty()) SyncStudentReferenceRecordData(updatedStudentReferenceRecords);
+            if (updatedQualifications.IsNotEmpty()) SyncQualificationData(updatedQualifications);
+            if (updatedDependentCourses.IsNotEmpty()) SyncDependentCourseData(updatedDependentCourses);
+            if (updatedSpecificRequirements.IsNotEmpty()) SyncSpecificRequirementData(updatedSpecificRequirements);
+            if (updatedCourseSpecificRequirements.IsNotEmpty()) SyncCourseSpecificRequirementData(updatedCourseSpecificRequirements);
+            if (updatedConversionGrades.IsNotEmpty()) SyncConversionGradeData(updatedConversionGrades);
+            if (updatedBlocks.IsNotEmpty()) SyncBlockData(updatedBlocks);
+            if (updatedClassBlocks.IsNotEmpty()) SyncClassBlockData(updatedClassBlocks);
+            if (updatedEnrolmentSettings.IsNotEmpty()) SyncEnrolmentSettingData(updatedEnrolmentSettings);
+            if (deletedObjects.IsNotEmpty()) SyncDeletedObjectData(deletedObjects);
+
+            // The warm and cold kinds come whole; once downloaded they wait for their next flag, as in
+            // EnrolmentViewModel.7. The hot kinds are flagged afresh by each CheckSyncStatus.
+            _needDownloadFormGroupData = _needDownloadSpecificRequirementGroupData = _needDownloadGuardianData = _needDownloadStepData =
+                _needDownloadSectionData = _needDownloadPropertyData = _needDownloadSectionPropertyData = _needDownloadStudentPropertyData =
+                _needDownloadPropertyFileData = _needDownloadPropertyOptionData = _needDownloadCourseData = _needDownloadClassData =
+                _needDownloadStudentDetailData = _needDownloadSiblingData = _needDownloadGeneralRequirementData = _needDownloadAdmissionGroupData =
+                _needDownloadSchoolHistoryData = _needDownloadStudentReferenceData = _needDownloadStudentReferenceRecordData =
+                _needDownloadQualificationData = _needDownloadDependentCourseData = _needDownloadSpecificRequirementData =
+                _needDownloadCourseSpecificRequirementData = _needDownloadConversionGradeData = _needDownloadBlockData = _needDownloadClassBlockData = false;
+
+            #endregion
+
+            // The hot, warm and cold totals hold the download times; totalSeconds covers the
+            // downloads and their apply.
             sw1.Stop();
             var totalSeconds = sw1.Elapsed.TotalSeconds;
             var hotSeconds = hotTime.TotalSeconds;
@@ -666,12 +738,11 @@ namespace AdmissionsPlus.ViewModels
             {
                 var queryParams = new
                 {
-                    ApiKey = Session.LiveSyncApiKey,
-                    ApiSecret = Session.LiveSyncApiSecret
+                    api_key = Session.LiveSyncApiKey,
+                    api_secret = Session.LiveSyncApiSecret
                 };
 
-                var idList = Task.Run(() => new WebClientExtended()
-                    .GetJsonAsync<List<string>>(ApiUrlHelper.GetUrl("sync/get_uploaded_student_ids", queryParams))).Result.Data;
+                var idList = Task.Run(() => ApiExtensions.Get<List<string>>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_STATUS, queryParams)).Result.Item1;
 
                 // A null list leaves every flag unchanged instead of clearing them all.
                 if (idList == null)
@@ -745,14 +816,13 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            ApiKey = Session.LiveSyncApiKey,
-                            ApiSecret = Session.LiveSyncApiSecret,
-                            PageIndex = currentRequestPage,
-                            PageSize = 2000
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
+                            page = currentRequestPage,
+                            per_list = 2000
                         };
 
-                        var response = Task.Run(() => new WebClientExtended()
-                            .GetJsonAsync<LiveGuardians>(ApiUrlHelper.GetUrl("sync/get_students_guardians", queryParams))).Result.Data;
+                        var response = Task.Run(() => ApiExtensions.Get<LiveGuardians>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_GUARDIANS, queryParams)).Result.Item1;
 
                         if (response == null)
                         {

@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using AdmissionsPlus.Dialogs;
 using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Pages;
-using AdmissionsPlus.Resources.Localizations;
-using AdmissionsPlus.ViewItems;
-using AdmissionsPlus.Windows;
 using Common;
 using Common.Extensions;
 using Common.Shared;
@@ -137,11 +132,11 @@ namespace AdmissionsPlus.ViewModels
                         // The key and secret travel with every page request. The limit of 1000
                         // sets the page size that TotalPages is counted against.
                         var queryParams = new
-                        { key = Session.LiveSyncApiKey, secret = Session.LiveSyncApiSecret, page = current, limit = 1000 };
+                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = 1000 };
                         // Task.Run moves the call onto the thread pool before blocking on Result,
                         // so the request does not wait to resume on the calling UI thread. Only
                         // Item1 of the returned tuple is used.
-                        var liveSteps = Task.Run(() => API.GetApi<LiveSteps>("steps/GetUpdatedSteps", queryParams)).Result.Item1;
+                        var liveSteps = Task.Run(() => ApiExtensions.Get<LiveSteps>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STEPS, queryParams)).Result.Item1;
 
                         // A null body and an unparsed list are both logged and treated as a failed
                         // page, without throwing.
@@ -234,8 +229,8 @@ namespace AdmissionsPlus.ViewModels
                     if (current <= continuePage)
                     {
                         var queryParams = new
-                        { key = Session.LiveSyncApiKey, secret = Session.LiveSyncApiSecret, page = current, limit = 1000 };
-                        var liveSections = Task.Run(() => API.GetApi<LiveSections>("sections/GetUpdatedSections", queryParams)).Result.Item1;
+                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = 1000 };
+                        var liveSections = Task.Run(() => ApiExtensions.Get<LiveSections>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_SECTIONS, queryParams)).Result.Item1;
 
                         if (liveSections == null)
                         {
@@ -323,8 +318,8 @@ namespace AdmissionsPlus.ViewModels
                     if (current <= continuePage)
                     {
                         var queryParams = new
-                        { key = Session.LiveSyncApiKey, secret = Session.LiveSyncApiSecret, page = current, limit = 1000 };
-                        var liveProperties = Task.Run(() => API.GetApi<LiveProperties>("properties/GetUpdatedProperties", queryParams)).Result.Item1;
+                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = 1000 };
+                        var liveProperties = Task.Run(() => ApiExtensions.Get<LiveProperties>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_PROPERTIES, queryParams)).Result.Item1;
 
                         if (liveProperties == null)
                         {
@@ -415,8 +410,8 @@ namespace AdmissionsPlus.ViewModels
                     if (current <= continuePage)
                     {
                         var queryParams = new
-                        { key = Session.LiveSyncApiKey, secret = Session.LiveSyncApiSecret, page = current, limit = 1000 };
-                        var liveSectionProperties = Task.Run(() => API.GetApi<LiveSectionProperties>("section-properties/GetUpdatedSectionProperties", queryParams)).Result.Item1;
+                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = 1000 };
+                        var liveSectionProperties = Task.Run(() => ApiExtensions.Get<LiveSectionProperties>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_SECTIONS_PROPERTIES, queryParams)).Result.Item1;
 
                         if (liveSectionProperties == null)
                         {

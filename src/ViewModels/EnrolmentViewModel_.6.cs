@@ -80,18 +80,14 @@ namespace AdmissionsPlus.ViewModels
 					// Query parameters
 					var queryParams = new
 					{
-						apiKey = Session.LiveSyncApiKey,
-						apiSecret = Session.LiveSyncApiSecret,
+						api_key = Session.LiveSyncApiKey,
+						api_secret = Session.LiveSyncApiSecret,
 						page = currentPage,
-						limit = 1000
+						per_list = 1000
 					};
 
 					// Call the API
-					var liveStudentProperties = Task.Run(() => this.UploadDataManager
-																 .GetLiveStudentPropertyDataAsync(queryParams.apiKey,
-																								  queryParams.apiSecret,
-																								  queryParams.page,
-																								  queryParams.limit)).Result.Item1;
+					var liveStudentProperties = Task.Run(() => ApiExtensions.Get<LiveStudentProperties>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_PROPERTIES, queryParams)).Result.Item1;
 
 
 					// If server replies error
@@ -278,18 +274,14 @@ namespace AdmissionsPlus.ViewModels
 					// Query parameters
 					var queryParams = new
 					{
-						apiKey = Session.LiveSyncApiKey,
-						apiSecret = Session.LiveSyncApiSecret,
+						api_key = Session.LiveSyncApiKey,
+						api_secret = Session.LiveSyncApiSecret,
 						page = currentPage,
-						limit = 1000
+						per_list = 1000
 					};
 
 					// Call the API
-					var livePropertyFiles = Task.Run(() => this.UploadDataManager
-															  .GetLivePropertyFileDataAsync(queryParams.apiKey,
-																							queryParams.apiSecret,
-																							queryParams.page,
-																							queryParams.limit)).Result.Item1;
+					var livePropertyFiles = Task.Run(() => ApiExtensions.Get<LivePropertyFiles>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_PROPERTY_FILES, queryParams)).Result.Item1;
 
 
 					// If server replies error
@@ -461,18 +453,14 @@ namespace AdmissionsPlus.ViewModels
 					// Query parameters
 					var queryParams = new
 					{
-						apiKey = Session.LiveSyncApiKey,
-						apiSecret = Session.LiveSyncApiSecret,
+						api_key = Session.LiveSyncApiKey,
+						api_secret = Session.LiveSyncApiSecret,
 						page = currentPage,
-						limit = 1000
+						per_list = 1000
 					};
 
 					// Call the API
-					var livePropertyOptions = Task.Run(() => this.UploadDataManager
-																.GetLivePropertyOptionDataAsync(queryParams.apiKey,
-																								queryParams.apiSecret,
-																								queryParams.page,
-																								queryParams.limit)).Result.Item1;
+					var livePropertyOptions = Task.Run(() => ApiExtensions.Get<LivePropertyOptions>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_PROPERTY_OPTIONS, queryParams)).Result.Item1;
 
 
 					// If server replies error
@@ -644,18 +632,14 @@ namespace AdmissionsPlus.ViewModels
 					// Query parameters
 					var queryParams = new
 					{
-						apiKey = Session.LiveSyncApiKey,
-						apiSecret = Session.LiveSyncApiSecret,
+						api_key = Session.LiveSyncApiKey,
+						api_secret = Session.LiveSyncApiSecret,
 						page = currentPage,
-						limit = 1000
+						per_list = 1000
 					};
 
 					// Call the API
-					var liveSiblings = Task.Run(() => this.UploadDataManager
-														  .GetLiveSiblingDataAsync(queryParams.apiKey,
-																				   queryParams.apiSecret,
-																				   queryParams.page,
-																				   queryParams.limit)).Result.Item1;
+					var liveSiblings = Task.Run(() => ApiExtensions.Get<LiveSiblings>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_SIBLINGS, queryParams)).Result.Item1;
 
 
 					// If server replies error

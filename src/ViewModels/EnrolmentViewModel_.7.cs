@@ -1,18 +1,16 @@
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Helpers.Enums;
+using static AdmissionsPlus.Helpers.Enums;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Models.LiveSync;
 using Common;
 using Common.Extensions;
-using Common.Models.Databases;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 using Common.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using ApiClient = AdmissionsPlus.Api.ApiClient;
 using Path = System.IO.Path;
 
 namespace AdmissionsPlus.ViewModels
@@ -55,18 +53,17 @@ namespace AdmissionsPlus.ViewModels
 
                     var queryParams = new
                     {
-                        apiKey = Session.LiveSyncApiKey,
-                        apiSecret = Session.LiveSyncApiSecret,
+                        api_key = Session.LiveSyncApiKey,
+                        api_secret = Session.LiveSyncApiSecret,
                         page = curPage,
-                        paginationSize = Session.LiveSyncStudentPaginationSize,
-                        includeAll = _isInitialStudentSync.ToString().ToLowerTrim(),
-                        syncPeriod = _studentLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
+                        per_list = Session.LiveSyncStudentPaginationSize,
+                        updated_after = _isInitialStudentSync ? null : _studentLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
                     };
 
                     // Task.Run(...).Result blocks this thread until the request finishes. Any
                     // exception from the call arrives wrapped in an AggregateException and is
                     // handled by the catch below, which drops every page fetched so far.
-                    var result = Task.Run(() => ApiClient.GET<LiveStudents>(EndPoints.GetLiveSyncedStudents, queryParams: queryParams)).Result.Item1;
+                    var result = Task.Run(() => ApiExtensions.Get<LiveStudents>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENTS, queryParams)).Result.Item1;
                     if (result == null)
                     {
                         Log.Event("Something went wrong with the API", logLevel: LogLevel.Error);
@@ -256,7 +253,7 @@ namespace AdmissionsPlus.ViewModels
             {
                 // The bound collections must be changed on the UI thread. This runs even when the
                 // database step above failed, since that failure is only logged.
-                Application.Current.Dispatcher.Invoke(() =>
+                InvokeOnUiThread(() =>
                 {
                     foreach (var newStudent in newStudents)
                     {
@@ -369,17 +366,16 @@ namespace AdmissionsPlus.ViewModels
 
                     var queryParams = new
                     {
-                        apiKey = Session.LiveSyncApiKey,
-                        apiSecret = Session.LiveSyncApiSecret,
+                        api_key = Session.LiveSyncApiKey,
+                        api_secret = Session.LiveSyncApiSecret,
                         page = curPage,
-                        paginationSize = Session.LiveSyncGradePaginationSize,
-                        includeAll = _isInitialGradeSync.ToString().ToLowerTrim(),
-                        syncPeriod = _gradeLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
+                        per_list = Session.LiveSyncGradePaginationSize,
+                        updated_after = _isInitialGradeSync ? null : _gradeLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
                     };
 
                     // Same paging scheme as the student download, using the grade page size and
                     // grade sync state.
-                    var result = Task.Run(() => ApiClient.GET<LiveGradeResults>(EndPoints.GetLiveSyncedGradeResults, queryParams: queryParams)).Result.Item1;
+                    var result = Task.Run(() => ApiExtensions.Get<LiveGradeResults>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_GRADE_RESULTS, queryParams)).Result.Item1;
                     if (result == null)
                     {
                         Log.Event("Something went wrong with the API", logLevel: LogLevel.Error);

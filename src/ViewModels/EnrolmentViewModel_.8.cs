@@ -1,13 +1,9 @@
 using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models;
 using AdmissionsPlus.Models.Databases;
-using AdmissionsPlus.Models.Live;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Models.Settings;
-using AdmissionsPlus.Models.StaticData;
 using AdmissionsPlus.Views.Pages;
 using Common;
-using Common.EventsArguments;
 using Common.Extensions;
 using Common.Models;
 using Common.Shared;
@@ -217,18 +213,17 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            Session.LiveSyncApiKey,
-                            Session.LiveSyncApiSecret,
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
                             page = page,
-                            per_page = Session.LiveSyncStudentClassPaginationSize,
-                            is_first_load = _isInitialStudentClassSync.ToString().ToLowerTrim(),
-                            updated_after = _studentClassLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
+                            per_list = Session.LiveSyncStudentClassPaginationSize,
+                            updated_after = _isInitialStudentClassSync ? null : _studentClassLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
                         };
 
                         // Task.Run moves the call to the thread pool, so blocking on .Result does
                         // not wait on the UI thread's synchronization context. Any exception
                         // surfaces as an AggregateException and is handled by the catch below.
-                        var liveStudentClasses = Task.Run(() => LiveSyncApiService.GetUpdatedStudentClasses(queryParams)).Result.Item1;
+                        var liveStudentClasses = Task.Run(() => ApiExtensions.Get<LiveStudentClasses>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_CLASSES, queryParams)).Result.Item1;
                         if (liveStudentClasses == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.ERROR);
@@ -379,8 +374,8 @@ namespace AdmissionsPlus.ViewModels
                     }
 
                     dbContext.SaveChanges();
-                    // Cleared only after a successful save, so the next download still sends
-                    // is_first_load=true after a failure.
+                    // Cleared only after a successful save, so the next download is still an
+                    // initial one (no updated_after) after a failure.
                     _isInitialStudentClassSync = false;
                 }
             }
@@ -425,15 +420,14 @@ namespace AdmissionsPlus.ViewModels
                     {
                         var queryParams = new
                         {
-                            Session.LiveSyncApiKey,
-                            Session.LiveSyncApiSecret,
+                            api_key = Session.LiveSyncApiKey,
+                            api_secret = Session.LiveSyncApiSecret,
                             page = page,
-                            per_page = Session.LiveSyncDocumentPaginationSize,
-                            is_first_load = _isInitialDocumentSync.ToString().ToLowerTrim(),
-                            updated_after = _documentLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
+                            per_list = Session.LiveSyncDocumentPaginationSize,
+                            updated_after = _isInitialDocumentSync ? null : _documentLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
                         };
 
-                        var liveDocuments = Task.Run(() => LiveSyncApiService.GetUpdatedLiveDocuments(queryParams)).Result.Item1;
+                        var liveDocuments = Task.Run(() => ApiExtensions.Get<LiveDocuments>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_DOCUMENTS, queryParams)).Result.Item1;
                         if (liveDocuments == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.ERROR);

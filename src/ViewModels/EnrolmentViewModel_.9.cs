@@ -166,21 +166,20 @@ public partial class EnrolmentViewModel : BaseViewModel
                 {
                     var queryParams = new
                     {
-                        apiKey = Helpers.Session.LiveSyncApiKey,
-                        apiSecret = Helpers.Session.LiveSyncApiSecret,
+                        api_key = Helpers.Session.LiveSyncApiKey,
+                        api_secret = Helpers.Session.LiveSyncApiSecret,
                         page = currentPage,
-                        paginationSize = Helpers.Session.LiveSyncTelephonePaginationSize,
-                        isInitialSync = _isInitialTelephoneSync.ToString().ToLowerTrim(),
-                        lastTelephoneSyncAt = _telephoneLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
+                        per_list = Helpers.Session.LiveSyncTelephonePaginationSize,
+                        updated_after = _isInitialTelephoneSync ? null : _telephoneLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
                     };
 
                     // This blocks the calling thread until the request finishes. Running the call
                     // through Task.Run keeps its continuation off the caller's synchronization
                     // context while the caller waits on Result.
-                    var response = Task.Run(async () => await Resources.Http.GetLiveTelephonesAsync(queryParams))
+                    var response = Task.Run(() => ApiExtensions.Get<LiveTelephones>(Helpers.Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_TELEPHONES, queryParams))
                         .Result;
                     
-                    var telephoneData = response.Data;
+                    var telephoneData = response.Item1;
                     
                     // Skipping the page leaves maximumPage and currentPage unchanged for the next
                     // pass.
@@ -243,19 +242,18 @@ public partial class EnrolmentViewModel : BaseViewModel
                     // between requests.
                     var queryParams = new
                     {
-                        apiKey = Helpers.Session.LiveSyncApiKey,
-                        apiSecret = Helpers.Session.LiveSyncApiSecret,
+                        api_key = Helpers.Session.LiveSyncApiKey,
+                        api_secret = Helpers.Session.LiveSyncApiSecret,
                         page = currentPage,
-                        paginationSize = Helpers.Session.LiveSyncApplicationFormPaginationSize,
-                        isInitialSync = _isInitialApplicationFormSync.ToString().ToLowerTrim(),
-                        lastApplicationFormSyncAt =
+                        per_list = Helpers.Session.LiveSyncApplicationFormPaginationSize,
+                        updated_after = _isInitialApplicationFormSync ? null :
                             _applicationFormLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
                     };
 
-                    var response = Task.Run(async () => await Resources.Http.GetLiveApplicationFormsAsync(queryParams))
+                    var response = Task.Run(() => ApiExtensions.Get<LiveApplicationForms>(Helpers.Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_APPLICATION_FORMS, queryParams))
                         .Result;
                     
-                    var applicationFormData = response.Data;
+                    var applicationFormData = response.Item1;
 
                     if (applicationFormData == null)
                     {
@@ -311,16 +309,16 @@ public partial class EnrolmentViewModel : BaseViewModel
                     // the full set is requested on each sync.
                     var queryParams = new
                     {
-                        apiKey = Helpers.Session.LiveSyncApiKey,
-                        apiSecret = Helpers.Session.LiveSyncApiSecret,
+                        api_key = Helpers.Session.LiveSyncApiKey,
+                        api_secret = Helpers.Session.LiveSyncApiSecret,
                         page = currentPage,
-                        paginationSize = 1000
+                        per_list = 1000
                     };
 
-                    var response = Task.Run(async () => await Resources.Http.GetLiveGeneralRequirements(queryParams))
+                    var response = Task.Run(() => ApiExtensions.Get<LiveGeneralRequirements>(Helpers.Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_GENERAL_REQUIREMENTS, queryParams))
                         .Result;
                     
-                    var generalRequirementData = response.Data;
+                    var generalRequirementData = response.Item1;
 
                     if (generalRequirementData == null)
                     {
@@ -375,16 +373,16 @@ public partial class EnrolmentViewModel : BaseViewModel
                     // The page size is fixed and no sync timestamp is passed.
                     var queryParams = new
                     {
-                        apiKey = Helpers.Session.LiveSyncApiKey,
-                        apiSecret = Helpers.Session.LiveSyncApiSecret,
+                        api_key = Helpers.Session.LiveSyncApiKey,
+                        api_secret = Helpers.Session.LiveSyncApiSecret,
                         page = currentPage,
-                        paginationSize = 1000
+                        per_list = 1000
                     };
 
-                    var response = Task.Run(async () => await Resources.Http.GetLiveAdmissionGroupNotesAsync(queryParams))
+                    var response = Task.Run(() => ApiExtensions.Get<LiveAdmissionGroupNotes>(Helpers.Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_ADMISSION_GROUP_NOTES, queryParams))
                         .Result;
                     
-                    var admissionGroupNoteData = response.Data;
+                    var admissionGroupNoteData = response.Item1;
 
                     if (admissionGroupNoteData == null)
                     {
@@ -438,16 +436,16 @@ public partial class EnrolmentViewModel : BaseViewModel
                     // The page size is fixed and no sync timestamp is passed.
                     var queryParams = new
                     {
-                        apiKey = Helpers.Session.LiveSyncApiKey,
-                        apiSecret = Helpers.Session.LiveSyncApiSecret,
+                        api_key = Helpers.Session.LiveSyncApiKey,
+                        api_secret = Helpers.Session.LiveSyncApiSecret,
                         page = currentPage,
-                        paginationSize = 1000
+                        per_list = 1000
                     };
 
-                    var response = Task.Run(async () => await Resources.Http.GetLiveAdmissionGroupsAsync(queryParams))
+                    var response = Task.Run(() => ApiExtensions.Get<LiveAdmissionGroups>(Helpers.Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_ADMISSION_GROUPS, queryParams))
                         .Result;
                     
-                    var admissionGroupData = response.Data;
+                    var admissionGroupData = response.Item1;
 
                     if (admissionGroupData == null)
                     {

@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Helpers.Enums;
+using static AdmissionsPlus.Helpers.Enums;
 using AdmissionsPlus.Models.App;
 using AdmissionsPlus.Models.Databases;
 using Common;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 using Common.ViewModels;
+using EnrolmentStatus = AdmissionsPlus.Models.App.EnrolmentStatus;
 
 namespace AdmissionsPlus.ViewModels
 {

@@ -1,7 +1,6 @@
 using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Models.LiveSync;
-using AdmissionsPlus.Properties;
 using AdmissionsPlus.Views;
 using Common;
 using Common.Extensions;
@@ -265,7 +264,7 @@ namespace AdmissionsPlus.ViewModels
                 App.MainWindow.EnrolmentViewModel = new EnrolmentViewModel();
             }
 
-            App.MainWindow.EnrolmentViewModel.CheckSyncStatus(isCheckOnly: false, manualRun: false);
+            App.MainWindow.EnrolmentViewModel.CheckSyncStatus(false, false);
             // IsSyncing is set after the status check and before the initial sync, so the check
             // itself runs with whatever value was there before.
             Session.IsSyncing = true;

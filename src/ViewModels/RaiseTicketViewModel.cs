@@ -8,6 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Net.Http;
+using static Common.Shared.SharedEnums;
 
 namespace AdmissionsPlus.ViewModels
 {
@@ -34,16 +36,14 @@ namespace AdmissionsPlus.ViewModels
             try
             {
                 // Subject and message are written to the log as typed.
-                Log.Event($"Raising ticket with subject: '{subject}' and message: '{message}' to Hubspot");
+                Log.Event($"Raising ticket with subject: '{subject}' and message: '{message}'");
 
-                // The gathered file list is not used, so success here only means gathering threw
-                // no exception.
-                GetPostFiles();
-                return true;
+                // Success means the live-sync server took the ticket with its files.
+                return SendTicket(new Dictionary<string, string> { ["subject"] = subject, ["message"] = message, ["category"] = category });
             }
             catch (Exception ex)
             {
-                Log.Event("Could not create Hubspot ticket", ex);
+                Log.Event("Could not create the support ticket", ex);
                 return false;
             }
         }
@@ -52,16 +52,52 @@ namespace AdmissionsPlus.ViewModels
         {
             try
             {
-                Log.Event($"Raising ticket with teacher email: '{teacherEmail}' - teacher name: '{teacherName}' - schoolName: '{schoolName}' - subject: '{subject}' - message: '{message}' to Hubspot");
+                Log.Event($"Raising ticket with teacher email: '{teacherEmail}' - teacher name: '{teacherName}' - schoolName: '{schoolName}' - subject: '{subject}' - message: '{message}'");
 
-                GetPostFiles();
-                return true;
+                return SendTicket(new Dictionary<string, string>
+                {
+                    ["teacher_email"] = teacherEmail,
+                    ["teacher_name"] = teacherName,
+                    ["school_name"] = schoolName,
+                    ["subject"] = subject,
+                    ["message"] = message,
+                    ["category"] = category
+                });
             }
             catch (Exception ex)
             {
-                Log.Event("Could not create Hubspot ticket", ex);
+                Log.Event("Could not create the support ticket", ex);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Posts the fields and the gathered files as one multipart form to the live-sync server, through the proxy
+        /// the app configured (HttpClient's default); true when the server took it.
+        /// </summary>
+        private bool SendTicket(Dictionary<string, string> fields)
+        {
+            using var content = new MultipartFormDataContent();
+            foreach (var field in fields.Where(f => f.Value != null))
+            {
+                content.Add(new StringContent(field.Value), field.Key);
+            }
+            foreach (var postFile in GetPostFiles())
+            {
+                content.Add(new StreamContent(postFile.Stream), postFile.Key, postFile.Name);
+            }
+
+            var url = $"{Session.SchoolLiveSyncApiUrl}{Constants.API_LIVE_SYNC_SUPPORT_TICKET}?api_key={Uri.EscapeDataString(Session.LiveSyncApiKey ?? string.Empty)}&api_secret={Uri.EscapeDataString(Session.LiveSyncApiSecret ?? string.Empty)}";
+            using var client = new HttpClient();
+            using var response = client.Send(new HttpRequestMessage(HttpMethod.Post, url) { Content = content });
+            if (!response.IsSuccessStatusCode)
+            {
+                ErrorMessage = $"The support ticket was refused with status {(int)response.StatusCode}";
+                Log.Event(ErrorMessage, LogLevel.Error);
+                return false;
+            }
+
+            return true;
         }
 
         private List<PostFile> GetPostFiles()

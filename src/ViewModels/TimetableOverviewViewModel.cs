@@ -175,7 +175,7 @@ namespace AdmissionsPlus.ViewModels
             }
         }
 
-        private string CalculateClassCapacity(int numberOfStudents, int? maximumEnrollmentsPerTeacher)
+        internal static string CalculateClassCapacity(int numberOfStudents, int? maximumEnrollmentsPerTeacher)
         {
             // Class capacity (e.g: 5/20)
             if (maximumEnrollmentsPerTeacher.ToInt() <= 0)
@@ -186,7 +186,7 @@ namespace AdmissionsPlus.ViewModels
             return $"{numberOfStudents}/{maximumEnrollmentsPerTeacher}";
         }
 
-        private Enums.ClassCapacityStatus CalculateClassCapacityStatus(int numberOfStudents, int? maximumEnrollmentsPerTeacher)
+        internal static Enums.ClassCapacityStatus CalculateClassCapacityStatus(int numberOfStudents, int? maximumEnrollmentsPerTeacher)
         {
             // Class capacity status
             if (maximumEnrollmentsPerTeacher.ToInt() == 0)

@@ -64,13 +64,7 @@ namespace AdmissionsPlus.ViewModels
 
             try
             {
-                var response = new
-                {
-                    Status = ApiStatus.Success,
-                    Message = "Test",
-                    Value = new { Changelogs = new List<AppVersion>() },
-                    Exception = (Exception)null
-                };
+                var response = Session.SchoolLiveSyncApiUrl.Get<AppVersions>(Constants.API_LIVE_SYNC_APP_VERSIONS, new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret });
 
                 if (response.Status == ApiStatus.Error)
                 {
@@ -78,7 +72,7 @@ namespace AdmissionsPlus.ViewModels
                     return;
                 }
 
-                var changelogs = response.Value?.Changelogs;
+                var changelogs = response.Response?.Changelogs;
 
                 if (changelogs is null || changelogs.IsEmpty())
                 {

@@ -151,7 +151,7 @@ namespace AdmissionsPlus.Views.Controls
 
                 if (_section.Model == "Guardian" && _section.Name == "Parent/Carer contact details")
                 {
-                    var guardianPropertyControl = new GuardianPropertyControl(_student, _section.PropertyComponents, isPrimary: true);
+                    var guardianPropertyControl = new GuardianPropertyControl(_student, _section.PropertyComponents, isMainContacts: true);
                     GrdProperties.Children.Add(guardianPropertyControl);
                     UpdateControlPosition(guardianPropertyControl, ref currentRow, ref currentColumn);
                     _isGenerated = true;
@@ -160,7 +160,7 @@ namespace AdmissionsPlus.Views.Controls
 
                 if (_section.Model == "OtherGuardian" && _section.Name == "Additional Contact Basic Details")
                 {
-                    var guardianPropertyControl = new GuardianPropertyControl(_student, _section.PropertyComponents, isPrimary: false);
+                    var guardianPropertyControl = new GuardianPropertyControl(_student, _section.PropertyComponents, isMainContacts: false);
                     GrdProperties.Children.Add(guardianPropertyControl);
                     UpdateControlPosition(guardianPropertyControl, ref currentRow, ref currentColumn);
                     _isGenerated = true;
@@ -169,7 +169,7 @@ namespace AdmissionsPlus.Views.Controls
 
                 if (_section.Model == "Sibling" && _section.Name == "Current Siblings")
                 {
-                    var siblingPropertyControl = new SiblingPropertyControl(_student, _section.PropertyComponents, isCurrent: true);
+                    var siblingPropertyControl = new SiblingPropertyControl(_student, _section.PropertyComponents, isCurrentSibling: true);
                     GrdProperties.Children.Add(siblingPropertyControl);
                     UpdateControlPosition(siblingPropertyControl, ref currentRow, ref currentColumn);
                     _isGenerated = true;
@@ -178,7 +178,7 @@ namespace AdmissionsPlus.Views.Controls
 
                 if (_section.Model == "Sibling" && _section.Name == "Former Siblings")
                 {
-                    var siblingPropertyControl = new SiblingPropertyControl(_student, _section.PropertyComponents, isCurrent: false);
+                    var siblingPropertyControl = new SiblingPropertyControl(_student, _section.PropertyComponents, isCurrentSibling: false);
                     GrdProperties.Children.Add(siblingPropertyControl);
                     UpdateControlPosition(siblingPropertyControl, ref currentRow, ref currentColumn);
                     _isGenerated = true;

@@ -7,9 +7,8 @@ using AdmissionsPlus.Helpers;
 using Common;
 using Common.Controls;
 using Common.Extensions;
-using Common.Extensions.Models;
 using Common.Helpers;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 
 namespace AdmissionsPlus.Views.Dialogs
 {

@@ -147,7 +147,7 @@ namespace AdmissionsPlus.Views.Dialogs
         void BtnRaiseTicket_OnClick(object sender, RoutedEventArgs e)
         {
             Log.Event("Button RaiseTicket is OnClick");
-            new RaiseTicketDialog(helpWithFeedBack: true).ShowModal();
+            new RaiseTicketDialog(FeedbackType.DatabaseError, true).ShowModal();
         }
 
         void BtnClose_OnClick(object sender, RoutedEventArgs e)

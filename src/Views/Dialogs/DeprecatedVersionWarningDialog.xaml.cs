@@ -6,7 +6,7 @@ using AdmissionsPlus.Helpers;
 using Common;
 using Common.Controls;
 using Common.Extensions;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 using Humanizer;
 
 namespace AdmissionsPlus.Views.Dialogs

@@ -11,6 +11,7 @@ using Common.Controls;
 using Common.Extensions;
 using Common.Helpers;
 using Common.Shared;
+using static Common.Shared.SharedEnums;
 using Humanizer;
 using System;
 using System.ComponentModel;

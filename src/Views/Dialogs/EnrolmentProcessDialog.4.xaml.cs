@@ -9,14 +9,13 @@ using System.Windows.Input;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.ViewModels;
 using AdmissionsPlus.Views.Controls;
-using Pelvania_Enrolment_App.Models.MarksCaptureSystem.Dtos.ListFunction;
 using Common;
 using Common.Controls;
 using Common.Extensions;
 using Common.Helpers;
 using Common.Shared;
+using Humanizer;
 using Telerik.Windows.Controls;
-using Day = AdmissionsPlus.Models.Databases.Day;
 using ListBox = System.Windows.Controls.ListBox;
 using Snackbar = MaterialDesignThemes.Wpf.Snackbar;
 

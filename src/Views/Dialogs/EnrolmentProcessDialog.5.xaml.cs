@@ -9,22 +9,14 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
-using AdmissionsPlus.Shared;
 using AdmissionsPlus.Models.Databases;
-using AdmissionsPlus.Services.Api.Dtos;
-using AdmissionsPlus.Services.Api.Shared;
-using AdmissionsPlus.Services.Api.Apis;
-using AdmissionsPlus.Utilities;
 using AdmissionsPlus.ViewModels;
 using Common.Controls;
-using Common.Controls.TelerikControls;
 using Common.Extensions;
 using Common.Helpers;
-using Common.Services;
 using Common.Shared;
 using Common;
 using Point = System.Windows.Point;
-using MessageBox = Common.Controls.MessageBox;
 using Card = MaterialDesignThemes.Wpf.Card;
 
 #pragma warning disable CS0169
@@ -260,7 +252,7 @@ namespace AdmissionsPlus.Views.Dialogs
 			{
 				const string title = "Confirm";
 				const string message = "Do you want to remove this course from the confirm list?";
-				var dialog = new ConfirmDialog(message: message, title: title);
+				var dialog = new ConfirmDialog(message: message, header: title);
 				dialog.ShowModal();
 				if (!dialog.GetResult().ToBoolean())
 				{
@@ -416,7 +408,7 @@ namespace AdmissionsPlus.Views.Dialogs
 			// The telephone data is updated only when the dialog returns true. Cancelling leaves
 			// the telephone as it was.
 			if (!dialog.GetResult().ToBoolean()) { return; }
-			UpdateTelephoneData(dialog.GetTelephone());
+			UpdateTelephoneData(dialog.GetTelephone(), true);
 		}
 
 		#endregion

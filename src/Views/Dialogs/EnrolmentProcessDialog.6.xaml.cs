@@ -11,7 +11,6 @@ using AdmissionsPlus.Controls;
 using AdmissionsPlus.Helpers;
 using System.Windows.Input;
 using AdmissionsPlus.Models.Databases;
-using AdmissionsPlus.Models.Dtos;
 using AdmissionsPlus.ViewModels;
 using AdmissionsPlus.Views.Controls;
 using AdmissionsPlus.Views.Controls.PropertyControls;
@@ -19,12 +18,12 @@ using Common;
 using Common.Controls;
 using Common.Extensions;
 using Common.Helpers;
+using static Common.Shared.SharedEnums;
 using MaterialDesignThemes.Wpf;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ScheduleView;
 using YamlDotNet.Serialization;
-using ListBoxEx = AdmissionsPlus.Controls.ListBoxEx;
 
 namespace AdmissionsPlus.Views.Dialogs
 {
@@ -40,7 +39,7 @@ namespace AdmissionsPlus.Views.Dialogs
 
 			// Both handlers act only when the clicked border is bound to a Telephone.
 			if (!(sender is Border bdr) || !(bdr.DataContext is Telephone telephone)) return;
-			System.Windows.Forms.Clipboard.SetText(telephone.Number);
+			System.Windows.Clipboard.SetText(telephone.Number);
 			SnbEnrolmentProcess.ShowMessage($"Copied number: {telephone.Number}");
 		}
 		

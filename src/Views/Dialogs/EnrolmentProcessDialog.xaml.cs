@@ -1,7 +1,4 @@
-using AdmissionsPlus.Configurations;
 using AdmissionsPlus.Controls;
-using AdmissionsPlus.Data.Consts;
-using AdmissionsPlus.Models.Components;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.ViewModels;
 using AdmissionsPlus.Views.Pages;
@@ -9,7 +6,6 @@ using Common;
 using Common.Controls;
 using Common.Extensions;
 using Common.Helpers;
-using Common.Models.Configurations;
 using Common.Shared;
 using MaterialDesignThemes.Wpf;
 using System.Linq;

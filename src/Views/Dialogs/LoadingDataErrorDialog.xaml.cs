@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Common;
 using Common.Controls;
 using Common.Extensions;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 
 namespace AdmissionsPlus.Views.Dialogs
 {

@@ -2,7 +2,7 @@ using System.Windows;
 using Common.Controls;
 using Common.Extensions;
 using Common.Helpers;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 using Humanizer;
 
 namespace AdmissionsPlus.Views.Dialogs

@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using Common;
 using Common.Controls;
 using Common.Extensions;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 using Humanizer;
 
 namespace AdmissionsPlus.Views.Dialogs

@@ -4,7 +4,7 @@ using AdmissionsPlus.Models.Databases;
 using Common;
 using Common.Controls;
 using Common.Extensions;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 using Humanizer;
 using Telerik.Windows.Controls;
 

@@ -1,5 +1,5 @@
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Helpers.Enums;
+using static AdmissionsPlus.Helpers.Enums;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.ViewModels;
 using AdmissionsPlus.Views.Controls;
@@ -9,6 +9,7 @@ using Common.Controls;
 using Common.Extensions;
 using Common.Helpers;
 using Common.Shared;
+using static Common.Shared.SharedEnums;
 using Humanizer;
 using System;
 using System.Collections.ObjectModel;

@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using AdmissionsPlus.Helpers;
-using AdmissionsPlus.Helpers.Enums;
+using static AdmissionsPlus.Helpers.Enums;
 using AdmissionsPlus.Models.App;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.ViewModels;

@@ -10,7 +10,6 @@ using AdmissionsPlus.Helpers;
 using AdmissionsPlus.ViewModels;
 using Common;
 using Common.Extensions;
-using Common.Extensions.DataTypes;
 using Common.Helpers;
 using Common.Shared;
 using Humanizer;

@@ -8,12 +8,10 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models.App;
-using AdmissionsPlus.Models.Databases.EnrolmentAppData;
 using Common;
 using Common.Extensions;
 using Common.Helpers;
 using Common.Shared;
-using Common.Utils;
 using Humanizer;
 
 namespace AdmissionsPlus.Views.Controls.PropertyControls

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using AdmissionsPlus.Controls;
-using AdmissionsPlus.Controls.Buttons;
 using AdmissionsPlus.Models.App;
 using AdmissionsPlus.Models.Databases;
 using Common;

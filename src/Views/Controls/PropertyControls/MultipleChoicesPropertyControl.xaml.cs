@@ -9,7 +9,6 @@ using AdmissionsPlus.Controls;
 using AdmissionsPlus.Models.App;
 using AdmissionsPlus.Models.Databases;
 
-using Pelvania_Enrolment_App.Views.Dialogs;
 
 using Common;
 using Common.Extensions;

@@ -9,6 +9,7 @@ using Common;
 using Common.Extensions;
 using Common.Helpers;
 using Common.Shared;
+using Humanizer;
 using System;
 
 namespace AdmissionsPlus.Views.Controls.PropertyControls;

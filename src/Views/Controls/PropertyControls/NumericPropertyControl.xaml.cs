@@ -7,7 +7,6 @@ using Common;
 using Common.Extensions;
 using Common.Helpers;
 using Common.Shared;
-using Common.Utils;
 using Humanizer;
 
 namespace AdmissionsPlus.Views.Controls.PropertyControls

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using AdmissionsPlus.Controls;
-using AdmissionsPlus.Controls.Buttons;
 using AdmissionsPlus.Models.App;
 using AdmissionsPlus.Models.Databases;
 using Common.Extensions;

@@ -124,7 +124,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         {
             if (sender is not RadComboBox comboBox) return;
             if (comboBox.DataContext is not Telephone telephone) return;
-            var selectedTelephoneType = comboBox.SelectedItem as string;
+            var selectedTelephoneType = comboBox.SelectedValue as string;
             telephone.Type = selectedTelephoneType;
             // The new type is written before validation so the check sees the current choice; the
             // display telephone is then recalculated.

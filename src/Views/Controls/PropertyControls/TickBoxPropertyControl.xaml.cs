@@ -10,7 +10,7 @@ using Common;
 using Common.Extensions;
 using Common.Helpers;
 using Common.Shared;
-using Common.Shared.SharedEnums;
+using static Common.Shared.SharedEnums;
 
 using Humanizer;
 
