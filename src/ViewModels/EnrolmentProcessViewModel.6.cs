@@ -116,6 +116,11 @@ namespace AdmissionsPlus.ViewModels
         {
             var selectedCourseIds = SelectedCourses.Select(c => c.AdmissionsPlusId).ToList();
             StudentClasses.RemoveAll(sc => !AllClasses.Any(c => c.AdmissionsPlusId == sc.AdmissionsPlusClassId && selectedCourseIds.Contains(c.AdmissionsPlusCourseId)));
+            // Removing a confirmed course finds its student classes by class code.
+            foreach (var studentClass in StudentClasses)
+            {
+                studentClass.ClassCode = AllClasses.First(c => c.AdmissionsPlusId == studentClass.AdmissionsPlusClassId).Code;
+            }
 
             foreach (var course in SelectedCourses)
             {

@@ -1,3 +1,4 @@
+using AdmissionsPlus.Helpers;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace AdmissionsPlus.Models.Databases
@@ -46,8 +47,8 @@ namespace AdmissionsPlus.Models.Databases
         [NotMapped]
         public bool IsSelected { get; set; }
 
-        /// <summary>The group's status for the student, such as "selected_to_enrol".</summary>
+        /// <summary>The group's status for the student: "selected_to_enrol" while it is the selected group.</summary>
         [NotMapped]
-        public string Status { get; set; }
+        public string Status => IsSelected ? Constants.STUDENT_COURSE_STATUS_SELECTED_TO_ENROL : null;
     }
 }

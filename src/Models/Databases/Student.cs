@@ -787,6 +787,7 @@ namespace AdmissionsPlus.Models.Databases
         /// The photo.
         /// </value>
         [NotMapped]
+        [JsonIgnore]
         public Bitmap Photo { get; set; }
 
         /// <summary>

@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AdmissionsPlus.Helpers;
+using AdmissionsPlus.Models.Databases;
+using AdmissionsPlus.ViewModels;
+using Xunit;
+
+namespace AdmissionsPlus.Tests
+{
+    /// <summary>
+    /// A student's enrolment process (EnrolmentProcessViewModel) on a school seeded in the local database: a form with
+    /// Maths (class M1 in block A, M2 in block B), Physics (P1 in block A) and Art (A1 in block B).
+    /// </summary>
+    public sealed class EnrolmentProcessTests : IDisposable
+    {
+        private readonly TestEnvironment _environment = new TestEnvironment();
+        private readonly EnrolmentSetting _setting = new EnrolmentSetting
+        {
+            AdmissionsPlusApplicationFormId = "f1",
+            ExternalRestrictApplyByEntryRequirementByTeacher = true,
+            CalculateApsBasedOnAllGrade = true,
+            CalculatedApsCategories = new List<string> { "GCSE" },
+            IsSubjectClashPrevented = true,
+            CapOnApplicantsToEnrolPerSubject = true
+        };
+
+        public EnrolmentProcessTests()
+        {
+            var form = new ApplicationForm { AdmissionsPlusId = "f1", Name = "Sixth Form", IsSelected = true };
+            Add(form, _setting,
+                new ConversionGrade { OriginGrade = "7", ConvertedGradeFirst = 7 },
+                new Course { AdmissionsPlusId = "maths", AdmissionsPlusApplicationFormId = "f1", Title = "Maths", MinimumApsRequirement = 6 },
+                new Course { AdmissionsPlusId = "physics", AdmissionsPlusApplicationFormId = "f1", Title = "Physics", MinimumApsRequirement = 8 },
+                new Course { AdmissionsPlusId = "art", AdmissionsPlusApplicationFormId = "f1", Title = "Art" },
+                new Block { AdmissionsPlusId = "A", AdmissionsPlusApplicationFormId = "f1", Name = "A", Position = 1 },
+                new Block { AdmissionsPlusId = "B", AdmissionsPlusApplicationFormId = "f1", Name = "B", Position = 2 });
+            foreach (var (classId, courseId, blockId) in new[] { ("M1", "maths", "A"), ("M2", "maths", "B"), ("P1", "physics", "A"), ("A1", "art", "B") })
+            {
+                Add(new Class { AdmissionsPlusId = classId, AdmissionsPlusCourseId = courseId, Name = classId, Code = classId, MaximumEnrollmentsPerTeacher = 1 },
+                    new ClassBlock { AdmissionsPlusClassId = classId, AdmissionsPlusBlockId = blockId });
+            }
+            Session.CurrentApplicationForm = form;
+        }
+
+        public void Dispose()
+        {
+            Session.CurrentApplicationForm = null;
+            _environment.Dispose();
+        }
+
+        internal static void Add(params BaseEntity[] rows)
+        {
+            using (var dbContext = new DbContext())
+            {
+                foreach (var row in rows)
+                {
+                    dbContext.Set(row.GetType()).Add(row);
+                }
+                dbContext.SaveChanges();
+            }
+        }
+
+        // A student with APS 7 (two GCSE 7s) and a course row per (course, status).
+        private static Student AddStudent(string id, params (string Course, string Status)[] courses)
+        {
+            var student = new Student { AdmissionsPlusId = id, AdmissionsPlusApplicationFormId = "f1", LegalForename = "Ada", LegalSurname = id, EnrollmentStatus = "Pending", ApplicationStatus = "Completed" };
+            Add(student,
+                new GradeResult { ResultableType = "User", AppResultableId = student.AppId, Type = "GCSE", Title = "Maths", Grade = "7", AwardCount = 1 },
+                new GradeResult { ResultableType = "User", AppResultableId = student.AppId, Type = "GCSE", Title = "English", Grade = "7", AwardCount = 1 });
+            Add(courses.Select(c => new StudentCourse { StudentId = student.AppId, AdmissionsPlusStudentId = id, AdmissionsPlusCourseId = c.Course, Status = c.Status }).ToArray());
+            return student;
+        }
+
+        private static List<string> Rows<T>(Func<T, bool> of, Func<T, string> text) where T : class
+        {
+            using (var dbContext = new DbContext())
+            {
+                return dbContext.Set<T>().ToList().Where(of).Select(text).OrderBy(t => t).ToList();
+            }
+        }
+
+        [Fact]
+        public void Enrolment_process_lists_courses_by_the_rules_and_saves_statuses_courses_and_classes()
+        {
+            var student = AddStudent("s1", ("maths", "interested"), ("physics", "interested"), ("maths", "selected_to_enrol"));
+
+            var viewModel = new EnrolmentProcessViewModel(student);
+
+            Assert.Equal(7, viewModel.Student.AveragePointScore);
+            Assert.Equal(new[] { "Maths", "Physics" }, viewModel.ApplicationFormCourses.Select(c => c.Title));
+            Assert.Equal(new[] { "Art", "Maths" }, viewModel.EligibleCourses.Select(c => c.Title));
+            Assert.Contains("minimum APS of 8", viewModel.WaitingListCourses.Single(c => c.Title == "Physics").QualifiedErrors.Single());
+            Assert.Equal("Maths", viewModel.ConfirmCourses.Single().Title);
+            Assert.True(viewModel.EligibleCourses.Single(c => c.Title == "Maths").IsConfirmed);
+            Assert.False(viewModel.CheckDataChange());
+
+            var m1 = viewModel.SelectedCourses.Single().Blocks.SelectMany(b => b.Classes).Single(c => c.Name == "M1");
+            m1.IsSelected = true;
+            viewModel.UpdateTimetableData(m1);
+            viewModel.Student.EnrollmentStatus = "Enrolled";
+            Assert.True(viewModel.CheckDataChange());
+            viewModel.Save(true);
+
+            Assert.Empty(viewModel.ErrorMessage);
+            Assert.False(viewModel.CheckDataChange());
+            Assert.Equal(new[] { "Enrolled" }, Rows<Student>(s => s.AppId == student.AppId, s => s.EnrollmentStatus));
+            Assert.Equal(new[] { "interested maths", "interested physics", "selected_to_enrol maths", "enrolled maths" }.OrderBy(t => t),
+                         Rows<StudentCourse>(sc => sc.StudentId == student.AppId, sc => sc.Status + " " + sc.AdmissionsPlusCourseId));
+            Assert.Equal(new[] { "M1 enrolled" }, Rows<StudentClass>(sc => sc.StudentId == student.AppId, sc => sc.AdmissionsPlusClassId + " " + sc.Status));
+
+            // Un-enrolling keeps the confirmed course and takes the student out of the class.
+            viewModel = new EnrolmentProcessViewModel(student);
+            Assert.True(viewModel.SelectedCourses.Single().IsClassSelected);
+            viewModel.HandleUnEnrol();
+            viewModel.UpdateTimetableData();
+            viewModel.Student.EnrollmentStatus = "Ready To Enrol";
+            viewModel.Save(true);
+
+            Assert.Empty(Rows<StudentClass>(sc => sc.StudentId == student.AppId, sc => sc.AdmissionsPlusClassId));
+            Assert.Equal(new[] { "selected_to_enrol maths" }, Rows<StudentCourse>(sc => sc.StudentId == student.AppId && sc.Status != "interested", sc => sc.Status + " " + sc.AdmissionsPlusCourseId));
+            Assert.Equal(new[] { "Ready To Enrol" }, Rows<Student>(s => s.AppId == student.AppId, s => s.EnrollmentStatus));
+        }
+
+        [Fact]
+        public void Auto_allocation_takes_a_clash_free_combination_within_capacity_and_tells_when_none_fits()
+        {
+            var student = AddStudent("s1", ("maths", "selected_to_enrol"), ("physics", "selected_to_enrol"));
+            var viewModel = new EnrolmentProcessViewModel(student);
+
+            // Physics has only P1 in block A, so Maths must take M2 in block B.
+            viewModel.HandleAutoAllocateClasses();
+            viewModel.UpdateTimetableData();
+            viewModel.Save(true);
+
+            Assert.Empty(viewModel.ErrorMessage);
+            Assert.Equal(new[] { "M2", "P1" }, Rows<StudentClass>(sc => sc.StudentId == student.AppId, sc => sc.AdmissionsPlusClassId));
+
+            // Another student fills M2: no clash-free combination is left, and nothing changes.
+            var other = AddStudent("s2");
+            Add(new StudentClass { StudentId = other.AppId, AdmissionsPlusClassId = "M2", Status = "enrolled" });
+            viewModel = new EnrolmentProcessViewModel(student);
+            viewModel.HandleUnEnrol();
+            viewModel.HandleAutoAllocateClasses();
+
+            Assert.StartsWith("No combination of classes fits", viewModel.ErrorMessage);
+            Assert.Empty(viewModel.StudentClasses);
+
+            // Where clashes are allowed, the fallback takes the clashing M1 and P1; full M2 still stays out.
+            viewModel.EnrolmentSetting.IsSubjectClashPrevented = false;
+            viewModel.HandleAutoAllocateClasses();
+
+            Assert.Empty(viewModel.ErrorMessage);
+            Assert.Equal(new[] { "M1", "P1" }, viewModel.StudentClasses.Select(sc => sc.AdmissionsPlusClassId).OrderBy(id => id));
+        }
+    }
+}

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using AdmissionsPlus.Helpers;
+using AdmissionsPlus.Models.App;
+using AdmissionsPlus.Models.Databases;
+using AdmissionsPlus.ViewModels;
+using Xunit;
+
+namespace AdmissionsPlus.Tests
+{
+    /// <summary>
+    /// The enrolment page's jobs below the screen: the timetable overview and a student's telephone numbers. (Choosing
+    /// the application form and the lists by enrolment status run in methods that name App, whose WPF base can't load
+    /// on Linux.)
+    /// </summary>
+    public sealed class StudentListTests : IDisposable
+    {
+        private readonly TestEnvironment _environment = new TestEnvironment();
+        private readonly ApplicationForm _form = new ApplicationForm { AdmissionsPlusId = "f1", Name = "Sixth Form" };
+
+        public StudentListTests()
+        {
+            EnrolmentProcessTests.Add(_form, new ApplicationForm { AdmissionsPlusId = "f2", Name = "Year 7", IsSelected = true },
+                                      new EnrolmentSetting { AdmissionsPlusApplicationFormId = "f1", RequiredNumberOfCourses = 3 });
+        }
+
+        public void Dispose()
+        {
+            Session.CurrentApplicationForm = null;
+            Session.EnrolmentSetting = null;
+            _environment.Dispose();
+        }
+
+        [Fact]
+        public void Timetable_overview_places_each_course_class_in_its_blocks_with_its_head_count()
+        {
+            EnrolmentProcessTests.Add(
+                new Course { AdmissionsPlusId = "maths", AdmissionsPlusApplicationFormId = "f1", Title = "Maths" },
+                new Block { AdmissionsPlusId = "A", AdmissionsPlusApplicationFormId = "f1", Name = "A", Position = 1 },
+                new Block { AdmissionsPlusId = "B", AdmissionsPlusApplicationFormId = "f1", Name = "B", Position = 2 },
+                new Class { AdmissionsPlusId = "M1", AdmissionsPlusCourseId = "maths", MaximumEnrollmentsPerTeacher = 2 },
+                new ClassBlock { AdmissionsPlusClassId = "M1", AdmissionsPlusBlockId = "A" },
+                new ClassBlock { AdmissionsPlusClassId = "M1", AdmissionsPlusBlockId = "B" },
+                new StudentClass { StudentId = "s1", AdmissionsPlusClassId = "M1", Status = "enrolled" },
+                new StudentClass { StudentId = "s2", AdmissionsPlusClassId = "M1", Status = "enrolled" },
+                new StudentClass { StudentId = "s3", AdmissionsPlusClassId = "M1", Status = "waiting list" },
+                new StudentCourse { StudentId = "s1", AdmissionsPlusCourseId = "maths", Status = "enrolled" },
+                new StudentCourse { StudentId = "s1", AdmissionsPlusCourseId = "maths", Status = "waiting list" },
+                new StudentCourse { StudentId = "s3", AdmissionsPlusCourseId = "maths", Status = "waiting list" },
+                new StudentCourse { StudentId = "s4", AdmissionsPlusCourseId = "maths", Status = "interested" });
+            Session.CurrentApplicationForm = _form;
+
+            var maths = new TimetableOverviewViewModel().Courses.Single();
+
+            Assert.Equal((1, 1, 1), (maths.NumberOfInterestedStudents, maths.NumberOfEnrolledStudents, maths.NumberOfWaitingListStudents));
+            Assert.Equal(new[] { "A", "B" }, maths.Blocks.Select(b => b.Name));
+            Assert.All(maths.Blocks, block =>
+            {
+                var m1 = block.Classes.Single();
+                Assert.Equal((block.AdmissionsPlusId, "2/2", Enums.ClassCapacityStatus.Medium), (m1.AdmissionsPlusBlockId, m1.ClassCapacity, m1.ClassCapacityStatus));
+            });
+        }
+
+        [Fact]
+        public void Telephone_numbers_are_checked_and_their_type_shown_by_its_label()
+        {
+            var section = new Section
+            {
+                PropertyComponents = new List<PropertyComponent>
+                {
+                    new PropertyComponent
+                    {
+                        Property = new Property { Code = "phone_type" },
+                        PropertyOptions = new List<PropertyOption> { new PropertyOption { Label = "Mobile", Value = "M", IsActive = true } }
+                    }
+                }
+            };
+            var good = new Telephone { Type = "M", Number = "07700900123" };
+            var bad = new Telephone { Type = "M", Number = "0770 090" };
+            var student = new Student { Telephones = new ObservableCollection<Telephone> { good, bad } };
+
+            var viewModel = new TelephoneViewModel(student, section);
+
+            Assert.Equal(("Mobile", true, true), (good.Type, good.IsTypeValid, good.IsNumberValid));
+            Assert.False(bad.IsNumberValid);
+            var added = viewModel.AddNewTelephone();
+            Assert.False(added.IsTypeValid || added.IsNumberValid);
+            Assert.Equal("Mobile", added.Types.Single().Label);
+            viewModel.RemoveTelephone(bad);
+            Assert.Equal(new[] { good, added }, student.Telephones);
+        }
+    }
+}
