@@ -52,6 +52,12 @@ namespace AdmissionsPlus
             Session.Initialize();
             AppSettings = EnrolmentAppSettings.Instance;
             Session.DatabaseDirectory = AppSettings.DatabaseDirectory.IsNotNullOrEmpty() ? AppSettings.DatabaseDirectory : WindowHelpers.GetAppDataRoamingPath("Data");
+            // The saved school's live-sync server, which the update check and support tickets use before sign-in.
+            Session.CurrentSchoolDomain = (AppSettings.AdmissionsPlusCredential?.Url ?? string.Empty).ToSchoolDomain();
+            if (Session.CurrentSchoolDomain.IsNotNullOrWhiteSpace())
+            {
+                Session.SchoolLiveSyncApiUrl = $"https://{Session.CurrentSchoolDomain}{(AppSettings.IsLiveSyncStaging.ToBoolean() ? ".staging-sync.example/" : ".live-sync.example/")}";
+            }
             AppTracking = new AppTracking();
 
             EventManager.RegisterClassHandler(typeof(Window), FrameworkElement.UnloadedEvent, new RoutedEventHandler(Window_OnUnloaded));

@@ -390,6 +390,21 @@ namespace LiveSyncStub
             {
                 return (200, SignIn(query["email"], query["password"]));
             }
+            // The changelog and support tickets are open before sign-in (the splash screen, the reinstall window).
+            if (request.HttpMethod == "GET" && path == "app_versions")
+            {
+                lock (_lock)
+                {
+                    return (200, new JObject { ["total_number"] = AppVersions.Count, ["enrolment_app_changelogs"] = AppVersions.DeepClone() });
+                }
+            }
+            if (request.HttpMethod == "POST" && path == "support_tickets")
+            {
+                lock (_lock)
+                {
+                    return Ticket(request.ContentType, body);
+                }
+            }
             if (query["api_key"] != ApiKey || query["api_secret"] != ApiSecret)
             {
                 return (401, Message("Invalid api_key or api_secret"));
@@ -404,15 +419,11 @@ namespace LiveSyncStub
                         return (200, new JArray(ReadyToSyncStudents));
                     case ("GET", "database_status"):
                         return (200, new JObject { ["is_ready"] = true });
-                    case ("GET", "app_versions"):
-                        return (200, new JObject { ["total_number"] = AppVersions.Count, ["enrolment_app_changelogs"] = AppVersions.DeepClone() });
                     case ("GET", _):
                         return Page(path, query);
                     case ("POST", "students"):
                     case ("POST", "students/submit_student_courses"):
                         return Upload(body);
-                    case ("POST", "support_tickets"):
-                        return Ticket(request.ContentType, body);
                     default:
                         return (404, Message($"No route for {request.HttpMethod} {path}"));
                 }
