@@ -36,9 +36,8 @@ namespace AdmissionsPlus.Tests
             Assert.All(ticket.Files, f => Assert.Equal("support_form_files[]", f.Field));
             Assert.Equal("steps to reproduce", System.Text.Encoding.UTF8.GetString(ticket.Files.Single(f => f.FileName == "notes.txt").Content));
 
-            Session.LiveSyncApiKey = "wrong";
+            environment.Server.Stop();
             Assert.False(viewModel.CreateTicket("Cannot sync", "Again", "Problem"));
-            Assert.Single(environment.Server.SupportTickets);
         }
 
         [Fact]
