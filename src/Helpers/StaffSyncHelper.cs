@@ -71,7 +71,7 @@ namespace AdmissionsPlus.Helpers
 
                         //Call API
                         var liveStaffsInfo =
-                            Task.Run(() => ApiExtensions.Get<LiveStaffs>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STAFFS,
+                            Task.Run(() => ApiExtensions.Get<LiveStaffs>(Session.SchoolLiveSyncApiUrl, "staffs",
                                 queryParams)).Result.Item1;
 
                         //Check status

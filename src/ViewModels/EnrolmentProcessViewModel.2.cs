@@ -85,7 +85,7 @@ namespace AdmissionsPlus.ViewModels
                     Student.Guardians = db.Set<Guardian>().Where(g => Student.AdmissionsPlusId != null && g.AdmissionsPlusStudentId == Student.AdmissionsPlusId).ToList();
                     Student.Siblings = siblings.Where(s => s.AdmissionsPlusStudentId != null && s.AdmissionsPlusStudentId != String.Empty && s.AdmissionsPlusStudentId == existingStudent.AdmissionsPlusId).ToList();
                     Student.Sections = db.Set<StudentSection>().Where(ss => ss.StudentId == Student.AppId).ToList();
-                    Student.Properties = db.Set<StudentProperty>().Where(p => p.AdmissionsPlusModelId == Student.AppId).ToList();
+                    Student.Properties = db.Set<StudentProperty>().Where(p => p.AdmissionsPlusModelId == Student.AdmissionsPlusId).ToList();
                     Student.GradeResults = db.Set<GradeResult>().Where(g => g.ResultableType == "User" && g.AppResultableId != null && g.AppResultableId != String.Empty && g.AppResultableId == Student.AppId).ToObservableCollection();
                     Student.Reference = db.Set<StudentReference>().FirstOrDefault(sr => sr.StudentId == Student.AppId);
                     Student.ReferenceRecord = db.Set<StudentReferenceRecord>().FirstOrDefault(srr => srr.StudentId == Student.AppId);

@@ -19,7 +19,7 @@ namespace AdmissionsPlus.ViewModels
         /// A refusal from the server sets ErrorCode and ErrorMessage (e100/e101 ask for a reload); an upload that does not
         /// get through leaves NeedReUploadData set for the background re-upload, and the local save goes on.
         /// </summary>
-        public void SaveStudentDataToLiveSync(bool isEnrol)
+        public void SaveStudentDataToLiveSync(bool isUpdateStudentToLiveSync)
         {
             ErrorMessage = string.Empty;
             ErrorCode = string.Empty;
@@ -29,7 +29,7 @@ namespace AdmissionsPlus.ViewModels
                 var liveStudent = ToLiveStudent(Student);
                 liveStudent.FormGroupId = FormGroups?.FirstOrDefault(x => x.IsSelected)?.AdmissionsPlusId;
                 liveStudent.UpdatedByTeacher = Session.CurrentStaff?.Email ?? Student.UpdatedByTeacher;
-                if (isEnrol)
+                if (isUpdateStudentToLiveSync)
                 {
                     liveStudent.EnrolledByTeacher = Session.CurrentStaff?.Email ?? Student.EnrolledByTeacher;
                 }
@@ -65,7 +65,7 @@ namespace AdmissionsPlus.ViewModels
                         };
                     }).ToList()
                 };
-                if (isEnrol)
+                if (isUpdateStudentToLiveSync)
                 {
                     body[Constants.API_LIVE_SYNC_STUDENT_CLASSES] = enrolledClasses.Select(x =>
                     {

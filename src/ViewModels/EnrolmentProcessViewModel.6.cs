@@ -315,6 +315,9 @@ namespace AdmissionsPlus.ViewModels
                 Sections = new List<Section>();
                 Log.Event($"Cannot load the sections of step {step.Name}", ex);
             }
+
+            // Sections is a plain property the sections box is bound to.
+            OnPropertyChanged(nameof(Sections));
         }
 
         /// <summary>

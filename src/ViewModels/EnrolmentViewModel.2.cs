@@ -198,7 +198,7 @@ namespace AdmissionsPlus.ViewModels
                         // the Enrolled name. Every other student is still saved, but its status is
                         // not pushed.
                         var IsUpdateStudentEnrollmentStatusToLiveSync = cmsStudent.EnrollmentStatus == AdmissionsPlus.Helpers.Enums.EnrolmentStatus.Enrolled.ToString();// only upload if status is enrolled
-                        enrolmentProcessViewModel.SaveStudentDataToLiveSync(isEnrol: IsUpdateStudentEnrollmentStatusToLiveSync);
+                        enrolmentProcessViewModel.SaveStudentDataToLiveSync(isUpdateStudentToLiveSync: IsUpdateStudentEnrollmentStatusToLiveSync);
 
                         var liveSyncStudentViewModel = enrolmentProcessViewModel.Student;
 

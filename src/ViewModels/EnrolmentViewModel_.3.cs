@@ -3,6 +3,7 @@ using Common.Extensions;
 using Common.ViewModels;
 using Ookii.Dialogs.Wpf;
 using Telerik.Windows.Controls.Navigation;
+using Telerik.Windows.Controls.TabView;
 using System;
 using System.Data.SQLite;
 using System.Diagnostics;

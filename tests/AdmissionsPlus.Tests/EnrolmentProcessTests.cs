@@ -84,8 +84,12 @@ namespace AdmissionsPlus.Tests
         public void Enrolment_process_lists_courses_by_the_rules_and_saves_statuses_courses_and_classes()
         {
             var student = AddStudent("s1", ("maths", "interested"), ("physics", "interested"), ("maths", "selected_to_enrol"));
+            Add(new StudentProperty { AdmissionsPlusModelId = "s1", AdmissionsPlusPropertyId = "colour", Value = "Blue" },
+                new Telephone { AdmissionsPlusStudentId = "s1", Number = "07700900123", Type = "M", IsPrimary = true });
 
             var viewModel = new EnrolmentProcessViewModel(student);
+
+            Assert.Equal("Blue", viewModel.Student.Properties.Single().Value);
 
             Assert.Equal(7, viewModel.Student.AveragePointScore);
             Assert.Equal(new[] { "Maths", "Physics" }, viewModel.ApplicationFormCourses.Select(c => c.Title));
@@ -108,6 +112,7 @@ namespace AdmissionsPlus.Tests
             Assert.Equal(new[] { "interested maths", "interested physics", "selected_to_enrol maths", "enrolled maths" }.OrderBy(t => t),
                          Rows<StudentCourse>(sc => sc.StudentId == student.AppId, sc => sc.Status + " " + sc.AdmissionsPlusCourseId));
             Assert.Equal(new[] { "M1 enrolled" }, Rows<StudentClass>(sc => sc.StudentId == student.AppId, sc => sc.AdmissionsPlusClassId + " " + sc.Status));
+            Assert.Equal(new[] { "07700900123 M" }, Rows<Telephone>(t => t.AdmissionsPlusStudentId == "s1", t => t.Number + " " + t.Type));
 
             // Un-enrolling keeps the confirmed course and takes the student out of the class.
             viewModel = new EnrolmentProcessViewModel(student);

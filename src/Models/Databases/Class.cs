@@ -29,13 +29,23 @@ namespace AdmissionsPlus.Models.Databases
         /// <summary>The colour code.</summary>
         public string ColorCode { get; set; }
 
+        private bool _isSelected;
         /// <summary>Whether the class is chosen.</summary>
         [NotMapped]
-        public bool IsSelected { get; set; }
+        public bool IsSelected
+        {
+            get => this._isSelected;
+            set => this.SetValue(ref this._isSelected, value);
+        }
 
+        private bool _isInvalid;
         /// <summary>Whether the class can't be chosen.</summary>
         [NotMapped]
-        public bool IsInvalid { get; set; }
+        public bool IsInvalid
+        {
+            get => this._isInvalid;
+            set => this.SetValue(ref this._isInvalid, value);
+        }
 
         /// <summary>The A+ id of the course.</summary>
         [NotMapped]
@@ -45,13 +55,23 @@ namespace AdmissionsPlus.Models.Databases
         [NotMapped]
         public string AdmissionsPlusBlockId { get; set; }
 
+        private string _classCapacity;
         /// <summary>The capacity text.</summary>
         [NotMapped]
-        public string ClassCapacity { get; set; }
+        public string ClassCapacity
+        {
+            get => this._classCapacity;
+            set => this.SetValue(ref this._classCapacity, value);
+        }
 
+        private Enums.ClassCapacityStatus _classCapacityStatus;
         /// <summary>How full the class is.</summary>
         [NotMapped]
-        public Enums.ClassCapacityStatus ClassCapacityStatus { get; set; }
+        public Enums.ClassCapacityStatus ClassCapacityStatus
+        {
+            get => this._classCapacityStatus;
+            set => this.SetValue(ref this._classCapacityStatus, value);
+        }
 
         /// <summary>The number of enrolled students.</summary>
         [NotMapped]

@@ -57,9 +57,14 @@ namespace AdmissionsPlus.Models.Databases
         /// <summary>When the course last changed on the server.</summary>
         public DateTime? UpdatedAt { get; set; }
 
+        private ObservableCollection<Block> _blocks;
         /// <summary>The blocks the course's classes are in.</summary>
         [NotMapped]
-        public ObservableCollection<Block> Blocks { get; set; }
+        public ObservableCollection<Block> Blocks
+        {
+            get => this._blocks;
+            set => this.SetValue(ref this._blocks, value);
+        }
 
         /// <summary>The width of a block in the timetable.</summary>
         [NotMapped]
@@ -93,9 +98,14 @@ namespace AdmissionsPlus.Models.Databases
         [NotMapped]
         public bool IsAddedToOfferList { get; set; }
 
+        private bool _isAddedToWaitingList;
         /// <summary>Whether the course is on the waiting list.</summary>
         [NotMapped]
-        public bool IsAddedToWaitingList { get; set; }
+        public bool IsAddedToWaitingList
+        {
+            get => this._isAddedToWaitingList;
+            set => this.SetValue(ref this._isAddedToWaitingList, value);
+        }
 
         /// <summary>Whether a class of the course is selected.</summary>
         [NotMapped]
@@ -105,9 +115,14 @@ namespace AdmissionsPlus.Models.Databases
         [NotMapped]
         public bool IsConfirmed { get; set; }
 
+        private bool _isHidden;
         /// <summary>Whether the course is filtered out.</summary>
         [NotMapped]
-        public bool IsHidden { get; set; }
+        public bool IsHidden
+        {
+            get => this._isHidden;
+            set => this.SetValue(ref this._isHidden, value);
+        }
 
         /// <summary>The number of interested students.</summary>
         [NotMapped]

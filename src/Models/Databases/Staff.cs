@@ -57,9 +57,14 @@ namespace AdmissionsPlus.Models.Databases
         /// <summary>Whether this is the signed-in user.</summary>
         public bool IsSelected { get; set; }
 
+        private bool _isHidden;
         /// <summary>Whether the user is filtered out of the list.</summary>
         [NotMapped]
-        public bool IsHidden { get; set; }
+        public bool IsHidden
+        {
+            get => this._isHidden;
+            set => this.SetValue(ref this._isHidden, value);
+        }
 
         /// <summary>Whether the user is active; only active users are listed.</summary>
         public bool Activate { get; set; } = true;

@@ -22,20 +22,40 @@ namespace AdmissionsPlus.Models.Databases
         /// <summary>The student's AppId.</summary>
         public string StudentId { get; set; }
 
+        private string _number;
         /// <summary>The number.</summary>
-        public string Number { get; set; }
+        public string Number
+        {
+            get => this._number;
+            set => this.SetValue(ref this._number, value);
+        }
 
+        private string _type;
         /// <summary>The type code, such as "M" or "H".</summary>
-        public string Type { get; set; }
+        public string Type
+        {
+            get => this._type;
+            set => this.SetValue(ref this._type, value);
+        }
 
         /// <summary>The type's text, such as "Mobile".</summary>
         public string DisplayType { get; set; }
 
+        private bool? _isPrimary;
         /// <summary>Whether this is the primary number.</summary>
-        public bool? IsPrimary { get; set; }
+        public bool? IsPrimary
+        {
+            get => this._isPrimary;
+            set => this.SetValue(ref this._isPrimary, value);
+        }
 
+        private bool? _isMain;
         /// <summary>Whether this is the main number.</summary>
-        public bool? IsMain { get; set; }
+        public bool? IsMain
+        {
+            get => this._isMain;
+            set => this.SetValue(ref this._isMain, value);
+        }
 
         /// <summary>When the number was created.</summary>
         public DateTime? CreatedAt { get; set; }
