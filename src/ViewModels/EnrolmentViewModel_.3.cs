@@ -118,8 +118,6 @@ namespace AdmissionsPlus.ViewModels {
                 var stopWatch = new Stopwatch();
                 stopWatch.Start();
                 // The call runs on a thread-pool thread and is then blocked on with .Result.
-                // Awaiting inside Task.Run keeps the continuation off the calling thread's
-                // synchronization context, so blocking here on the UI thread does not deadlock.
                 // Any fault surfaces as an AggregateException, which the catch below handles.
                 var task = Task.Run(() =>                 {
                     return ApiExtensions.Get<SyncStatus>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_CHECK_STATUS, queryParams);
