@@ -30,7 +30,7 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
-        public void Sign_in_is_accepted_with_the_school_keys()
+        public void Sign_in_is_accepted_with_the_school_keys_and_refused_with_e401_inside_a_success()
         {
             using var environment = new TestEnvironment(School());
 
@@ -39,14 +39,8 @@ namespace AdmissionsPlus.Tests
             Assert.True(authentication.IsSuccess);
             Assert.Equal((environment.Server.ApiKey, environment.Server.ApiSecret), (authentication.ApiKey, authentication.ApiSecret));
             Assert.Equal("Ann Lee", authentication.FirstName + " " + authentication.LastName);
-        }
 
-        [Fact]
-        public void Sign_in_with_a_wrong_password_is_refused_with_e401_inside_a_success()
-        {
-            using var environment = new TestEnvironment(School());
-
-            var authentication = SignIn("wrong");
+            authentication = SignIn("wrong");
 
             Assert.False(authentication.IsSuccess);
             Assert.Equal("e401", authentication.ErrorCode);
