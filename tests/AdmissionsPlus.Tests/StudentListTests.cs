@@ -6,31 +6,41 @@ using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models.App;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.ViewModels;
+using Common.Extensions;
 using Xunit;
 
 namespace AdmissionsPlus.Tests
 {
     /// <summary>
-    /// The enrolment page's jobs below the screen: the timetable overview and a student's telephone numbers. (Choosing
-    /// the application form and the lists by enrolment status run in methods that name App, whose WPF base can't load
-    /// on Linux.)
+    /// The enrolment page's jobs below the screen: the students counted by enrolment status, the timetable overview and
+    /// a student's telephone numbers. (Choosing the application form and filling the status lists run in methods that
+    /// name App, whose WPF base can't load on Linux.)
     /// </summary>
     public sealed class StudentListTests : IDisposable
     {
         private readonly TestEnvironment _environment = new TestEnvironment();
         private readonly ApplicationForm _form = new ApplicationForm { AdmissionsPlusId = "f1", Name = "Sixth Form" };
 
-        public StudentListTests()
-        {
-            EnrolmentProcessTests.Add(_form, new ApplicationForm { AdmissionsPlusId = "f2", Name = "Year 7", IsSelected = true },
-                                      new EnrolmentSetting { AdmissionsPlusApplicationFormId = "f1", RequiredNumberOfCourses = 3 });
-        }
-
         public void Dispose()
         {
             Session.CurrentApplicationForm = null;
             Session.EnrolmentSetting = null;
             _environment.Dispose();
+        }
+
+        [Fact]
+        public void Students_are_counted_by_enrolment_status_whatever_its_case()
+        {
+            // No application form is stored yet, so loading stops before the lists, and the counts are worked out from
+            // the students given.
+            var viewModel = new EnrolmentViewModel();
+            viewModel.AllStudents = new[] { "Pending", "pending", "Details To Be Checked", "ready to enrol", "Enrolled", "Enrolment Waiting List", "Enrolment Declined", "Withdrawn" }
+                .Select(s => new Student { EnrollmentStatus = s }).ToObservableCollection();
+
+            viewModel.ReloadEnrolmentStatusData(true);
+
+            Assert.Equal(new[] { 8, 2, 1, 1, 1, 1, 1 }, viewModel.EnrolmentStatuses.Select(s => s.NumberOfStudents));
+            Assert.True(viewModel.EnrolmentStatuses.Single(s => s.IsChecked).Type == Enums.EnrolmentStatus.All);
         }
 
         [Fact]

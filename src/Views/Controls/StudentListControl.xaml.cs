@@ -173,7 +173,7 @@ public partial class StudentListControl : PropertyControl
         // failure is only logged, and the method still returns true.
         try
         {
-            Process.Start($"{Session.SchoolApiUrl}students/{student.AdmissionsPlusId}");
+            Process.Start(new ProcessStartInfo($"{Session.SchoolApiUrl}students/{student.AdmissionsPlusId}") { UseShellExecute = true });
         }
         catch (Exception exception)
         {

@@ -82,7 +82,7 @@ namespace AdmissionsPlus.Views.Dialogs
             {
                 // Opens the school URL with the shell's default handler; any failure is only
                 // logged and the user sees nothing.
-                Process.Start(Session.SchoolApiUrl);
+                Process.Start(new ProcessStartInfo(Session.SchoolApiUrl) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

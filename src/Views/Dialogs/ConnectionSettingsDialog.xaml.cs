@@ -648,7 +648,7 @@ public partial class ConnectionSettingsDialog : BaseDialog
             // If the executable is not found, the folder is opened instead of selecting the file.
             if (File.Exists(appFilePath) == false)
             {
-                Process.Start(AppDomain.CurrentDomain.BaseDirectory);
+                Process.Start(new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory) { UseShellExecute = true });
                 return;
             }
 
@@ -672,7 +672,7 @@ public partial class ConnectionSettingsDialog : BaseDialog
             string appFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pelvania Enrolment App Updater.exe");
             if (File.Exists(appFilePath) == false)
             {
-                Process.Start(AppDomain.CurrentDomain.BaseDirectory);
+                Process.Start(new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory) { UseShellExecute = true });
                 return;
             }
 

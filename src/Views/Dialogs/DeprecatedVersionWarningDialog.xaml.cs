@@ -72,7 +72,7 @@ namespace AdmissionsPlus.Views.Dialogs
 
             try
             {
-                System.Diagnostics.Process.Start(LatestVersionDownloadUrl);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(LatestVersionDownloadUrl) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -121,7 +121,7 @@ namespace AdmissionsPlus.Views.Dialogs
             {
                 // Opens the displayed live school address in the default handler; any failure is
                 // only logged.
-                System.Diagnostics.Process.Start(TxblSchoolUrl.Text);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(TxblSchoolUrl.Text) { UseShellExecute = true });
             }
             catch (Exception exception)
             {

@@ -486,7 +486,7 @@ namespace AdmissionsPlus.Views.Dialogs
 			{
 				// Opening the browser can fail, for example with no URL handler; that failure is
 				// only logged.
-				System.Diagnostics.Process.Start(Session.SchoolApiUrl + $"students/{_student.AdmissionsPlusId}");
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Session.SchoolApiUrl + $"students/{_student.AdmissionsPlusId}") { UseShellExecute = true });
 			}
 			catch (Exception ex)
 			{

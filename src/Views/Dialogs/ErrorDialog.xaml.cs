@@ -84,7 +84,7 @@ namespace AdmissionsPlus.Views.Dialogs
             // usable.
             try
             {
-                _ = Process.Start(_helpUrl);
+                _ = Process.Start(new ProcessStartInfo(_helpUrl) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -53,7 +53,7 @@ namespace AdmissionsPlus.Views.Dialogs
 
             try
             {
-                System.Diagnostics.Process.Start(_helpUrl);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(_helpUrl) { UseShellExecute = true });
             }
             catch (Exception exception)
             {

@@ -163,7 +163,7 @@ namespace AdmissionsPlus.Views.Dialogs
             {
                 // Opening the URL through the shell hands it to the default browser. A failure is
                 // only logged, and the dialog stays open.
-                Process.Start(InstallerUrl);
+                Process.Start(new ProcessStartInfo(InstallerUrl) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -42,7 +42,7 @@ namespace AdmissionsPlus.Views.Dialogs
 
             try
             {
-                System.Diagnostics.Process.Start("https://go.microsoft.com/fwlink/p/?LinkId=2124703");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://go.microsoft.com/fwlink/p/?LinkId=2124703") { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -214,7 +214,7 @@ namespace AdmissionsPlus.Views.Windows
             try
             {
                 Log.Event("Opened Pelvania Enrolment App knowledge base url.");
-                Process.Start("https://api.enrolment.example/api/sims_apis_v2/sims_app_knowledge_base_url");
+                Process.Start(new ProcessStartInfo("https://api.enrolment.example/api/sims_apis_v2/sims_app_knowledge_base_url") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -539,7 +539,7 @@ namespace AdmissionsPlus.Views.Windows
             try
             {
                 Log.Event("Opened Admissions+ website.");
-                Process.Start(Session.SchoolApiUrl);
+                Process.Start(new ProcessStartInfo(Session.SchoolApiUrl) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -110,7 +110,7 @@ namespace AdmissionsPlus.Views.Windows
             Log.Event(Log.Me());
             try
             {
-                Process.Start("https://downloads.example/installer/EnrolmentAppInstaller.exe");
+                Process.Start(new ProcessStartInfo("https://downloads.example/installer/EnrolmentAppInstaller.exe") { UseShellExecute = true });
             }
             catch (Exception exc)
             {

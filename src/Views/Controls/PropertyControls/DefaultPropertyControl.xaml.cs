@@ -82,7 +82,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
                 // Opens the address with the shell's default handler; any failure is logged, not
                 // rethrown.
-                Process.Start(textBlock.Tag.ToString());
+                Process.Start(new ProcessStartInfo(textBlock.Tag.ToString()) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -65,7 +65,7 @@ public partial class FileInputPropertyControl : PropertyControl
                 return;
             }
 
-            Process.Start(textBlock.Tag.ToString());
+            Process.Start(new ProcessStartInfo(textBlock.Tag.ToString()) { UseShellExecute = true });
         }
         catch (System.Exception exception)
         {

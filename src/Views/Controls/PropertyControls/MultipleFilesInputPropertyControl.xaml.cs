@@ -55,7 +55,7 @@ public partial class MultipleFilesInputPropertyControl : PropertyControl
 
             // Hands the URL to the shell, which opens it in the default browser; any failure is
             // logged, not rethrown.
-            Process.Start(fileInput.Url);
+            Process.Start(new ProcessStartInfo(fileInput.Url) { UseShellExecute = true });
         }
         catch (System.Exception exception)
         {

@@ -283,7 +283,7 @@ public partial class MultipleLineTextPropertyControl : PropertyControl
                 return;
             }
 
-            Process.Start(textBlock.Tag.ToString());
+            Process.Start(new ProcessStartInfo(textBlock.Tag.ToString()) { UseShellExecute = true });
         }
         catch (System.Exception exception)
         {

@@ -320,7 +320,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                 if (!(sender is TextBox textBlock) || textBlock.Tag == null || textBlock.Tag.ToString().IsNullOrWhiteSpace())
                     return;
                 
-                Process.Start(textBlock.Tag.ToString());
+                Process.Start(new ProcessStartInfo(textBlock.Tag.ToString()) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -235,7 +235,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                 }
 
                 // Opens the link with the system default handler; any failure is logged.
-                System.Diagnostics.Process.Start(txbx.Tag.ToString());
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(txbx.Tag.ToString()) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -71,7 +71,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
                 // Passing the parsed AbsoluteUri, not the raw Url, means the launched string is
                 // the one that passed the scheme check.
-                System.Diagnostics.Process.Start(documentUri.AbsoluteUri);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(documentUri.AbsoluteUri) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
