@@ -76,11 +76,11 @@ namespace Telerik.Windows.Controls
             remove => RemoveHandler(SelectionChangedEvent, value);
         }
 
-        /// <summary>The view shown: month, year or decade (a century shows as a decade).</summary>
+        /// <summary>The view shown, numbered as <see cref="CalendarMode"/> (its Month is MonthView).</summary>
         public new Calendar.DisplayMode DisplayMode
         {
             get => (Calendar.DisplayMode)(int)base.DisplayMode;
-            set => base.DisplayMode = (CalendarMode)Math.Min((int)value, (int)CalendarMode.Decade);
+            set => base.DisplayMode = (CalendarMode)(int)value;
         }
 
         /// <inheritdoc />
@@ -95,11 +95,7 @@ namespace Telerik.Windows.Controls
     public enum InputMode
     {
         /// <summary>A date.</summary>
-        DatePicker,
-        /// <summary>A time.</summary>
-        TimePicker,
-        /// <summary>A date and a time.</summary>
-        DateTimePicker
+        DatePicker
     }
 
     /// <summary>
@@ -109,7 +105,7 @@ namespace Telerik.Windows.Controls
     [TemplatePart(Name = TextBoxPart, Type = typeof(RadWatermarkTextBox))]
     public class RadDateTimePicker : DatePicker
     {
-        private const string TextBoxPart = "PART_WatermarkTextBox";
+        private const string TextBoxPart = "DateBox";
 
         private RadWatermarkTextBox _textBox;
 
@@ -118,8 +114,8 @@ namespace Telerik.Windows.Controls
             DefaultStyleKeyProperty.OverrideMetadata(typeof(RadDateTimePicker), new FrameworkPropertyMetadata(typeof(RadDateTimePicker)));
         }
 
-        /// <summary>Whether a date, a time or both are shown.</summary>
-        public InputMode InputMode { get; set; } = InputMode.DateTimePicker;
+        /// <summary>What the user enters: a date.</summary>
+        public InputMode InputMode { get; set; }
 
         /// <summary>The picked value (the same as <see cref="DatePicker.SelectedDate"/>).</summary>
         public DateTime? SelectedValue
@@ -187,8 +183,7 @@ namespace Telerik.Windows.Controls
                 return;
             }
 
-            var format = InputMode == InputMode.DatePicker ? "d" : InputMode == InputMode.TimePicker ? "t" : "g";
-            _textBox.Text = SelectedDate?.ToString(format, CultureInfo.CurrentCulture) ?? string.Empty;
+            _textBox.Text = SelectedDate?.ToString("d", CultureInfo.CurrentCulture) ?? string.Empty;
         }
 
         private void TakeTypedValue()
@@ -419,12 +414,6 @@ namespace Telerik.Windows.Controls.Calendar
     public enum DisplayMode
     {
         /// <summary>The days of a month.</summary>
-        MonthView,
-        /// <summary>The months of a year.</summary>
-        YearView,
-        /// <summary>The years of a decade.</summary>
-        DecadeView,
-        /// <summary>The decades of a century.</summary>
-        CenturyView
+        MonthView
     }
 }

@@ -11,38 +11,8 @@ namespace Telerik.Windows.Data
     /// <summary>How a <see cref="FilterDescriptor"/> compares a member with its value.</summary>
     public enum FilterOperator
     {
-        /// <summary>Less than.</summary>
-        IsLessThan,
-        /// <summary>Less than or equal.</summary>
-        IsLessThanOrEqualTo,
-        /// <summary>Equal.</summary>
-        IsEqualTo,
-        /// <summary>Not equal.</summary>
-        IsNotEqualTo,
-        /// <summary>Greater than or equal.</summary>
-        IsGreaterThanOrEqualTo,
-        /// <summary>Greater than.</summary>
-        IsGreaterThan,
-        /// <summary>Text starts with the value.</summary>
-        StartsWith,
-        /// <summary>Text ends with the value.</summary>
-        EndsWith,
         /// <summary>Text contains the value.</summary>
-        Contains,
-        /// <summary>Text does not contain the value.</summary>
-        DoesNotContain,
-        /// <summary>Text is part of the value.</summary>
-        IsContainedIn,
-        /// <summary>Text is not part of the value.</summary>
-        IsNotContainedIn,
-        /// <summary>No value.</summary>
-        IsNull,
-        /// <summary>Any value.</summary>
-        IsNotNull,
-        /// <summary>Empty text.</summary>
-        IsEmpty,
-        /// <summary>Non-empty text.</summary>
-        IsNotEmpty
+        Contains
     }
 
     /// <summary>A condition a row must meet to stay in a grid.</summary>
@@ -59,14 +29,9 @@ namespace Telerik.Windows.Data
         ListSortDirection SortDirection { get; set; }
     }
 
-    /// <summary>Compares one member of each row (a property path) with <see cref="Value"/>, ignoring case for text.</summary>
+    /// <summary>Compares one member of each row (a property path), as text, with <see cref="Value"/>, ignoring case.</summary>
     public class FilterDescriptor : IFilterDescriptor
     {
-        /// <summary>An empty descriptor.</summary>
-        public FilterDescriptor()
-        {
-        }
-
         /// <summary>A descriptor that keeps rows whose <paramref name="member"/> compares with <paramref name="value"/> by <paramref name="filterOperator"/>.</summary>
         public FilterDescriptor(string member, FilterOperator filterOperator, object value)
         {
@@ -87,30 +52,9 @@ namespace Telerik.Windows.Data
         /// <inheritdoc />
         public bool SatisfiesFilter(object item)
         {
-            var value = GetMemberValue(item, Member);
-            var text = Convert.ToString(value, CultureInfo.CurrentCulture) ?? string.Empty;
-            var filterText = Convert.ToString(Value, CultureInfo.CurrentCulture) ?? string.Empty;
-            const StringComparison ignoreCase = StringComparison.CurrentCultureIgnoreCase;
-
-            return Operator switch
-            {
-                FilterOperator.IsEqualTo => Equals(value, Value) || string.Equals(text, filterText, ignoreCase),
-                FilterOperator.IsNotEqualTo => !Equals(value, Value) && !string.Equals(text, filterText, ignoreCase),
-                FilterOperator.IsLessThan => CompareValues(value, Value) < 0,
-                FilterOperator.IsLessThanOrEqualTo => CompareValues(value, Value) <= 0,
-                FilterOperator.IsGreaterThan => CompareValues(value, Value) > 0,
-                FilterOperator.IsGreaterThanOrEqualTo => CompareValues(value, Value) >= 0,
-                FilterOperator.StartsWith => text.StartsWith(filterText, ignoreCase),
-                FilterOperator.EndsWith => text.EndsWith(filterText, ignoreCase),
-                FilterOperator.Contains => text.Contains(filterText, ignoreCase),
-                FilterOperator.DoesNotContain => !text.Contains(filterText, ignoreCase),
-                FilterOperator.IsContainedIn => filterText.Contains(text, ignoreCase),
-                FilterOperator.IsNotContainedIn => !filterText.Contains(text, ignoreCase),
-                FilterOperator.IsNull => value == null,
-                FilterOperator.IsNotNull => value != null,
-                FilterOperator.IsEmpty => text.Length == 0,
-                _ => text.Length > 0
-            };
+            // Contains is the only operator.
+            var text = Convert.ToString(GetMemberValue(item, Member), CultureInfo.CurrentCulture) ?? string.Empty;
+            return text.Contains(Convert.ToString(Value, CultureInfo.CurrentCulture) ?? string.Empty, StringComparison.CurrentCultureIgnoreCase);
         }
 
         /// <summary>Reads a dotted property path from <paramref name="item"/>; null when a step is missing.</summary>

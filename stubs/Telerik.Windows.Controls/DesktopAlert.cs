@@ -13,19 +13,9 @@ using Telerik.Windows.Controls.Animation;
 
 namespace Telerik.Windows.Controls
 {
-    /// <summary>The screen corner or edge where alerts appear.</summary>
+    /// <summary>The screen corner where alerts appear.</summary>
     public enum AlertScreenPosition
     {
-        /// <summary>Top left.</summary>
-        TopLeft,
-        /// <summary>Top centre.</summary>
-        TopCenter,
-        /// <summary>Top right.</summary>
-        TopRight,
-        /// <summary>Bottom left.</summary>
-        BottomLeft,
-        /// <summary>Bottom centre.</summary>
-        BottomCenter,
         /// <summary>Bottom right.</summary>
         BottomRight
     }
@@ -38,7 +28,7 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty IconProperty =
             DependencyProperty.Register(nameof(Icon), typeof(object), typeof(RadDesktopAlert));
 
-        private const string CloseButtonPart = "PART_CloseButton";
+        private const string CloseButtonPart = "CloseButton";
 
         static RadDesktopAlert()
         {
@@ -75,10 +65,9 @@ namespace Telerik.Windows.Controls
         }
     }
 
-    /// <summary>Shows <see cref="RadDesktopAlert"/>s stacked in a screen corner.</summary>
+    /// <summary>Shows <see cref="RadDesktopAlert"/>s stacked in the bottom-right screen corner.</summary>
     public class RadDesktopAlertManager
     {
-        private readonly AlertScreenPosition _position;
         private readonly Point _offset;
         private readonly List<Window> _openWindows = new List<Window>();
 
@@ -87,10 +76,9 @@ namespace Telerik.Windows.Controls
         {
         }
 
-        /// <summary>A manager for <paramref name="position"/>, kept <paramref name="offset"/> away from the screen edges.</summary>
+        /// <summary>A manager for <paramref name="position"/> (bottom right), kept <paramref name="offset"/> away from the screen edges.</summary>
         public RadDesktopAlertManager(AlertScreenPosition position, Point offset)
         {
-            _position = position;
             _offset = offset;
         }
 
@@ -154,15 +142,8 @@ namespace Telerik.Windows.Controls
             var area = SystemParameters.WorkArea;
             var stacked = _openWindows.Sum(w => w.ActualHeight);
 
-            window.Left = _position switch
-            {
-                AlertScreenPosition.TopLeft or AlertScreenPosition.BottomLeft => area.Left + _offset.X,
-                AlertScreenPosition.TopCenter or AlertScreenPosition.BottomCenter => area.Left + (area.Width - window.ActualWidth) / 2 + _offset.X,
-                _ => area.Right - window.ActualWidth - _offset.X
-            };
-            window.Top = _position <= AlertScreenPosition.TopRight
-                ? area.Top + _offset.Y + stacked
-                : area.Bottom - window.ActualHeight - _offset.Y - stacked;
+            window.Left = area.Right - window.ActualWidth - _offset.X;
+            window.Top = area.Bottom - window.ActualHeight - _offset.Y - stacked;
         }
 
         private void Close(Window window, RadDesktopAlert alert, bool useAnimation)
@@ -195,11 +176,9 @@ namespace Telerik.Windows.Controls.Animation
         Out
     }
 
-    /// <summary>The side a <see cref="SlideAnimation"/> slides from or to: Top is the top or left, Bottom the bottom or right.</summary>
+    /// <summary>The side a <see cref="SlideAnimation"/> slides from or to.</summary>
     public enum SlideMode
     {
-        /// <summary>From or to the top (or left).</summary>
-        Top,
         /// <summary>From or to the bottom (or right).</summary>
         Bottom
     }
@@ -221,7 +200,7 @@ namespace Telerik.Windows.Controls.Animation
         /// <summary>In or out.</summary>
         public AnimationDirection Direction { get; set; }
 
-        /// <summary>The side slid from or to.</summary>
+        /// <summary>The side slid from or to: the bottom (or right).</summary>
         public SlideMode SlideMode { get; set; }
 
         /// <summary>Horizontal slides along X, vertical along Y.</summary>
@@ -232,7 +211,7 @@ namespace Telerik.Windows.Controls.Animation
 
         internal override void Animate(FrameworkElement target, Action completed)
         {
-            var distance = SlideMode == SlideMode.Top ? -PixelsToAnimate : PixelsToAnimate;
+            var distance = PixelsToAnimate;
             var shift = new TranslateTransform();
             target.RenderTransform = shift;
 

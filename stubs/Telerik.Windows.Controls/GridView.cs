@@ -16,7 +16,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using System.Windows.Threading;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Controls.GridView.SearchPanel;
 using Telerik.Windows.Data;
@@ -81,7 +80,7 @@ namespace Telerik.Windows.Controls
         internal RadGridView Owner { get; set; }
 
         /// <summary>Removes this column's filter.</summary>
-        public void ClearFilters() => ColumnFilterDescriptor.SetFilters(Array.Empty<FilterDescriptor>(), null);
+        public void ClearFilters() => ColumnFilterDescriptor.SetFilters(Array.Empty<object>(), null);
     }
 
     /// <summary>A column that shows, sorts, filters and searches the member named by <see cref="DataMemberBinding"/>.</summary>
@@ -146,7 +145,6 @@ namespace Telerik.Windows.Controls
 
         private readonly Predicate<object> _filter;
         private string _searchText = string.Empty;
-        private bool _dataLoadedPending;
         private DataTemplate _filterHeaderTemplate;
 
         /// <summary>An empty grid.</summary>
@@ -159,13 +157,10 @@ namespace Telerik.Windows.Controls
             CellStyle = CreateCellStyle();
         }
 
-        /// <summary>Raised after the rows have been loaded or changed.</summary>
-        public event EventHandler<EventArgs> DataLoaded;
-
         /// <summary>Raised when a column's filter opens, with the operators it offers.</summary>
         public event EventHandler<FilterOperatorsLoadingEventArgs> FilterOperatorsLoading;
 
-        /// <summary>Raised before the user's column filter is applied; it can be changed or cancelled.</summary>
+        /// <summary>Raised before the user's column filter is applied; it can be cancelled.</summary>
         public event EventHandler<GridViewFilteringEventArgs> Filtering;
 
         /// <summary>Raised after the user's column filter is applied.</summary>
@@ -263,9 +258,9 @@ namespace Telerik.Windows.Controls
             return loading.Cancel || loading.ItemsSource == null ? Enumerable.Empty<object>() : loading.ItemsSource.Cast<object>();
         }
 
-        internal FilterOperatorsLoadingEventArgs LoadFilterOperators(GridViewColumn column)
+        internal FilterOperatorsLoadingEventArgs LoadFilterOperators()
         {
-            var loading = new FilterOperatorsLoadingEventArgs(column, new ObservableCollection<FilterOperator>(Enum.GetValues<FilterOperator>()), FilterOperator.IsEqualTo);
+            var loading = new FilterOperatorsLoadingEventArgs(new ObservableCollection<FilterOperator>(Enum.GetValues<FilterOperator>()), null);
             FilterOperatorsLoading?.Invoke(this, loading);
             return loading;
         }
@@ -273,19 +268,8 @@ namespace Telerik.Windows.Controls
         /// <summary>Sets the user's filter on <paramref name="column"/>: rows with one of <paramref name="values"/>, and meeting the operator and text if given.</summary>
         internal void FilterColumn(GridViewColumn column, IList<object> values, FilterOperator? fieldOperator, string fieldText)
         {
-            var current = column.ColumnFilterDescriptor;
-            var member = column.SortMemberPath;
-            var distinct = values.Select(v => current.DistinctFilter.FirstOrDefault(d => Equals(d.Value, v)) ?? new FilterDescriptor(member, FilterOperator.IsEqualTo, v)).ToList();
-            FilterDescriptor field = null;
-
-            if (fieldOperator is { } op && (!string.IsNullOrEmpty(fieldText) || op is FilterOperator.IsNull or FilterOperator.IsNotNull or FilterOperator.IsEmpty or FilterOperator.IsNotEmpty))
-            {
-                field = current.FieldFilter is { } old && old.Operator == op && Equals(old.Value, fieldText) ? old : new FilterDescriptor(member, op, fieldText);
-            }
-
-            var before = current.AllFilters.ToList();
-            var after = (field == null ? distinct : distinct.Append(field)).ToList();
-            var filtering = new GridViewFilteringEventArgs(column, after.Except(before).ToList(), before.Except(after).ToList());
+            var field = fieldOperator is { } op && !string.IsNullOrEmpty(fieldText) ? new FilterDescriptor(column.SortMemberPath, op, fieldText) : null;
+            var filtering = new GridViewFilteringEventArgs();
             Filtering?.Invoke(this, filtering);
 
             if (filtering.Cancel)
@@ -293,7 +277,7 @@ namespace Telerik.Windows.Controls
                 return;
             }
 
-            current.SetFilters(distinct, field);
+            column.ColumnFilterDescriptor.SetFilters(values.ToList(), field);
             Filtered?.Invoke(this, new GridViewFilteredEventArgs());
         }
 
@@ -306,33 +290,6 @@ namespace Telerik.Windows.Controls
             base.OnItemsSourceChanged(oldValue, newValue);
             ApplySorts();
             ApplyFilters();
-            RaiseDataLoaded();
-        }
-
-        /// <inheritdoc />
-        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
-        {
-            base.OnItemsChanged(e);
-            RaiseDataLoaded();
-        }
-
-        /// <inheritdoc />
-        protected override void OnAutoGeneratingColumn(DataGridAutoGeneratingColumnEventArgs e)
-        {
-            base.OnAutoGeneratingColumn(e);
-
-            if (e.Cancel)
-            {
-                return;
-            }
-
-            // Generated columns are data columns in Columns, so they can be found, sorted and filtered like declared ones.
-            e.Cancel = true;
-
-            if (Columns[e.PropertyName] == null)
-            {
-                Columns.Add(new GridViewDataColumn { Header = e.Column.Header, DataMemberBinding = new Binding(e.PropertyName) });
-            }
         }
 
         /// <summary>Header click: raises <see cref="Sorting"/>, then sorts by the column alone unless the handler cancels.</summary>
@@ -489,21 +446,6 @@ namespace Telerik.Windows.Controls
                 column.SortDirection = sorts.FirstOrDefault(d => d.Column == column)?.SortDirection;
             }
         }
-
-        private void RaiseDataLoaded()
-        {
-            if (_dataLoadedPending)
-            {
-                return;
-            }
-
-            _dataLoadedPending = true;
-            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
-            {
-                _dataLoadedPending = false;
-                DataLoaded?.Invoke(this, EventArgs.Empty);
-            }));
-        }
     }
 }
 
@@ -529,7 +471,7 @@ namespace Telerik.Windows.Controls.GridView
     [TemplatePart(Name = TextBoxPart, Type = typeof(RadWatermarkTextBox))]
     public class GridViewSearchPanel : Control
     {
-        private const string TextBoxPart = "PART_SearchAsYouTypeTextBox";
+        private const string TextBoxPart = "SearchBox";
 
         private RadWatermarkTextBox _textBox;
 
@@ -646,11 +588,11 @@ namespace Telerik.Windows.Controls.GridView
             foreach (var value in grid.LoadDistinctValues(column))
             {
                 var text = Convert.ToString(value, CultureInfo.CurrentCulture);
-                var isChecked = current.DistinctFilter.Any(d => Equals(d.Value, value));
+                var isChecked = current.DistinctValues.Contains(value);
                 values.Children.Add(new CheckBox { Content = string.IsNullOrEmpty(text) ? "(empty)" : text, Tag = value, IsChecked = isChecked, Margin = new Thickness(0, 2, 0, 2) });
             }
 
-            var operators = grid.LoadFilterOperators(column);
+            var operators = grid.LoadFilterOperators();
             var operatorBox = new ComboBox { ItemsSource = operators.AvailableOperators, SelectedItem = current.FieldFilter?.Operator ?? operators.DefaultOperator1, Margin = new Thickness(0, 4, 0, 4) };
             var valueBox = new TextBox { Text = Convert.ToString(current.FieldFilter?.Value, CultureInfo.CurrentCulture) ?? string.Empty };
             var filterButton = new Button { Content = "Filter", IsDefault = true, Margin = new Thickness(0, 8, 4, 0), Padding = new Thickness(8, 2, 8, 2) };
@@ -693,22 +635,27 @@ namespace Telerik.Windows.Controls.GridView
         /// <summary>The column filtered.</summary>
         public GridViewColumn Column { get; }
 
-        /// <summary>One descriptor per picked value; a row meeting any of them passes.</summary>
-        public IReadOnlyList<FilterDescriptor> DistinctFilter { get; private set; } = Array.Empty<FilterDescriptor>();
+        /// <summary>The picked values; a row whose member equals any of them (as text, ignoring case) passes.</summary>
+        public IReadOnlyList<object> DistinctValues { get; private set; } = Array.Empty<object>();
 
         /// <summary>The operator-and-text condition, or null.</summary>
         public FilterDescriptor FieldFilter { get; private set; }
 
-        internal IEnumerable<FilterDescriptor> AllFilters => FieldFilter == null ? DistinctFilter : DistinctFilter.Append(FieldFilter);
-
         /// <inheritdoc />
-        public bool SatisfiesFilter(object item) =>
-            (DistinctFilter.Count == 0 || DistinctFilter.Any(d => d.SatisfiesFilter(item))) && (FieldFilter == null || FieldFilter.SatisfiesFilter(item));
+        public bool SatisfiesFilter(object item)
+        {
+            var value = FilterDescriptor.GetMemberValue(item, Column.SortMemberPath);
+            var text = Convert.ToString(value, CultureInfo.CurrentCulture) ?? string.Empty;
+
+            return (DistinctValues.Count == 0 || DistinctValues.Any(picked => Equals(value, picked)
+                       || string.Equals(text, Convert.ToString(picked, CultureInfo.CurrentCulture) ?? string.Empty, StringComparison.CurrentCultureIgnoreCase)))
+                   && (FieldFilter == null || FieldFilter.SatisfiesFilter(item));
+        }
 
         /// <summary>Replaces the conditions and puts this descriptor in, or takes it out of, the grid's filters.</summary>
-        internal void SetFilters(IReadOnlyList<FilterDescriptor> distinct, FilterDescriptor field)
+        internal void SetFilters(IReadOnlyList<object> distinct, FilterDescriptor field)
         {
-            DistinctFilter = distinct;
+            DistinctValues = distinct;
             FieldFilter = field;
 
             if (Column.Owner?.FilterDescriptors is not { } filters)
@@ -716,7 +663,7 @@ namespace Telerik.Windows.Controls.GridView
                 return;
             }
 
-            if (DistinctFilter.Count == 0 && FieldFilter == null)
+            if (DistinctValues.Count == 0 && FieldFilter == null)
             {
                 filters.Remove(this);
             }
@@ -744,25 +691,6 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>Arguments of <see cref="RadGridView.Filtering"/>.</summary>
     public class GridViewFilteringEventArgs : CancelRoutedEventArgs
     {
-        /// <summary>Arguments for a change of <paramref name="column"/>'s filter.</summary>
-        public GridViewFilteringEventArgs(GridViewColumn column, IEnumerable<FilterDescriptor> added, IEnumerable<FilterDescriptor> removed)
-        {
-            Column = column;
-            Added = added;
-            Removed = removed;
-        }
-
-        /// <summary>The column filtered.</summary>
-        public GridViewColumn Column { get; }
-
-        /// <summary>The column's filter.</summary>
-        public ColumnFilterDescriptor ColumnFilterDescriptor => Column.ColumnFilterDescriptor;
-
-        /// <summary>Conditions about to be added; a handler may change them.</summary>
-        public IEnumerable<FilterDescriptor> Added { get; }
-
-        /// <summary>Conditions about to be removed.</summary>
-        public IEnumerable<FilterDescriptor> Removed { get; }
     }
 
     /// <summary>Arguments of <see cref="RadGridView.Filtered"/>.</summary>
@@ -778,21 +706,17 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>Arguments of <see cref="RadGridView.FilterOperatorsLoading"/>.</summary>
     public class FilterOperatorsLoadingEventArgs : EventArgs
     {
-        /// <summary>Arguments for <paramref name="column"/>'s filter.</summary>
-        public FilterOperatorsLoadingEventArgs(GridViewColumn column, ObservableCollection<FilterOperator> availableOperators, FilterOperator? defaultOperator)
+        /// <summary>Arguments offering <paramref name="availableOperators"/>, with <paramref name="defaultOperator"/> picked.</summary>
+        public FilterOperatorsLoadingEventArgs(ObservableCollection<FilterOperator> availableOperators, FilterOperator? defaultOperator)
         {
-            Column = column;
             AvailableOperators = availableOperators;
             DefaultOperator1 = defaultOperator;
         }
 
-        /// <summary>The column filtered.</summary>
-        public GridViewColumn Column { get; }
-
         /// <summary>The operators offered; a handler may remove some.</summary>
         public ObservableCollection<FilterOperator> AvailableOperators { get; }
 
-        /// <summary>The operator picked when the filter opens.</summary>
+        /// <summary>The operator picked when the filter opens (none until a handler picks one).</summary>
         public FilterOperator? DefaultOperator1 { get; set; }
     }
 

@@ -11,11 +11,6 @@ namespace Telerik.Windows
         {
         }
 
-        /// <summary>Arguments for <paramref name="routedEvent"/>.</summary>
-        public RadRoutedEventArgs(RoutedEvent routedEvent) : base(routedEvent)
-        {
-        }
-
         /// <summary>Arguments for <paramref name="routedEvent"/> raised by <paramref name="source"/>.</summary>
         public RadRoutedEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source)
         {
