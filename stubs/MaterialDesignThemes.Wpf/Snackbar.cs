@@ -1,6 +1,5 @@
 // Stand-in for MaterialDesignThemes.Wpf.Snackbar and SnackbarMessage: a bar that shows the message its queue hands it
 // while IsActive is true (templates in Themes/Generic.xaml).
-using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -65,36 +64,13 @@ namespace MaterialDesignThemes.Wpf
     }
 
     /// <summary>
-    /// One message of a <see cref="Snackbar"/>: its content and an optional action button.
+    /// One message of a <see cref="Snackbar"/>: its content.
     /// </summary>
-    [TemplatePart(Name = "PART_ActionButton", Type = typeof(System.Windows.Controls.Primitives.ButtonBase))]
     public class SnackbarMessage : ContentControl
     {
         static SnackbarMessage()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(SnackbarMessage), new FrameworkPropertyMetadata(typeof(SnackbarMessage)));
-        }
-
-        public static readonly DependencyProperty ActionContentProperty = DependencyProperty.Register(
-            nameof(ActionContent), typeof(object), typeof(SnackbarMessage), new PropertyMetadata(null));
-
-        /// <summary>Content of the action button; the button is hidden when null.</summary>
-        public object ActionContent
-        {
-            get => GetValue(ActionContentProperty);
-            set => SetValue(ActionContentProperty, value);
-        }
-
-        /// <summary>Raised when the action button is clicked.</summary>
-        public event EventHandler ActionClick;
-
-        public override void OnApplyTemplate()
-        {
-            base.OnApplyTemplate();
-            if (GetTemplateChild("PART_ActionButton") is System.Windows.Controls.Primitives.ButtonBase button)
-            {
-                button.Click += (s, e) => ActionClick?.Invoke(this, EventArgs.Empty);
-            }
         }
     }
 }

@@ -11,13 +11,11 @@ namespace MaterialDesignThemes.Wpf
     /// <summary>
     /// Shows enqueued messages one after another, each for the message duration, on the paired <see cref="Snackbar"/>.
     /// </summary>
-    public class SnackbarMessageQueue : IDisposable
+    public class SnackbarMessageQueue
     {
         private sealed class Item
         {
             public object Content;
-            public object ActionContent;
-            public Action ActionHandler;
             public TimeSpan Duration;
         }
 
@@ -38,45 +36,14 @@ namespace MaterialDesignThemes.Wpf
             _messageDuration = messageDuration;
         }
 
-        /// <summary>Queues <paramref name="content"/>, unless the same content is already showing or waiting.</summary>
-        public void Enqueue(object content)
-        {
-            Enqueue(content, null, null);
-        }
-
-        /// <summary>Queues <paramref name="content"/>; a repeat of a shown or waiting message is dropped unless <paramref name="neverConsiderToBeDuplicate"/>.</summary>
-        public void Enqueue(object content, bool neverConsiderToBeDuplicate)
-        {
-            Add(new Item { Content = content, Duration = _messageDuration }, neverConsiderToBeDuplicate);
-        }
-
         /// <summary>
-        /// Queues <paramref name="content"/> with an action button (when <paramref name="actionContent"/> is not null) that runs
-        /// <paramref name="actionHandler"/> and closes the message; <paramref name="durationOverride"/> replaces the queue's duration.
+        /// Queues <paramref name="content"/>, unless the same content is already showing or waiting;
+        /// <paramref name="durationOverride"/> replaces the queue's duration. The program passes no action, and this stand-in
+        /// shows no action button, so <paramref name="actionContent"/> and <paramref name="actionHandler"/> are not used.
         /// </summary>
         public void Enqueue(object content, object actionContent, Action actionHandler, TimeSpan? durationOverride = null)
         {
-            Add(new Item { Content = content, ActionContent = actionContent, ActionHandler = actionHandler, Duration = durationOverride ?? _messageDuration }, false);
-        }
-
-        /// <summary>Drops the waiting messages (the one showing stays until its time is up).</summary>
-        public void Clear()
-        {
-            lock (_lock)
-            {
-                _pending.Clear();
-            }
-        }
-
-        public void Dispose()
-        {
-            lock (_lock)
-            {
-                _pending.Clear();
-                _snackbars.Clear();
-            }
-
-            _timer?.Stop();
+            Add(new Item { Content = content, Duration = durationOverride ?? _messageDuration });
         }
 
         internal void Pair(Snackbar snackbar)
@@ -97,7 +64,7 @@ namespace MaterialDesignThemes.Wpf
             }
         }
 
-        private void Add(Item item, bool neverConsiderToBeDuplicate)
+        private void Add(Item item)
         {
             if (item.Content == null)
             {
@@ -106,7 +73,7 @@ namespace MaterialDesignThemes.Wpf
 
             lock (_lock)
             {
-                if (!neverConsiderToBeDuplicate && (Equals(_current?.Content, item.Content) || _pending.Any(p => Equals(p.Content, item.Content))))
+                if (Equals(_current?.Content, item.Content) || _pending.Any(p => Equals(p.Content, item.Content)))
                 {
                     return;
                 }
@@ -144,14 +111,8 @@ namespace MaterialDesignThemes.Wpf
                 item = _current = _pending.Dequeue();
             }
 
-            var message = new SnackbarMessage { Content = item.Content, ActionContent = item.ActionContent };
-            message.ActionClick += (s, e) =>
-            {
-                item.ActionHandler?.Invoke();
-                Hide();
-            };
             _shownOn = snackbar;
-            snackbar.Message = message;
+            snackbar.Message = new SnackbarMessage { Content = item.Content };
             snackbar.IsActive = true;
 
             _timer?.Stop();
