@@ -32,7 +32,7 @@ namespace LiveSyncStub
 
         private const string DeletedObjects = "deleted_objects";
 
-        // Sync-status names (app, aplus) and the lists whose newest updated_at they report.
+        // Sync-status names (app, aplus) and the lists whose newest change by the app, and by the server, they report.
         private static readonly (string App, string Aplus, string[] Paths)[] StatusKinds =
         {
             ("last_updated_from_app_student", "last_updated_from_aplus_student", new[] { "students" }),
@@ -60,6 +60,9 @@ namespace LiveSyncStub
 
         private readonly object _lock = new object();
         private readonly Dictionary<string, List<JObject>> _lists = new Dictionary<string, List<JObject>>();
+        // Per list path, the updated_at of the newest record the app uploaded, and of the newest the server changed.
+        private readonly Dictionary<string, DateTime> _appChanges = new Dictionary<string, DateTime>();
+        private readonly Dictionary<string, DateTime> _aplusChanges = new Dictionary<string, DateTime>();
         private HttpListener _listener;
         private DateTime _lastStamp;
         private long _lastId = 100000;
@@ -97,6 +100,11 @@ namespace LiveSyncStub
         /// Whether offer contracts are on, answered on sign-in.
         /// </summary>
         public bool EnableOfferContract { get; set; }
+
+        /// <summary>
+        /// Whether the school's Admissions+ database is ready to sync, answered by database_status.
+        /// </summary>
+        public bool IsReady { get; set; }
 
         /// <summary>
         /// The results-received dates ("yyyy-MM-dd"), answered on sign-in.
@@ -150,7 +158,7 @@ namespace LiveSyncStub
 
         /// <summary>
         /// Adds a school: { "api_key", "api_secret", "app_latest_version", "app_minimum_version", "enable_offer_contract",
-        /// "received_dates", "last_reset_at", "last_reset_settings_at", "polling": {..}, "app_versions": [..],
+        /// "is_ready", "received_dates", "last_reset_at", "last_reset_settings_at", "polling": {..}, "app_versions": [..],
         /// "lists": { path: [records] }, "deleted": { path: [ids] } }. Records keep their dates; missing ones are stamped.
         /// </summary>
         public void Load(JObject school)
@@ -162,6 +170,7 @@ namespace LiveSyncStub
                 AppLatestVersion = (string)school["app_latest_version"] ?? AppLatestVersion;
                 AppMinimumVersion = (string)school["app_minimum_version"] ?? AppMinimumVersion;
                 EnableOfferContract = (bool?)school["enable_offer_contract"] ?? EnableOfferContract;
+                IsReady = (bool?)school["is_ready"] ?? IsReady;
                 ReceivedDates = school["received_dates"]?.Values<string>().ToList() ?? ReceivedDates;
                 LastResetAt = ToDate(school["last_reset_at"]) ?? LastResetAt;
                 LastResetSettingsAt = ToDate(school["last_reset_settings_at"]) ?? LastResetSettingsAt;
@@ -171,7 +180,7 @@ namespace LiveSyncStub
                 {
                     foreach (var record in list.Value.OfType<JObject>())
                     {
-                        Upsert(list.Name, record, true);
+                        Changed(_aplusChanges, list.Name, Upsert(list.Name, record, true));
                     }
                 }
                 foreach (var list in Properties(school["deleted"]))
@@ -192,7 +201,7 @@ namespace LiveSyncStub
         {
             lock (_lock)
             {
-                return (JObject)Upsert(path, record, false).DeepClone();
+                return (JObject)Changed(_aplusChanges, path, Upsert(path, record, false)).DeepClone();
             }
         }
 
@@ -209,7 +218,7 @@ namespace LiveSyncStub
                     return false;
                 }
                 ListOf(path).RemoveAt(index);
-                Upsert(DeletedObjects, new JObject { ["object_type"] = ObjectType(path), ["object_ids"] = new JArray(id) }, false);
+                Changed(_aplusChanges, DeletedObjects, Upsert(DeletedObjects, new JObject { ["object_type"] = ObjectType(path), ["object_ids"] = new JArray(id) }, false));
                 return true;
             }
         }
@@ -250,6 +259,17 @@ namespace LiveSyncStub
             if (ToDate(stored["created_at"]) == null)
             {
                 stored["created_at"] = stored["updated_at"].DeepClone();
+            }
+            return stored;
+        }
+
+        // Keeps the stored record's updated_at as the newest change of its list in changes; returns the record.
+        private static JObject Changed(Dictionary<string, DateTime> changes, string path, JObject stored)
+        {
+            var updatedAt = ToDate(stored["updated_at"]).Value;
+            if (!changes.TryGetValue(path, out var newest) || updatedAt > newest)
+            {
+                changes[path] = updatedAt;
             }
             return stored;
         }
@@ -418,7 +438,7 @@ namespace LiveSyncStub
                     case ("GET", "ready_to_sync_students"):
                         return (200, new JArray(ReadyToSyncStudents));
                     case ("GET", "database_status"):
-                        return (200, new JObject { ["is_ready"] = true });
+                        return (200, new JObject { ["is_ready"] = IsReady });
                     case ("GET", _):
                         return Page(path, query);
                     case ("POST", "students"):
@@ -483,9 +503,8 @@ namespace LiveSyncStub
             var status = (JObject)Polling.DeepClone();
             foreach (var (app, aplus, paths) in StatusKinds)
             {
-                var newest = paths.SelectMany(p => _lists.TryGetValue(p, out var l) ? l : new List<JObject>()).Max(r => ToDate(r["updated_at"]));
-                status[app] = Format(newest);
-                status[aplus] = Format(newest);
+                status[app] = Format(paths.Max(p => _appChanges.TryGetValue(p, out var at) ? at : (DateTime?)null));
+                status[aplus] = Format(paths.Max(p => _aplusChanges.TryGetValue(p, out var at) ? at : (DateTime?)null));
             }
             status["server_time"] = Format(DateTime.UtcNow);
             status["last_reset_at"] = Format(LastResetAt);
@@ -512,7 +531,7 @@ namespace LiveSyncStub
             var answer = new JObject();
             foreach (var list in lists.Properties())
             {
-                answer[list.Name] = new JArray(list.Value.Select(r => Public(Upsert(list.Name, (JObject)r, false))));
+                answer[list.Name] = new JArray(list.Value.Select(r => Public(Changed(_appChanges, list.Name, Upsert(list.Name, (JObject)r, false)))));
             }
             foreach (var id in Properties(answer).Where(l => l.Name == "students").SelectMany(l => l.Value).Select(s => (string)s["aplus_id"]))
             {
