@@ -12,9 +12,26 @@ namespace AdmissionsPlus.ViewModels
     {
         #region Properties
 
-        public ObservableCollection<Course> Courses { get; set; }
+        private ObservableCollection<Course> _courses = new ObservableCollection<Course>();
+        private ObservableCollection<Block> _blocks = new ObservableCollection<Block>();
 
-        public ObservableCollection<Block> Blocks { get; set; }
+        /// <summary>
+        /// The form's courses with their blocks and classes; replaced on each reload, which the view is told of.
+        /// </summary>
+        public ObservableCollection<Course> Courses
+        {
+            get => _courses;
+            set => SetProperty(ref _courses, value);
+        }
+
+        /// <summary>
+        /// The form's blocks, the timetable's columns; replaced on each reload, which the view is told of.
+        /// </summary>
+        public ObservableCollection<Block> Blocks
+        {
+            get => _blocks;
+            set => SetProperty(ref _blocks, value);
+        }
 
         public ObservableCollection<ClassBlock> ClassBlocks { get; set; }
 
@@ -50,9 +67,9 @@ namespace AdmissionsPlus.ViewModels
 
             try
             {
-                // Reset collections
-                Blocks = new ObservableCollection<Block>();
-                Courses = new ObservableCollection<Course>();
+                // Reset collections; courses and blocks are built apart and replace the bound ones once complete.
+                ObservableCollection<Course> courses;
+                ObservableCollection<Block> blocks;
                 Classes = new ObservableCollection<Class>();
                 ClassBlocks = new ObservableCollection<ClassBlock>();
                 StudentClasses = new ObservableCollection<StudentClass>();
@@ -64,14 +81,14 @@ namespace AdmissionsPlus.ViewModels
                     // Courses and blocks are limited to the current application form; classes,
                     // class-blocks and enrolments are loaded without a filter and matched in
                     // memory below.
-                    Courses = (from c in dc.Set<Course>()
+                    courses = (from c in dc.Set<Course>()
                                where c.AdmissionsPlusApplicationFormId != null &&
                                      Session.CurrentApplicationForm.AdmissionsPlusId != null &&
                                      c.AdmissionsPlusApplicationFormId == Session.CurrentApplicationForm.AdmissionsPlusId
                                orderby c.Title.Trim().ToLower()
                                select c).ToObservableCollection();
 
-                    Blocks = (from b in dc.Set<Block>()
+                    blocks = (from b in dc.Set<Block>()
                               where b.AdmissionsPlusApplicationFormId != null &&
                                     Session.CurrentApplicationForm.AdmissionsPlusId != null &&
                                     b.AdmissionsPlusApplicationFormId == Session.CurrentApplicationForm.AdmissionsPlusId
@@ -92,7 +109,7 @@ namespace AdmissionsPlus.ViewModels
                 }
 
                 // Filter information for each course/block/class
-                foreach (var course in Courses)
+                foreach (var course in courses)
                 {
                     // Count interested, enrolled, waiting list and offer students for course
                     course.NumberOfInterestedStudents = StudentCourses.Count(sc => course.AdmissionsPlusId == sc.AdmissionsPlusCourseId && sc.AppStatus == Enums.StudentCourseStatus.Interested);
@@ -107,7 +124,7 @@ namespace AdmissionsPlus.ViewModels
                     {
                         // A clone is used so that the classes added below to a course's blocks do
                         // not land on the shared Blocks list.
-                        course.Blocks = Blocks.ToObservableCollection().Clone();
+                        course.Blocks = blocks.ToObservableCollection().Clone();
                     }
 
                     // Filter classes based on block
@@ -166,11 +183,14 @@ namespace AdmissionsPlus.ViewModels
                         }
                     }
                 }
+
+                Blocks = blocks;
+                Courses = courses;
             }
             catch (Exception ex)
             {
-                // On failure the collections keep whatever was assigned before the exception,
-                // which may be only partly filled.
+                // On failure the courses and blocks keep their previous values; the other collections keep
+                // whatever was assigned before the exception, which may be only partly filled.
                 Common.Log.Event("Cannot reload timetable", ex, Common.Shared.SharedEnums.LogLevel.Error);
             }
         }

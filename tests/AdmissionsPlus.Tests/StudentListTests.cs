@@ -74,6 +74,23 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
+        public void Timetable_overview_refresh_tells_the_view_of_its_new_courses_and_blocks()
+        {
+            Session.CurrentApplicationForm = _form;
+            var viewModel = new TimetableOverviewViewModel();
+            var changed = new List<string>();
+            viewModel.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+            EnrolmentProcessTests.Add(
+                new Course { AdmissionsPlusId = "maths", AdmissionsPlusApplicationFormId = "f1", Title = "Maths" },
+                new Block { AdmissionsPlusId = "A", AdmissionsPlusApplicationFormId = "f1", Name = "A", Position = 1 });
+
+            viewModel.ReloadTimetable();
+
+            Assert.Equal(new[] { "Blocks", "Courses" }, changed);
+            Assert.Equal("A", viewModel.Courses.Single().Blocks.Single().Name);
+        }
+
+        [Fact]
         public void Telephone_numbers_are_checked_and_their_type_shown_by_its_label()
         {
             var section = new Section

@@ -70,9 +70,14 @@ namespace AdmissionsPlus.Models.Databases
         [NotMapped]
         public double BlockWidth { get; set; }
 
+        private double _courseWidth;
         /// <summary>The width of the course in the timetable.</summary>
         [NotMapped]
-        public double CourseWidth { get; set; }
+        public double CourseWidth
+        {
+            get => this._courseWidth;
+            set => this.SetValue(ref this._courseWidth, value);
+        }
 
         /// <summary>The course's entry requirements.</summary>
         [NotMapped]
