@@ -128,6 +128,18 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
+        public void The_profile_shows_each_school_history_by_its_name_and_dates()
+        {
+            var student = AddStudent("s1");
+            Add(new SchoolHistory { AdmissionsPlusStudentId = "s1", Name = "Oak Primary", StartDate = new DateTime(2015, 9, 1), EndDate = new DateTime(2021, 7, 20) },
+                new SchoolHistory { AdmissionsPlusStudentId = "s1", SchoolNameNotInList = true, OtherSchoolName = "Elm Academy", StartDate = new DateTime(2021, 9, 1), IsCurrent = true });
+
+            var viewModel = new EnrolmentProcessViewModel(student);
+
+            Assert.Equal(new[] { "Oak Primary (01-09-2015 to 20-07-2021)", "Elm Academy (01-09-2021 to now)" }, viewModel.Student.SchoolHistories.Select(h => h.ToString()));
+        }
+
+        [Fact]
         public void Auto_allocation_takes_a_clash_free_combination_within_capacity_and_tells_when_none_fits()
         {
             var student = AddStudent("s1", ("maths", "selected_to_enrol"), ("physics", "selected_to_enrol"));

@@ -60,5 +60,15 @@ namespace AdmissionsPlus.Models.Databases
 
         /// <summary>When the record last changed on the server.</summary>
         public DateTime? UpdatedAt { get; set; }
+
+        /// <summary>
+        /// The row's text in the profile: the school's name, or the typed name of a school not in the list, and its dates.
+        /// </summary>
+        public override string ToString()
+        {
+            var name = SchoolNameNotInList == true || string.IsNullOrWhiteSpace(Name) ? OtherSchoolName : Name;
+            var end = EndDate.HasValue ? EndDate.Value.ToString("dd-MM-yyyy") : IsCurrent == true ? "now" : string.Empty;
+            return $"{name} ({StartDate:dd-MM-yyyy} to {end})";
+        }
     }
 }
