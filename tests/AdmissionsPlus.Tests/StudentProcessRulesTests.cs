@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using AdmissionsPlus.Models.Databases;
 using AdmissionsPlus.Processes;
+using AdmissionsPlus.ViewModels;
 using Xunit;
 
 namespace AdmissionsPlus.Tests
@@ -86,6 +87,17 @@ namespace AdmissionsPlus.Tests
             Process(new List<Course>());
             Assert.Equal(46, _student.TotalPointScore);
             Assert.Equal(6.57, _student.AveragePointScore);
+        }
+
+        [Fact]
+        public void A_stored_grade_counts_valid_until_its_control_checks_it()
+        {
+            var maths = _student.GradeResults.Single(g => g.Title == "Maths");
+            Assert.True(maths.IsTypeValid && maths.IsTitleValid && maths.IsGradeValid && maths.IsStatusValid && maths.IsQualificationLevelValid && maths.IsReceivedDateValid);
+
+            // Its control checks it: the status is missing.
+            new GradeResultViewModel(_student.GradeResults);
+            Assert.Equal((true, true, true, false), (maths.IsTypeValid, maths.IsTitleValid, maths.IsGradeValid, maths.IsStatusValid));
         }
 
         [Fact]

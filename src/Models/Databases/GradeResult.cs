@@ -188,28 +188,28 @@ namespace AdmissionsPlus.Models.Databases
         [NotMapped]
         public bool IsDuplicated { get; set; }
 
-        /// <summary>Whether the type is valid.</summary>
+        /// <summary>Whether the type is valid. A stored grade counts valid until GradeResultViewModel checks it, as do the five below.</summary>
         [NotMapped]
-        public bool IsTypeValid { get; set; }
+        public bool IsTypeValid { get; set; } = true;
 
         /// <summary>Whether the subject is valid.</summary>
         [NotMapped]
-        public bool IsTitleValid { get; set; }
+        public bool IsTitleValid { get; set; } = true;
 
         /// <summary>Whether the grade is valid.</summary>
         [NotMapped]
-        public bool IsGradeValid { get; set; }
+        public bool IsGradeValid { get; set; } = true;
 
         /// <summary>Whether the status is valid.</summary>
         [NotMapped]
-        public bool IsStatusValid { get; set; }
+        public bool IsStatusValid { get; set; } = true;
 
         /// <summary>Whether the level is valid.</summary>
         [NotMapped]
-        public bool IsQualificationLevelValid { get; set; }
+        public bool IsQualificationLevelValid { get; set; } = true;
 
         /// <summary>Whether the received date is valid.</summary>
         [NotMapped]
-        public bool IsReceivedDateValid { get; set; }
+        public bool IsReceivedDateValid { get; set; } = true;
     }
 }
