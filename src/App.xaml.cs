@@ -112,18 +112,11 @@ namespace AdmissionsPlus
         }
 
         /// <summary>
-        /// Disabled when the updater isn't installed; otherwise compares the newest version on the server's
-        /// changelog with the running one.
+        /// The update check at start, for the updater installed beside the program.
         /// </summary>
         public static UpdaterResponseCodes CheckForUpdates()
         {
-            if (!File.Exists(Path.Combine(Session.ExecutingLocation, UpdaterFileName)))
-            {
-                return UpdaterResponseCodes.Disabled;
-            }
-
-            var updater = new UpdaterViewModel();
-            return updater.AppVersions.IsNotEmpty() && !updater.IsUpToDate ? UpdaterResponseCodes.PublicUpdateFound : UpdaterResponseCodes.UpToDate;
+            return UpdaterViewModel.CheckForUpdates(Path.Combine(Session.ExecutingLocation, UpdaterFileName));
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using AdmissionsPlus.Helpers;
@@ -53,6 +54,21 @@ namespace AdmissionsPlus.ViewModels
             IsUpToDate = maxAppVersion <= thisVersion;
             CurrentVersion = thisVersion.ToShortForm();
             NewVersion = maxAppVersion.ToShortForm();
+        }
+
+        /// <summary>
+        /// The update check at start: MissingSystemFiles when the updater isn't installed at <paramref name="updaterPath"/>;
+        /// otherwise compares the newest version on the server's changelog with the running one.
+        /// </summary>
+        public static UpdaterResponseCodes CheckForUpdates(string updaterPath)
+        {
+            if (!File.Exists(updaterPath))
+            {
+                return UpdaterResponseCodes.MissingSystemFiles;
+            }
+
+            var updater = new UpdaterViewModel();
+            return updater.AppVersions.IsNotEmpty() && !updater.IsUpToDate ? UpdaterResponseCodes.PublicUpdateFound : UpdaterResponseCodes.UpToDate;
         }
 
         public void GetAppVersions()

@@ -8,13 +8,15 @@ using AdmissionsPlus.Models.App;
 using AdmissionsPlus.ViewModels;
 using Common.Extensions;
 using Common.Settings;
+using Common.Shared;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace AdmissionsPlus.Tests
 {
     /// <summary>
-    /// Support tickets and the changelog against the live-sync server stand-in, and the connection settings file.
+    /// Support tickets, the changelog and the update check against the live-sync server stand-in, and the connection
+    /// settings file.
     /// </summary>
     public sealed class SupportAndUpdateTests
     {
@@ -55,6 +57,17 @@ namespace AdmissionsPlus.Tests
             var latest = viewModel.AppVersions.First();
             Assert.True(latest.IsLatest);
             Assert.Equal(new[] { (true, "Faster sync"), (false, "for big schools"), (true, "Fixes") }, latest.Changes.Select(c => (c.HasBullet, c.Description)));
+        }
+
+        [Fact]
+        public void The_update_check_asks_for_a_reinstall_without_the_updater_and_finds_an_update_with_it()
+        {
+            using var environment = new TestEnvironment(JObject.Parse(@"{ 'app_versions': [ { 'id': '1', 'app_version': '99.0.0', 'date': '2025-03-01', 'description': 'Fixes' } ] }"));
+            var updater = Path.Combine(environment.Directory, "Pelvania Enrolment App Updater.exe");
+
+            Assert.Equal(SharedEnums.UpdaterResponseCodes.MissingSystemFiles, UpdaterViewModel.CheckForUpdates(updater));
+            File.WriteAllText(updater, string.Empty);
+            Assert.Equal(SharedEnums.UpdaterResponseCodes.PublicUpdateFound, UpdaterViewModel.CheckForUpdates(updater));
         }
 
         [Fact]
