@@ -29,9 +29,8 @@ public partial class EnrolmentViewModel: BaseViewModel
 {
     private void UpdateExistingStudent(Student updatedStudent, ObservableCollection<Student> students, EnrolmentStatus enrolmentStatus)
     {
-        // With an empty list nothing is added either, so a new applicant arriving while the list
-        // is empty is not inserted here.
-        if (students.IsEmpty()) return;
+        // A list not loaded yet is left alone; an empty one can still take an applicant.
+        if (students == null) return;
 
         // && binds tighter than ||, so each id pair matches only when the local record has that
         // id. An update with a null id cannot match on that id.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using AdmissionsPlus.Helpers;
 using AdmissionsPlus.Models.App;
 using AdmissionsPlus.Models.Databases;
@@ -12,9 +13,9 @@ using Xunit;
 namespace AdmissionsPlus.Tests
 {
     /// <summary>
-    /// The enrolment page's jobs below the screen: the students counted by enrolment status, the timetable overview and
-    /// a student's telephone numbers. (Choosing the application form and filling the status lists run in methods that
-    /// name App, whose WPF base can't load on Linux.)
+    /// The enrolment page's jobs below the screen: the students counted by enrolment status, a changed status moving a
+    /// student between the status lists, the timetable overview and a student's telephone numbers. (Choosing the
+    /// application form and filling the status lists run in methods that name App, whose WPF base can't load on Linux.)
     /// </summary>
     public sealed class StudentListTests : IDisposable
     {
@@ -41,6 +42,26 @@ namespace AdmissionsPlus.Tests
 
             Assert.Equal(new[] { 8, 2, 1, 1, 1, 1, 1 }, viewModel.EnrolmentStatuses.Select(s => s.NumberOfStudents));
             Assert.True(viewModel.EnrolmentStatuses.Single(s => s.IsChecked).Type == Enums.EnrolmentStatus.All);
+        }
+
+        [Fact]
+        public void A_student_whose_status_changed_moves_to_its_new_list_even_when_that_list_is_empty()
+        {
+            // The sync offers each updated student to every status list on the UI thread (WPF), so the private update
+            // it runs per list is called here as it calls it.
+            var viewModel = new EnrolmentViewModel();
+            Session.CurrentApplicationForm = _form;
+            var stored = new Student { AdmissionsPlusId = "s1", AdmissionsPlusApplicationFormId = "f1", EnrollmentStatus = "Pending" };
+            viewModel.PendingStudents = new ObservableCollection<Student> { stored };
+            viewModel.EnrolledStudents = new ObservableCollection<Student>();
+            var updated = new Student { AdmissionsPlusId = "s1", AdmissionsPlusApplicationFormId = "f1", EnrollmentStatus = "Enrolled" };
+            var update = typeof(EnrolmentViewModel).GetMethod("UpdateExistingStudent", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            update.Invoke(viewModel, new object[] { updated, viewModel.PendingStudents, Enums.EnrolmentStatus.Pending });
+            update.Invoke(viewModel, new object[] { updated, viewModel.EnrolledStudents, Enums.EnrolmentStatus.Enrolled });
+
+            Assert.Empty(viewModel.PendingStudents);
+            Assert.Equal(new[] { updated }, viewModel.EnrolledStudents);
         }
 
         [Fact]
