@@ -368,7 +368,7 @@ namespace AdmissionsPlus.ViewModels
                 student.GeneralNotes,
                 EnrollmentStatus = student.EnrollmentStatus.ToLowerTrim(),
                 ApplicationStatus = student.ApplicationStatus.ToLowerTrim(),
-                Telephones = student.Telephones?.Select(t => new { t.Number, t.DisplayType, t.IsPrimary, t.IsMain }),
+                Telephones = student.Telephones?.Select(t => new { t.Number, t.Type, t.IsPrimary, t.IsMain }),
                 GradeResults = student.GradeResults?.Select(g => new { g.Type, g.Title, g.Grade, g.Status, g.QualificationLevel, g.ReceivedDate, g.AwardCount })
             });
         }

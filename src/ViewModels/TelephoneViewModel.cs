@@ -68,9 +68,8 @@ namespace AdmissionsPlus.ViewModels
             var type = TelephoneTypes?.FirstOrDefault(t => t.Value.ToLowerTrim() == currentTelephone.Type.ToLowerTrim());
             if (type != null)
             {
-                // The stored option value is replaced by its display label, so validating the same
-                // telephone again only matches if some option's value equals that label.
-                currentTelephone.Type = type.Label;
+                // The stored option value is kept; its label is shown.
+                currentTelephone.DisplayType = type.Label;
             }
         }
 

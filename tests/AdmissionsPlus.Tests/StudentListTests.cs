@@ -114,7 +114,7 @@ namespace AdmissionsPlus.Tests
 
             var viewModel = new TelephoneViewModel(student, section);
 
-            Assert.Equal(("Mobile", true, true), (good.Type, good.IsTypeValid, good.IsNumberValid));
+            Assert.Equal(("M", "Mobile", true, true), (good.Type, good.DisplayType, good.IsTypeValid, good.IsNumberValid));
             Assert.False(bad.IsNumberValid);
             var added = viewModel.AddNewTelephone();
             Assert.False(added.IsTypeValid || added.IsNumberValid);

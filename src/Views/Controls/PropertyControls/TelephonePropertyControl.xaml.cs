@@ -31,8 +31,6 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             InitializeComponent();
             ColumnSize = 3;
             BtnAddNewTelephone.Disable();
-            // Only this constructor takes the dialog reference; with the other one it stays null
-            // and the null checks below skip scrolling and popup tracking.
             _enrolmentProcessDialog = App.MainWindow.EnrolmentProcessDialog;
         }
 
@@ -42,6 +40,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             ColumnSize = 3;
             _student = student;
             _section = section;
+            _enrolmentProcessDialog = App.MainWindow.EnrolmentProcessDialog;
         }
 
         private async void LoadData()
