@@ -44,7 +44,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
                 // Both formats are tried with the invariant culture; "dd-MM-yyyy" is also the form
                 // written back, so a value saved here parses again on reload, e.g. "05-09-2014".
-                string[] formats = new string[] { "dd-MM-yyyy", "yyyy-dd-MM" };
+                string[] formats = new string[] { "dd-MM-yyyy", "yyyy-MM-dd" };
 
                 // Text matching neither format leaves the calendar and the stored value untouched
                 // instead of clearing them.

@@ -115,9 +115,8 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             }
 
             var selectedOptions = LsbOptions.SelectedItems.Cast<PropertyOption>().ToList();
-            // Serializes the PropertyOption objects themselves, while SetValueData is given only
-            // their Value strings.
-            string yamlValue    = new SerializerBuilder().Build().Serialize(selectedOptions);
+            // The options' values are saved, the list of strings the constructor reads back.
+            string yamlValue    = new SerializerBuilder().Build().Serialize(selectedOptions.Select(o => o.Value).ToList());
 
             SetValueData(selectedOptions.Select(o => o.Value).ToList(), yamlValue);
 

@@ -81,8 +81,8 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                 }
             }
 
-            // An empty name falls through to the property's default value here, and SetValueData
-            // then shows the saved name instead.
+            // An empty name falls through to the property's default value here; for a legal name
+            // SetValueData then shows the saved name instead.
             var yamlValue = StudentProperty?.ValueData != null && StudentProperty.ValueData.IsNotNullOrWhiteSpace() ? StudentProperty.ValueData : propertyComponent.Property?.DefaultValue ?? string.Empty;
             var studentProperty = new DeserializerBuilder().Build().Deserialize<string>(yamlValue);
 
@@ -101,9 +101,9 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                 {
                     switch (StudentProperty.Code)
                     {
-                        // A blank name is never written to the student; the box reverts to the
-                        // name from before saving and the method returns without updating Value or
-                        // the link state.
+                        // A blank legal name is never written to the student; the box reverts to
+                        // the name from before saving and the method returns without updating Value
+                        // or the link state. A preferred name may be blank.
                         case "first_name" when valueData.IsNullOrWhiteSpace():
                             TxbxValue.Text = _enrolmentProcessDialog.EnrolmentProcessViewModel.BeforeSaveStudent.LegalForename;
                             return;
@@ -118,17 +118,11 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                         case "last_name":
                             _enrolmentProcessDialog.EnrolmentProcessViewModel.Student.LegalSurname = valueData.Trim();
                             break;
-                        case "preferred_forename" when valueData.IsNullOrWhiteSpace():
-                            TxbxValue.Text = _enrolmentProcessDialog.EnrolmentProcessViewModel.BeforeSaveStudent.PreferredForename;
-                            return;
                         case "preferred_forename":
-                            _enrolmentProcessDialog.EnrolmentProcessViewModel.Student.PreferredForename = valueData.Trim();
+                            _enrolmentProcessDialog.EnrolmentProcessViewModel.Student.PreferredForename = valueData?.Trim();
                             break;
-                        case "preferred_surname" when valueData.IsNullOrWhiteSpace():
-                            TxbxValue.Text = _enrolmentProcessDialog.EnrolmentProcessViewModel.BeforeSaveStudent.PreferredSurname;
-                            return;
                         case "preferred_surname":
-                            _enrolmentProcessDialog.EnrolmentProcessViewModel.Student.PreferredSurname = valueData.Trim();
+                            _enrolmentProcessDialog.EnrolmentProcessViewModel.Student.PreferredSurname = valueData?.Trim();
                             break;
                     }
                 }
@@ -212,12 +206,11 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             
             _enrolmentProcessDialog.ActivePropertyControl = this;
 
-            // Passing empty text hits the blank case in SetValueData, so the box shows the
-            // pre-save name rather than becoming empty.
+            // Empty text clears the preferred name and the box.
             SetValueData(string.Empty, string.Empty);
 
-            // The box is focused before becoming editable so the caret lands at the end of the
-            // restored text.
+            // The box is focused before becoming editable so the caret lands at the end of its
+            // text.
             TxbxValue.Focus();
             TxbxValue.IsReadOnly = false;
             TxbxValue.CaretIndex = TxbxValue.Text.Length;
