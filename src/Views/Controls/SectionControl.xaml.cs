@@ -118,9 +118,8 @@ namespace AdmissionsPlus.Views.Controls
                     return;
                 }
 
-                // This branch matches on Name alone, whatever the Model is. Because of its place
-                // in the chain, it wins over any later branch with the same name.
-                if (_section.Name == "Phones")
+                // The student's own Phones section; a contact's section of that name is not this one.
+                if (_section.Model == "Student" && _section.Name == "Phones")
                 {
                     SpnEditing.Hide(false);
                     BtnConfirm.Hide(false);

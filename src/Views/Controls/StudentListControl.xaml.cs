@@ -286,26 +286,24 @@ public partial class StudentListControl : PropertyControl
         
         ListSortDirection listSortDirection;
 
-        // Clicks on FullName sort by LegalSurname instead. Each branch sets the header arrow
-        // through NewSortingState and picks the real direction separately. From None the rows sort
-        // descending and the header shows Ascending. From Descending they sort ascending and the
-        // header shows None. From Ascending no descriptor is added, so the sort cleared above
-        // stays cleared.
+        // Clicks on FullName sort by LegalSurname instead; the header arrow shows the direction
+        // sorted. From None the rows sort descending, from Descending ascending, and from
+        // Ascending no descriptor is added, so the sort cleared above stays cleared.
         if (e.OldSortingState == SortingState.Descending)
         {
             listSortDirection = ListSortDirection.Ascending;
-            e.NewSortingState = SortingState.None;
+            e.NewSortingState = SortingState.Ascending;
         }
         else if (e.OldSortingState == SortingState.None)
         {
             listSortDirection = ListSortDirection.Descending;
-            e.NewSortingState = SortingState.Ascending;
+            e.NewSortingState = SortingState.Descending;
         }
         else
         {
             // Nothing is re-added here because the descriptors were already cleared. The rows
             // return to their unsorted order.
-            e.NewSortingState = SortingState.Descending;
+            e.NewSortingState = SortingState.None;
             e.Cancel = true;
             return;
         }
@@ -370,13 +368,13 @@ public partial class StudentListControl : PropertyControl
         
         if (_isRightClickedRowSelected)
         {
-            // This restores the same property that OpeningMenu changed. It sets plain white rather
-            // than the row's previous colour.
-            _rightClickedRow.SelectedBackground = SharedConstants.COLOR_WHITE;
+            // This restores the same property that OpeningMenu changed, clearing the local value so
+            // the row's own colour shows again.
+            _rightClickedRow.ClearValue(GridViewRow.SelectedBackgroundProperty);
         }
         else
         {
-            _rightClickedRow.Background = SharedConstants.COLOR_WHITE;
+            _rightClickedRow.ClearValue(BackgroundProperty);
         }
     }
 

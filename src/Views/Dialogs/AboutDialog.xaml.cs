@@ -60,7 +60,7 @@ namespace AdmissionsPlus.Views.Dialogs
                     return;
                 }
 
-                Process.Start("explorer.exe", folderPath);
+                Process.Start("explorer.exe", System.IO.Path.GetDirectoryName(folderPath));
                 // Awaited pause before reporting success, so the snackbar message appears after
                 // explorer has been launched rather than alongside the click.
                 await ThreadHelpers.Sleep();

@@ -52,7 +52,7 @@ public partial class ConnectionSettingsDialog : BaseDialog
         // These two labels are what the user copies from the URL rows. The status icons beside
         // them are matched separately, in UpdateConnectionStatus, by URL.
         TxblLiveSyncUrl.Text = "*".ToEnrolmentApiUrl();
-        TxblAwsUrl.Text = "https://uploads.example/";
+        TxblAwsUrl.Text = "https://files.example/";
 
         // Any error raised while building the view model is shown once and then cleared. This
         // stops the same text from reappearing on a later failure path that reads ErrorMessage.
@@ -346,7 +346,7 @@ public partial class ConnectionSettingsDialog : BaseDialog
         }
 
         // AWS
-        if (url == "https://uploads.example/uploads/global/sims_application/file/TestFile.jpg")
+        if (url == "https://files.example/uploads/global/sims_application/file/TestFile.jpg")
         {
             IcoAwsStatus.Foreground = color;
             IcoAwsStatus.Kind = icon;
@@ -355,7 +355,7 @@ public partial class ConnectionSettingsDialog : BaseDialog
         }
 
         // Live Sync API
-        if (url.EndsWith(".enrolment-sync.example/"))
+        if (url.EndsWith(".school-enrolment.example/"))
         {
             IcoLiveSyncStatus.Foreground = color;
             IcoLiveSyncStatus.Kind = icon;

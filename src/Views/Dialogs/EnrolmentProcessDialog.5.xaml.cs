@@ -274,16 +274,14 @@ namespace AdmissionsPlus.Views.Dialogs
 				existingWaitingListCourse.IsConfirmed = false;
 			}
 			// A course's student classes are dropped only when it was also in SelectedCourses.
-			// They are matched by class code through every class of that course in AllClasses.
+			// They are matched by class id through every class of that course in AllClasses.
 			if (!existingSelectedCourse.IsNull())
 			{
 				EnrolmentProcessViewModel.SelectedCourses.Remove(existingSelectedCourse);
-				// Matching is by class code, so any student class that shares a code with one of
-				// this course's classes is removed.
 				var existingClasses = EnrolmentProcessViewModel.AllClasses
 					.Where(t => t.CourseAdmissionsPlusId == existingSelectedCourse.AdmissionsPlusId).ToList();
 				var existingStudentClasses = EnrolmentProcessViewModel.StudentClasses
-					.Where(t => existingClasses.Any(c => c.Code == t.ClassCode)).ToList();
+					.Where(t => existingClasses.Any(c => c.AdmissionsPlusId == t.AdmissionsPlusClassId)).ToList();
 				foreach (var existingStudentClass in existingStudentClasses)
 				{
 					EnrolmentProcessViewModel.StudentClasses.Remove(existingStudentClass);
