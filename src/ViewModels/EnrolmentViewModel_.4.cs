@@ -718,9 +718,8 @@ namespace AdmissionsPlus.ViewModels
                 }
             }
 
-            // Uses the current culture, so 12.345 is stored as "12.35" or "12,35" depending on
-            // regional settings.
-            string secondsText = Math.Round(timeInSeconds, 2).ToString();
+            // Written with the invariant culture, as it is read back.
+            string secondsText = Math.Round(timeInSeconds, 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             SaveOrUpdate(keySeconds, secondsText);
 

@@ -198,11 +198,10 @@ namespace AdmissionsPlus.ViewModels
                 //make sure the School URL app setting is set to the AdmissionsPlusCredential.Url setting in the AppSettings table
                 if(appSettings.All(s => s.Key != "School URL"))
                 {
-                    // Because the in-memory list predates the insert, SchoolUrl was set to empty
-                    // above, and the check below then overwrites the credential URL with that
-                    // empty value on this first run.
+                    // The in-memory list predates the insert, so SchoolUrl takes the inserted credential URL here.
                     dbContext.Set<AppSetting>().Add(new AppSetting { Key = "School URL", Value = App.AppSettings?.AdmissionsPlusCredential?.Url });
                     dbContext.SaveChanges();
+                    App.AppTracking.SchoolUrl = App.AppSettings?.AdmissionsPlusCredential?.Url ?? string.Empty;
                 }
 
                 //make sure the API URL is set to the AdmissionsPlusCredential.Url setting in the AppSettings file
@@ -270,6 +269,9 @@ namespace AdmissionsPlus.ViewModels
             Session.IsSyncing = true;
 
             App.MainWindow.EnrolmentViewModel.SyncData(isInitialSync: true);
+            // A failed status check or download leaves its reason on the enrolment view model; it is handed on, so
+            // the main window shows its "Cannot download data" panel.
+            ErrorMessage = App.MainWindow.EnrolmentViewModel.ErrorMessage ?? string.Empty;
             Session.HasInitialSyncRun = true;
             App.MainWindow.EnrolmentViewModel = null;
         }
