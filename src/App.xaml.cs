@@ -51,6 +51,7 @@ namespace AdmissionsPlus
 
             Session.Initialize();
             AppSettings = EnrolmentAppSettings.Instance;
+            Session.SetApiUrlSuffix(AppSettings.IsStaging);
             Session.DatabaseDirectory = AppSettings.DatabaseDirectory.IsNotNullOrEmpty() ? AppSettings.DatabaseDirectory : WindowHelpers.GetAppDataRoamingPath("Data");
             // The saved school's live-sync server, which the update check and support tickets use before sign-in.
             Session.CurrentSchoolDomain = (AppSettings.AdmissionsPlusCredential?.Url ?? string.Empty).ToSchoolDomain();
