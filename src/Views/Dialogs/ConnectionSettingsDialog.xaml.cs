@@ -385,12 +385,12 @@ public partial class ConnectionSettingsDialog : BaseDialog
         // the next test.
         if (TxtSchoolUrl.Text.IsNullOrWhiteSpace())
         {
-            UpdateConnectionStatus(false, "*".ToApiUrl());
+            UpdateConnectionStatus(false, "*".ToEnrolmentApiUrl());
 
             return;
         }
 
-        UpdateConnectionStatus(null, "*".ToApiUrl());
+        UpdateConnectionStatus(null, "*".ToEnrolmentApiUrl());
     }
 
     private void BdrShowPassword_OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
