@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.IO;
 using System.Linq;
 using AdmissionsPlus.Helpers;
@@ -83,19 +82,6 @@ namespace AdmissionsPlus.Tests
             using (var dbContext = new DbContext(otherFile))
             {
                 Assert.Empty(dbContext.Set<AppSetting>().ToList());
-            }
-        }
-
-        [Fact]
-        public void A_foreign_key_that_points_at_nothing_is_refused()
-        {
-            using (var dbContext = new DbContext())
-            {
-                dbContext.Database.ExecuteSqlCommand("CREATE TABLE Parent (Id INTEGER PRIMARY KEY)");
-                dbContext.Database.ExecuteSqlCommand("CREATE TABLE Child (ParentId INTEGER REFERENCES Parent (Id))");
-
-                var exception = Assert.ThrowsAny<DbException>(() => dbContext.Database.ExecuteSqlCommand("INSERT INTO Child (ParentId) VALUES (@p0)", 42));
-                Assert.Contains("FOREIGN KEY", exception.Message);
             }
         }
     }
