@@ -29,7 +29,8 @@ public class PropertyControl : BaseControl
 
     /// <summary>
     /// Keeps an existing StudentProperty; only when none is attached is a new one made from the
-    /// property's id and code.
+    /// property's id and code. The new answer joins the properties of the dialog's student, so Save
+    /// stores it.
     /// </summary>
     public void Initialize(PropertyComponent propertyComponent)
     {
@@ -43,11 +44,16 @@ public class PropertyControl : BaseControl
             return;
         }
 
+        var student = App.MainWindow?.EnrolmentProcessDialog?.EnrolmentProcessViewModel?.Student;
         StudentProperty = new StudentProperty
         {
             AdmissionsPlusPropertyId = propertyComponent.Property.AdmissionsPlusId,
-            Code = propertyComponent.Property?.Code
+            AdmissionsPlusModelId = student?.AdmissionsPlusId,
+            Code = propertyComponent.Property?.Code,
+            Property = propertyComponent.Property
         };
+        propertyComponent.StudentProperty = StudentProperty;
+        student?.Properties?.Add(StudentProperty);
     }
 
     public void ReloadData()

@@ -95,9 +95,8 @@ namespace AdmissionsPlus.ViewModels
                     // is not null, so a missing id never pairs with phones that also lack it.
                     Student.Telephones = db.Set<Telephone>().Where(t => (t.LiveSyncStudentId == existingStudent.LiveSyncStudentId && existingStudent.LiveSyncStudentId != null)
                         || (t.AdmissionsPlusStudentId == existingStudent.AdmissionsPlusId && existingStudent.AdmissionsPlusId != null)).ToObservableCollection();
-                    // Courses are filtered by the session's current form, while groups, blocks and
-                    // steps below use the student's own form.
-                    AllCourses = db.Set<Course>().Where(c => c.AdmissionsPlusApplicationFormId != null && Session.CurrentApplicationForm.AdmissionsPlusId != null && c.AdmissionsPlusApplicationFormId == Session.CurrentApplicationForm.AdmissionsPlusId).ToList();
+                    // Courses, like groups, blocks and steps below, are those of the student's own form.
+                    AllCourses = db.Set<Course>().Where(c => c.AdmissionsPlusApplicationFormId != null && applicationForm.AdmissionsPlusId != null && c.AdmissionsPlusApplicationFormId == applicationForm.AdmissionsPlusId).ToList();
                     FormGroups = db.Set<FormGroup>().Where(fg => fg.AdmissionsPlusApplicationFormId != null && applicationForm.AdmissionsPlusId != null && fg.AdmissionsPlusApplicationFormId == applicationForm.AdmissionsPlusId).ToList();
                     Blocks = db.Set<Block>().Where(b => b.AdmissionsPlusApplicationFormId != null && applicationForm.AdmissionsPlusId != null && b.AdmissionsPlusApplicationFormId == applicationForm.AdmissionsPlusId).OrderBy(b => b.Position).ToList();
                     ClassBlocks = db.Set<ClassBlock>().ToList();

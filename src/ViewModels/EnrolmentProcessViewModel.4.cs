@@ -90,10 +90,8 @@ namespace AdmissionsPlus.ViewModels
                     var removedOfferListCourseIds = studentCourseOffers
                         .Where(c => !this.OfferListCourses.Select(t => t.AdmissionsPlusId).Contains(c.AdmissionsPlusCourseId))
                         .Select(c => c.AdmissionsPlusCourseId).ToList();
-                    // The removal query matches on course id and status only, not on student, so
-                    // it can delete "offer" rows of any student that share a removed course id.
                     foreach (StudentCourse offer in dbContext.Set<StudentCourse>()
-                                 .Where(sc => removedOfferListCourseIds.Any(c => c == sc.AdmissionsPlusCourseId) && sc.Status == "offer")
+                                 .Where(sc => sc.StudentId == Student.AppId && removedOfferListCourseIds.Any(c => c == sc.AdmissionsPlusCourseId) && sc.Status == "offer")
                                  .ToList())
                         dbContext.Set<StudentCourse>().Remove(offer);
 
@@ -115,13 +113,12 @@ namespace AdmissionsPlus.ViewModels
                         }
                     }
                     var removedWaitingListCourseIds = studentCourseWaitings
-                        .Where(c => !this.WaitingListCourses.Select(t => t.AdmissionsPlusId).Contains(c.AdmissionsPlusCourseId))
+                        .Where(c => !this.WaitingListCourses.Where(t => t.IsAddedToWaitingList).Select(t => t.AdmissionsPlusId).Contains(c.AdmissionsPlusCourseId))
                         .Select(c => c.AdmissionsPlusCourseId).ToList();
                     // Rows with status "waiting_to_enrol" are also removed here, though only
-                    // "waiting list" rows are ever added by this method. The query has no student
-                    // filter either.
+                    // "waiting list" rows are ever added by this method.
                     foreach (StudentCourse waitingListStudentCourse in dbContext.Set<StudentCourse>()
-                                 .Where(sc => removedWaitingListCourseIds.Any(c => c == sc.AdmissionsPlusCourseId) && (sc.Status == "waiting list" || sc.Status == "waiting_to_enrol"))
+                                 .Where(sc => sc.StudentId == Student.AppId && removedWaitingListCourseIds.Any(c => c == sc.AdmissionsPlusCourseId) && (sc.Status == "waiting list" || sc.Status == "waiting_to_enrol"))
                                  .ToList())
                         dbContext.Set<StudentCourse>().Remove(waitingListStudentCourse);
 
@@ -143,10 +140,8 @@ namespace AdmissionsPlus.ViewModels
                     var removedConfirmCourseIds = studentCourseConfirms
                         .Where(c => !this.ConfirmCourses.Select(t => t.AdmissionsPlusId).Contains(c.AdmissionsPlusCourseId))
                         .Select(c => c.AdmissionsPlusCourseId).ToList();
-                    // As with offers, this removes "selected_to_enrol" rows by course id without
-                    // limiting to the current student.
                     foreach (StudentCourse studentConfirmCourse in dbContext.Set<StudentCourse>()
-                                 .Where(sc => removedConfirmCourseIds.Any(c => c == sc.AdmissionsPlusCourseId) && sc.Status == "selected_to_enrol")
+                                 .Where(sc => sc.StudentId == Student.AppId && removedConfirmCourseIds.Any(c => c == sc.AdmissionsPlusCourseId) && sc.Status == "selected_to_enrol")
                                  .ToList())
                         dbContext.Set<StudentCourse>().Remove(studentConfirmCourse);
 
@@ -204,7 +199,7 @@ namespace AdmissionsPlus.ViewModels
                                         enrolledStudentClasses.Add(new StudentClass()
                                         {
                                             StudentId = Student.AppId,
-                                            AdmissionsPlusStudentId = Student.AdmissionsPlusId,
+                                                        AdmissionsPlusStudentId = Student.AdmissionsPlusId,
                                             AdmissionsPlusClassId = blockClass.AdmissionsPlusId,
                                             IsNew = studentClass == null,
                                             Status = "enrolled"
@@ -215,7 +210,7 @@ namespace AdmissionsPlus.ViewModels
                                             {
                                                 AdmissionsPlusId = null,
                                                 Status = "enrolled",
-                                                AdmissionsPlusStudentId = Student.AdmissionsPlusId,
+                                                                AdmissionsPlusStudentId = Student.AdmissionsPlusId,
                                                 StudentId = Student.AppId,
                                                 IsNew = studentCourse == null,
                                                 AdmissionsPlusCourseId = selectedCourse.AdmissionsPlusId
@@ -257,17 +252,26 @@ namespace AdmissionsPlus.ViewModels
                     // Only selectable properties with a loaded Property are written back; others
                     // are not changed.
                     List<StudentProperty> list = Student.Properties.Where(sp => sp.Property != null && sp.Property.IsSelectable).ToList();
-                    var updatedStudentPropertyIds = list.Select(sp => sp.AdmissionsPlusId);
-                    // Only properties already in the database are updated; a property in the list
-                    // with no matching row is not inserted.
-                    foreach (StudentProperty studentProperty in dbContext.Set<StudentProperty>().Where(sp => updatedStudentPropertyIds.Contains(sp.AdmissionsPlusId)).ToList())
+                    // An answer is matched by its server id, or by its app id when it was made in
+                    // the app; an answer with no stored row is inserted.
+                    var updatedStudentPropertyIds = list.Select(sp => sp.AdmissionsPlusId ?? sp.AppId).ToList();
+                    List<StudentProperty> storedProperties = dbContext.Set<StudentProperty>().Where(sp => updatedStudentPropertyIds.Contains(sp.AdmissionsPlusId) || updatedStudentPropertyIds.Contains(sp.AppId)).ToList();
+                    foreach (StudentProperty updatedProperty in list)
                     {
-                        StudentProperty updatedProperty = list.FirstOrDefault(sp => sp.AdmissionsPlusId == studentProperty.AdmissionsPlusId);
-                        if (updatedProperty != null)
+                        StudentProperty studentProperty = storedProperties.FirstOrDefault(sp => updatedProperty.AdmissionsPlusId != null ? sp.AdmissionsPlusId == updatedProperty.AdmissionsPlusId : sp.AppId == updatedProperty.AppId);
+                        if (studentProperty == null)
                         {
-                            studentProperty.Value = updatedProperty.Value;
-                            studentProperty.ValueData = updatedProperty.ValueData;
+                            studentProperty = dbContext.Set<StudentProperty>().Add(new StudentProperty
+                            {
+                                AppId = updatedProperty.AppId,
+                                AdmissionsPlusModelId = updatedProperty.AdmissionsPlusModelId ?? Student.AdmissionsPlusId,
+                                AdmissionsPlusPropertyId = updatedProperty.AdmissionsPlusPropertyId,
+                                Code = updatedProperty.Code,
+                                Model = updatedProperty.Model
+                            });
                         }
+                        studentProperty.Value = updatedProperty.Value;
+                        studentProperty.ValueData = updatedProperty.ValueData;
                     }
 
 
@@ -301,8 +305,8 @@ namespace AdmissionsPlus.ViewModels
                     existingStudent.ApplicationStatus = Student.ApplicationStatus;
 
                     // Grades are replaced wholesale: every "User" row for this AppId is deleted
-                    // and recreated from the in-memory list. A null or empty AppId matches
-                    // nothing, so nothing is deleted, but the new rows are still added.
+                    // and recreated, with its ids, from the in-memory list. A null or empty AppId
+                    // matches nothing, so nothing is deleted, but the new rows are still added.
                     var existingGradeResults = dbContext.Set<GradeResult>().Where(g => g.ResultableType == "User" && g.AppResultableId != null && g.AppResultableId != string.Empty && g.AppResultableId == Student.AppId).ToObservableCollection();
                     dbContext.Set<GradeResult>().RemoveRange(existingGradeResults);
                     foreach (GradeResult gradeResult in Student.GradeResults)
@@ -313,6 +317,8 @@ namespace AdmissionsPlus.ViewModels
                             ResultableType = "User",
                             AppResultableId = Student.AppId,
                             LiveSyncStudentId = Student.LiveSyncStudentId,
+                            LiveSyncGradeResultId = gradeResult.LiveSyncGradeResultId,
+                            AdmissionsPlusId = gradeResult.AdmissionsPlusId,
                             AppId = gradeResult.AppId,
                             Type = gradeResult.Type,
                             Title = gradeResult.Title,

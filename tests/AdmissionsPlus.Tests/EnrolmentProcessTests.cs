@@ -128,6 +128,42 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
+        public void Saving_one_students_lists_takes_off_only_its_own_rows_courses_coming_from_its_own_form()
+        {
+            var rows = new[] { ("art", "offer"), ("physics", "waiting list"), ("maths", "selected_to_enrol") };
+            var student = AddStudent("s1", rows);
+            var other = AddStudent("s2", rows);
+            Session.CurrentApplicationForm = new ApplicationForm { AdmissionsPlusId = "f2", Name = "Another form" };
+
+            var viewModel = new EnrolmentProcessViewModel(student);
+            Assert.Equal(new[] { "Art" }, viewModel.OfferListCourses.Select(c => c.Title));
+            viewModel.OfferListCourses.Clear();
+            viewModel.WaitingListCourses.Single(c => c.Title == "Physics").IsAddedToWaitingList = false;
+            viewModel.ConfirmCourses.Clear();
+            viewModel.Save(false);
+
+            Assert.Empty(viewModel.ErrorMessage);
+            Assert.Empty(Rows<StudentCourse>(sc => sc.StudentId == student.AppId, sc => sc.Status));
+            Assert.Equal(3, Rows<StudentCourse>(sc => sc.StudentId == other.AppId, sc => sc.Status).Count);
+        }
+
+        [Fact]
+        public void Saving_keeps_a_new_answer_and_the_server_ids_of_the_grades()
+        {
+            var student = AddStudent("s1");
+            Add(new GradeResult { ResultableType = "User", AppResultableId = student.AppId, LiveSyncGradeResultId = "901", AdmissionsPlusId = "g1", Type = "GCSE", Title = "Art", Grade = "6" });
+            var viewModel = new EnrolmentProcessViewModel(student);
+            viewModel.Student.Properties.Add(new StudentProperty { AdmissionsPlusPropertyId = "colour", Property = new Property { IsSelectable = true }, Value = "Green" });
+
+            viewModel.Save(false);
+            viewModel.Save(false);
+
+            Assert.Empty(viewModel.ErrorMessage);
+            Assert.Equal("Green", new EnrolmentProcessViewModel(student).Student.Properties.Single().ValueData);
+            Assert.Equal(new[] { "901 g1" }, Rows<GradeResult>(g => g.Title == "Art", g => g.LiveSyncGradeResultId + " " + g.AdmissionsPlusId));
+        }
+
+        [Fact]
         public void Auto_allocation_takes_a_clash_free_combination_within_capacity_and_tells_when_none_fits()
         {
             var student = AddStudent("s1", ("maths", "selected_to_enrol"), ("physics", "selected_to_enrol"));
