@@ -57,7 +57,8 @@ namespace AdmissionsPlus.ViewModels
         }
 
         /// <summary>
-        /// Posts the student to the live-sync server; on success it takes the server's id and times.
+        /// Posts the student with its grades and telephones to the live-sync server; on success it takes the server's ids
+        /// and times.
         /// </summary>
         public void SaveNewStudentToLiveSync()
         {
@@ -66,7 +67,9 @@ namespace AdmissionsPlus.ViewModels
             {
                 var body = new Dictionary<string, object>
                 {
-                    [Constants.API_LIVE_SYNC_STUDENTS] = new[] { EnrolmentProcessViewModel.ToLiveStudent(Student) }
+                    [Constants.API_LIVE_SYNC_STUDENTS] = new[] { EnrolmentProcessViewModel.ToLiveStudent(Student) },
+                    [Constants.API_LIVE_SYNC_GRADE_RESULTS] = (Student.GradeResults ?? Enumerable.Empty<GradeResult>()).Select(g => EnrolmentProcessViewModel.ToLiveGradeResult(Student, g)).ToList(),
+                    [Constants.API_LIVE_SYNC_TELEPHONES] = (Student.Telephones ?? Enumerable.Empty<Telephone>()).Select(t => EnrolmentProcessViewModel.ToLiveTelephone(Student, t)).ToList()
                 };
                 var (response, _, message, _) = ApiExtensions.Post<JObject>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_CREATE_NEW_STUDENT, body,
                     new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret });
@@ -80,6 +83,7 @@ namespace AdmissionsPlus.ViewModels
                 Student.LiveSyncStudentId = savedStudent.LiveSyncStudentId;
                 Student.CreatedAt = savedStudent.CreatedAt;
                 Student.UpdatedAt = savedStudent.UpdatedAt;
+                EnrolmentProcessViewModel.KeepUploadedIds(Student, response);
                 Student.NeedReUploadData = false;
                 Log.Event($"Uploaded new student {Student.ToLogString}");
             }

@@ -80,6 +80,7 @@ namespace AdmissionsPlus.ViewModels
                             {
                                 AdmissionsPlusId = null,
                                 Status = "offer",
+                                LiveSyncStudentId = Student.LiveSyncStudentId,
                                 AdmissionsPlusStudentId = Student.AdmissionsPlusId,
                                 StudentId = Student.AppId,
                                 AdmissionsPlusCourseId = offerListCourse.AdmissionsPlusId
@@ -106,6 +107,7 @@ namespace AdmissionsPlus.ViewModels
                             {
                                 AdmissionsPlusId = null,
                                 Status = "waiting list",
+                                LiveSyncStudentId = Student.LiveSyncStudentId,
                                 AdmissionsPlusStudentId = Student.AdmissionsPlusId,
                                 StudentId = Student.AppId,
                                 AdmissionsPlusCourseId = waitingListCourse.AdmissionsPlusId
@@ -130,6 +132,7 @@ namespace AdmissionsPlus.ViewModels
                             {
                                 AdmissionsPlusId = null,
                                 Status = "selected_to_enrol",
+                                LiveSyncStudentId = Student.LiveSyncStudentId,
                                 AdmissionsPlusStudentId = Student.AdmissionsPlusId,
                                 StudentId = Student.AppId,
                                 AdmissionsPlusCourseId = confirmCourse.AdmissionsPlusId
@@ -199,7 +202,8 @@ namespace AdmissionsPlus.ViewModels
                                         enrolledStudentClasses.Add(new StudentClass()
                                         {
                                             StudentId = Student.AppId,
-                                                        AdmissionsPlusStudentId = Student.AdmissionsPlusId,
+                                            LiveSyncStudentId = Student.LiveSyncStudentId,
+                                            AdmissionsPlusStudentId = Student.AdmissionsPlusId,
                                             AdmissionsPlusClassId = blockClass.AdmissionsPlusId,
                                             IsNew = studentClass == null,
                                             Status = "enrolled"
@@ -210,7 +214,8 @@ namespace AdmissionsPlus.ViewModels
                                             {
                                                 AdmissionsPlusId = null,
                                                 Status = "enrolled",
-                                                                AdmissionsPlusStudentId = Student.AdmissionsPlusId,
+                                                LiveSyncStudentId = Student.LiveSyncStudentId,
+                                                AdmissionsPlusStudentId = Student.AdmissionsPlusId,
                                                 StudentId = Student.AppId,
                                                 IsNew = studentCourse == null,
                                                 AdmissionsPlusCourseId = selectedCourse.AdmissionsPlusId
@@ -375,6 +380,23 @@ namespace AdmissionsPlus.ViewModels
                     // All additions, removals and field changes above are written in this one
                     // call. An exception before it leaves the database unchanged, because the
                     // context is disposed.
+                    dbContext.SaveChanges();
+                    // The stored course and class rows take the server's ids the upload before this
+                    // save answered for them, and a later save in the dialog starts from them.
+                    StudentCourses = dbContext.Set<StudentCourse>().Where(sc => sc.StudentId == Student.AppId).ToList();
+                    foreach (StudentCourse studentCourse in StudentCourses)
+                    {
+                        studentCourse.Course = AllCourses.FirstOrDefault(c => c.AdmissionsPlusId == studentCourse.AdmissionsPlusCourseId);
+                        studentCourse.LiveSyncStudentCourseId ??= _uploadedStudentCourses.FirstOrDefault(u => u.AdmissionsPlusCourseId == studentCourse.AdmissionsPlusCourseId && u.Status == studentCourse.Status)?.LiveSyncStudentCourseId;
+                    }
+                    _enrolledStudentCourses.Clear();
+                    _enrolledStudentCourses.AddRange(StudentCourses.Where(sc => sc.Status == "enrolled"));
+                    AllStudentClassOfCurrentStudent = dbContext.Set<StudentClass>().Where(sc => sc.StudentId == Student.AppId).ToList();
+                    foreach (StudentClass studentClass in AllStudentClassOfCurrentStudent)
+                    {
+                        studentClass.LiveSyncStudentClassId ??= _uploadedStudentClasses.FirstOrDefault(u => u.AdmissionsPlusClassId == studentClass.AdmissionsPlusClassId && u.Status == studentClass.Status)?.LiveSyncStudentClassId;
+                    }
+                    EnrolledStudentClassOfCurrentStudent = AllStudentClassOfCurrentStudent.Where(sc => sc.Status == "enrolled").ToList();
                     dbContext.SaveChanges();
                     Log.Event("Successfully saved Student " + Student.ToLogString + " information.");
                     // These follow the save only; if SaveChanges throws, the student is not marked

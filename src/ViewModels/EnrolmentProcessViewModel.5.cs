@@ -15,9 +15,16 @@ namespace AdmissionsPlus.ViewModels
     public partial class EnrolmentProcessViewModel : BaseViewModel
     {
         /// <summary>
-        /// Posts the student's profile, status and courses (and, when enrolling, classes) as Save is about to store them.
-        /// A refusal from the server sets ErrorCode and ErrorMessage (e100/e101 ask for a reload); an upload that does not
-        /// get through leaves NeedReUploadData set for the background re-upload, and the local save goes on.
+        /// The course and class rows the last upload answered, with the server's ids; Save gives them to the rows it stores.
+        /// </summary>
+        private List<LiveStudentCourse> _uploadedStudentCourses = new List<LiveStudentCourse>();
+        private List<LiveStudentClass> _uploadedStudentClasses = new List<LiveStudentClass>();
+
+        /// <summary>
+        /// Posts the student's profile, status, courses (and, when enrolling, classes), grades and telephones as Save is
+        /// about to store them, with what Save removes as deleted objects, and keeps the ids the server answers. A refusal
+        /// from the server sets ErrorCode and ErrorMessage (e100/e101 ask for a reload); an upload that does not get through
+        /// leaves NeedReUploadData set for the background re-upload, and the local save goes on.
         /// </summary>
         public void SaveStudentDataToLiveSync(bool isUpdateStudentToLiveSync)
         {
@@ -39,12 +46,24 @@ namespace AdmissionsPlus.ViewModels
                     .SelectMany(c => c.Blocks.SelectMany(b => b.Classes).Where(cl => !cl.IsInvalid && cl.IsSelected).Select(cl => (Course: c, Class: cl)))
                     .GroupBy(x => x.Class.AdmissionsPlusId).Select(g => g.First()).ToList();
                 var courses = OfferListCourses.Select(c => (c.AdmissionsPlusId, Status: Constants.STUDENT_COURSE_STATUS_OFFER_LIST))
-                    .Concat(WaitingListCourses.Select(c => (c.AdmissionsPlusId, Status: StudentCourses.FirstOrDefault(sc => sc.AdmissionsPlusCourseId == c.AdmissionsPlusId
+                    .Concat(WaitingListCourses.Where(c => c.IsAddedToWaitingList).Select(c => (c.AdmissionsPlusId, Status: StudentCourses.FirstOrDefault(sc => sc.AdmissionsPlusCourseId == c.AdmissionsPlusId
                                 && (sc.Status == Constants.STUDENT_COURSE_STATUS_WAITING_LIST || sc.Status == Constants.STUDENT_COURSE_STATUS_WAITING_TO_ENROL))?.Status
-                            ?? (c.IsAddedToWaitingList ? Constants.STUDENT_COURSE_STATUS_WAITING_LIST : null)))
-                        .Where(c => c.Status != null))
+                            ?? Constants.STUDENT_COURSE_STATUS_WAITING_LIST)))
                     .Concat(ConfirmCourses.Select(c => (c.AdmissionsPlusId, Status: Constants.STUDENT_COURSE_STATUS_SELECTED_TO_ENROL)))
-                    .Concat(enrolledClasses.Select(x => x.Course.AdmissionsPlusId).Distinct().Select(id => (AdmissionsPlusId: id, Status: Constants.STUDENT_COURSE_STATUS_ENROLLED)));
+                    .Concat(enrolledClasses.Select(x => x.Course.AdmissionsPlusId).Distinct().Select(id => (AdmissionsPlusId: id, Status: Constants.STUDENT_COURSE_STATUS_ENROLLED)))
+                    .ToList();
+
+                // What Save removes: stored rows of these lists the body no longer holds (offers only where Save looks at
+                // them), un-enrolled classes when enrolling, and the grades and telephones deleted since the last save.
+                var listStatuses = new[] { Constants.STUDENT_COURSE_STATUS_OFFER_LIST, Constants.STUDENT_COURSE_STATUS_WAITING_LIST, Constants.STUDENT_COURSE_STATUS_WAITING_TO_ENROL, Constants.STUDENT_COURSE_STATUS_SELECTED_TO_ENROL, Constants.STUDENT_COURSE_STATUS_ENROLLED };
+                var deletedObjects = new List<DeletedObject>
+                {
+                    Deleted(Constants.DELETED_OBJECT_TYPE_STUDENT_COURSE, StudentCourses.Where(sc => listStatuses.Contains(sc.Status) && !courses.Contains((sc.AdmissionsPlusCourseId, sc.Status))
+                        && (sc.Status != Constants.STUDENT_COURSE_STATUS_OFFER_LIST || sc.Course != null && sc.Course.IfHideRejected != true)).Select(sc => sc.LiveSyncStudentCourseId)),
+                    Deleted(Constants.DELETED_OBJECT_TYPE_STUDENT_CLASS, isUpdateStudentToLiveSync ? EnrolledStudentClassOfCurrentStudent.Where(sc => !enrolledClasses.Any(x => x.Class.AdmissionsPlusId == sc.AdmissionsPlusClassId)).Select(sc => sc.LiveSyncStudentClassId) : null),
+                    Deleted(Constants.DELETED_OBJECT_TYPE_GRADE, BeforeSaveStudent?.GradeResults?.Select(g => g.LiveSyncGradeResultId).Except(Student.GradeResults?.Select(g => g.LiveSyncGradeResultId) ?? Enumerable.Empty<string>())),
+                    Deleted(Constants.DELETED_OBJECT_TYPE_TELEPHONE, BeforeSaveStudent?.Telephones?.Select(t => t.LiveSyncTelephoneId).Except(Student.Telephones?.Select(t => t.LiveSyncTelephoneId) ?? Enumerable.Empty<string>()))
+                }.Where(d => d.DeletedObjectIds.Count > 0).ToList();
 
                 var body = new Dictionary<string, object>
                 {
@@ -63,8 +82,14 @@ namespace AdmissionsPlus.ViewModels
                             Position = studentCourse?.Position,
                             TestStatus = studentCourse?.TestStatus
                         };
-                    }).ToList()
+                    }).ToList(),
+                    [Constants.API_LIVE_SYNC_GRADE_RESULTS] = (Student.GradeResults ?? Enumerable.Empty<GradeResult>()).Select(g => ToLiveGradeResult(Student, g)).ToList(),
+                    [Constants.API_LIVE_SYNC_TELEPHONES] = (Student.Telephones ?? Enumerable.Empty<Telephone>()).Select(t => ToLiveTelephone(Student, t)).ToList()
                 };
+                if (deletedObjects.Count > 0)
+                {
+                    body[Constants.API_LIVE_SYNC_DELETED_OBJECTS] = deletedObjects;
+                }
                 if (isUpdateStudentToLiveSync)
                 {
                     body[Constants.API_LIVE_SYNC_STUDENT_CLASSES] = enrolledClasses.Select(x =>
@@ -103,6 +128,9 @@ namespace AdmissionsPlus.ViewModels
 
                 Student.LiveSyncStudentId = savedStudent.LiveSyncStudentId;
                 Student.UpdatedAt = savedStudent.UpdatedAt;
+                _uploadedStudentCourses = response[Constants.API_LIVE_SYNC_STUDENT_COURSES]?.ToObject<List<LiveStudentCourse>>() ?? new List<LiveStudentCourse>();
+                _uploadedStudentClasses = response[Constants.API_LIVE_SYNC_STUDENT_CLASSES]?.ToObject<List<LiveStudentClass>>() ?? new List<LiveStudentClass>();
+                KeepUploadedIds(Student, response);
                 Student.NeedReUploadData = false;
                 Log.Event($"Uploaded student {Student.ToLogString}");
             }
@@ -110,6 +138,73 @@ namespace AdmissionsPlus.ViewModels
             {
                 Log.Event($"Cannot upload student {Student.ToLogString}", ex, LogLevel.Error);
             }
+        }
+
+        /// <summary>
+        /// Gives the student's grades and telephones the server's ids of the records answered for them, in the order sent.
+        /// </summary>
+        public static void KeepUploadedIds(Student student, JObject response)
+        {
+            var gradeResults = response[Constants.API_LIVE_SYNC_GRADE_RESULTS]?.ToObject<List<LiveGradeResult>>() ?? new List<LiveGradeResult>();
+            foreach (var (gradeResult, saved) in (student.GradeResults ?? Enumerable.Empty<GradeResult>()).Zip(gradeResults))
+            {
+                gradeResult.LiveSyncGradeResultId = saved.LiveSyncGradeResultId;
+                gradeResult.LiveSyncStudentId = student.LiveSyncStudentId;
+            }
+            var telephones = response[Constants.API_LIVE_SYNC_TELEPHONES]?.ToObject<List<LiveTelephone>>() ?? new List<LiveTelephone>();
+            foreach (var (telephone, saved) in (student.Telephones ?? Enumerable.Empty<Telephone>()).Zip(telephones))
+            {
+                telephone.LiveSyncTelephoneId = saved.LiveSyncTelephoneId;
+                telephone.LiveSyncStudentId = student.LiveSyncStudentId;
+            }
+        }
+
+        /// <summary>
+        /// A student's grade under the live-sync server's names, as Save stores it.
+        /// </summary>
+        public static LiveGradeResult ToLiveGradeResult(Student student, GradeResult gradeResult)
+        {
+            return new LiveGradeResult
+            {
+                LiveSyncGradeResultId = gradeResult.LiveSyncGradeResultId,
+                LiveSyncStudentId = student.LiveSyncStudentId,
+                AdmissionsPlusGradeResultId = gradeResult.AdmissionsPlusId,
+                AdmissionsPlusResultableId = student.AdmissionsPlusId,
+                ResultableType = Constants.GRADE_RESULT_TYPE_USER,
+                Type = gradeResult.Type,
+                Title = gradeResult.Title,
+                QualificationLevel = gradeResult.QualificationLevel,
+                Grade = gradeResult.Grade,
+                Status = gradeResult.Status,
+                ReceivedDate = gradeResult.ReceivedDate,
+                GradeByReferee = gradeResult.GradeByReferee,
+                IfTaken = gradeResult.IfTaken,
+                AwardCount = gradeResult.AwardCount
+            };
+        }
+
+        /// <summary>
+        /// A student's telephone under the live-sync server's names, as Save stores it.
+        /// </summary>
+        public static LiveTelephone ToLiveTelephone(Student student, Telephone telephone)
+        {
+            return new LiveTelephone
+            {
+                LiveSyncTelephoneId = telephone.LiveSyncTelephoneId,
+                LiveSyncStudentId = student.LiveSyncStudentId,
+                AdmissionsPlusTelephoneId = telephone.AdmissionsPlusId,
+                AdmissionsPlusStudentId = student.AdmissionsPlusId,
+                Number = telephone.Number,
+                Type = telephone.Type,
+                IsPrimary = telephone.IsPrimary,
+                IsMain = telephone.IsMain
+            };
+        }
+
+        // A deleted-objects notice of the given type naming the stored ids (rows never uploaded have none).
+        private static DeletedObject Deleted(string objectType, IEnumerable<string> ids)
+        {
+            return new DeletedObject { ObjectType = objectType, DeletedObjectIds = (ids ?? Enumerable.Empty<string>()).Where(id => id.IsNotNullOrWhiteSpace()).Distinct().ToList() };
         }
 
         /// <summary>

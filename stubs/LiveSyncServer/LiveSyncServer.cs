@@ -46,6 +46,9 @@ namespace LiveSyncStub
             ("last_updated_from_app_deleted_objects", "last_updated_from_aplus_deleted_objects", new[] { DeletedObjects }),
         };
 
+        // The lists whose download sends every record of a student that has one changed.
+        private static readonly string[] PerStudentLists = { "student_course_registers", "student_clazz_registers", "exam_results", "telephones" };
+
         // DeletedObject.object_type per list path, as the program's SyncDeletedObjectData matches them.
         private static readonly Dictionary<string, string> ObjectTypes = new Dictionary<string, string>
         {
@@ -469,6 +472,12 @@ namespace LiveSyncStub
                 return (400, Message($"updated_after is not a date: {query["updated_after"]}"));
             }
             var records = _lists.TryGetValue(path, out var list) ? list.Where(r => since == null || ToDate(r["updated_at"]) > since).ToList() : new List<JObject>();
+            // A student's rows of these lists go together: the app replaces all of a student's rows with what it gets.
+            if (since != null && PerStudentLists.Contains(path))
+            {
+                var students = records.Select(r => (string)r["student_id"]).Where(id => !string.IsNullOrEmpty(id)).ToList();
+                records = list.Where(r => records.Contains(r) || students.Contains((string)r["student_id"])).ToList();
+            }
             return (200, new JObject
             {
                 ["page"] = page,
@@ -510,9 +519,28 @@ namespace LiveSyncStub
                 return (400, Message($"'{wrong.Name}' must be an array of records"));
             }
             var answer = new JObject();
-            foreach (var list in lists.Properties())
+            // Deleted objects name records to remove, each leaving a deleted_objects record for downloads elsewhere.
+            foreach (var deleted in lists[DeletedObjects]?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
             {
-                answer[list.Name] = new JArray(list.Value.Select(r => Public(Upsert(list.Name, (JObject)r, false))));
+                var path = ObjectTypes.FirstOrDefault(t => t.Value == (string)deleted["object_type"]).Key;
+                foreach (var id in deleted["object_ids"]?.Values<string>() ?? Enumerable.Empty<string>())
+                {
+                    Delete(path ?? "", id);
+                }
+            }
+            // Records sent with one student and no student_id (a new student's grades and telephones) are that student's.
+            string studentId = null;
+            foreach (var list in lists.Properties().Where(l => l.Name != DeletedObjects).OrderBy(l => l.Name != "students"))
+            {
+                answer[list.Name] = new JArray(list.Value.Select(r =>
+                {
+                    if (studentId != null && string.IsNullOrEmpty((string)r["student_id"]))
+                    {
+                        r["student_id"] = studentId;
+                    }
+                    return Public(Upsert(list.Name, (JObject)r, false));
+                }));
+                studentId = list.Name == "students" && list.Value.Count() == 1 ? (string)answer[list.Name][0]["id"] : studentId;
             }
             foreach (var id in Properties(answer).Where(l => l.Name == "students").SelectMany(l => l.Value).Select(s => (string)s["aplus_id"]))
             {

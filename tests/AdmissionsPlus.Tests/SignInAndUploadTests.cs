@@ -48,9 +48,11 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
-        public void Saving_an_enrolled_student_uploads_its_courses_and_classes()
+        public void Saving_a_student_uploads_its_courses_classes_grades_telephones_and_removals_and_a_second_save_adds_nothing()
         {
-            using var environment = new TestEnvironment(School());
+            var school = School();
+            school["lists"]["exam_results"] = JArray.Parse("[{ id: '801', student_id: '501', resultable_id: 'A1', resultable_type: 'User', title: 'Maths', grade: '6' }]");
+            using var environment = new TestEnvironment(school);
             var form = new ApplicationForm { AdmissionsPlusId = "F1", Name = "Sixth form" };
             var student = new Student { LiveSyncStudentId = "501", AdmissionsPlusId = "A1", AdmissionsPlusApplicationFormId = "F1", LegalForename = "Ben", LegalSurname = "Hall", EnrollmentStatus = "Enrolled", ApplicationStatus = "Completed" };
             using (var dbContext = new DbContext())
@@ -61,22 +63,56 @@ namespace AdmissionsPlus.Tests
                 dbContext.Set<Class>().Add(new Class { AdmissionsPlusId = "K1", AdmissionsPlusCourseId = "C1", Name = "Maths A", Code = "MA" });
                 dbContext.Set<ClassBlock>().Add(new ClassBlock { AdmissionsPlusClassId = "K1", AdmissionsPlusBlockId = "B1" });
                 dbContext.Set<Student>().Add(student);
-                dbContext.Set<StudentCourse>().Add(new StudentCourse { StudentId = student.AppId, AdmissionsPlusStudentId = "A1", AdmissionsPlusCourseId = "C1", Status = "enrolled" });
-                dbContext.Set<StudentClass>().Add(new StudentClass { StudentId = student.AppId, AdmissionsPlusStudentId = "A1", AdmissionsPlusClassId = "K1", Status = "enrolled" });
+                dbContext.Set<StudentCourse>().Add(new StudentCourse { StudentId = student.AppId, AdmissionsPlusStudentId = "A1", AdmissionsPlusCourseId = "C1", Status = "selected_to_enrol" });
+                dbContext.Set<GradeResult>().Add(new GradeResult { LiveSyncGradeResultId = "801", ResultableType = "User", AppResultableId = student.AppId, Title = "Maths", Grade = "6" });
+                dbContext.Set<Telephone>().Add(new Telephone { AdmissionsPlusStudentId = "A1", Number = "07700900123", Type = "M" });
                 Assert.True(dbContext.SaveChanges() > 0);
             }
             Session.CurrentApplicationForm = form;
 
+            // The teacher enrols the student in K1 and saves twice (Save, then Enrol), as the dialog saves: upload, then store.
             var viewModel = new EnrolmentProcessViewModel(student);
+            var k1 = viewModel.SelectedCourses.Single().Blocks.SelectMany(b => b.Classes).Single();
+            k1.IsSelected = true;
+            viewModel.UpdateTimetableData(k1);
+            for (var i = 0; i < 2; i++)
+            {
+                viewModel.SaveStudentDataToLiveSync(true);
+                viewModel.Save(true);
+            }
+
+            Assert.Empty(viewModel.ErrorMessage);
+            Assert.Equal(new[] { ("501", "A1", "C1", "enrolled"), ("501", "A1", "C1", "selected_to_enrol") }, environment.Server.Records(Constants.API_LIVE_SYNC_STUDENT_COURSES)
+                .Select(r => ((string)r["student_id"], (string)r["user_id"], (string)r["course_id"], (string)r["status"])).OrderBy(r => r.Item4));
+            Assert.Equal("K1", (string)Assert.Single(environment.Server.Records(Constants.API_LIVE_SYNC_STUDENT_CLASSES))["clazz_id"]);
+            var telephone = Assert.Single(environment.Server.Records(Constants.API_LIVE_SYNC_TELEPHONES));
+            Assert.Equal(("501", "07700900123"), ((string)telephone["student_id"], (string)telephone["number"]));
+            Assert.False(viewModel.Student.NeedReUploadData);
+            Assert.Equal((string)environment.Server.Records(Constants.API_LIVE_SYNC_STUDENTS).Single()["updated_at"], viewModel.Student.UpdatedAt?.ToString(Constants.LOCAL_DATE_TIME_FORMAT));
+
+            using (var dbContext = new DbContext())
+            {
+                Assert.Equal((2, 1, 1), (dbContext.Set<StudentCourse>().Count(), dbContext.Set<StudentClass>().Count(), dbContext.Set<Telephone>().Count()));
+            }
+
+            // The teacher changes the grade and un-enrols.
+            viewModel.Student.GradeResults.Single().Grade = "7";
+            viewModel.HandleUnEnrol();
+            viewModel.UpdateTimetableData();
             viewModel.SaveStudentDataToLiveSync(true);
+            viewModel.Save(true);
             Session.CurrentApplicationForm = null;
 
             Assert.Empty(viewModel.ErrorMessage);
-            Assert.Contains(environment.Server.Records(Constants.API_LIVE_SYNC_STUDENT_COURSES), r =>
-                ((string)r["student_id"], (string)r["user_id"], (string)r["course_id"], (string)r["status"]) == ("501", "A1", "C1", "enrolled"));
-            Assert.Equal("K1", (string)Assert.Single(environment.Server.Records(Constants.API_LIVE_SYNC_STUDENT_CLASSES))["clazz_id"]);
-            Assert.False(viewModel.Student.NeedReUploadData);
-            Assert.Equal((string)environment.Server.Records(Constants.API_LIVE_SYNC_STUDENTS).Single()["updated_at"], viewModel.Student.UpdatedAt?.ToString(Constants.LOCAL_DATE_TIME_FORMAT));
+            var grade = Assert.Single(environment.Server.Records(Constants.API_LIVE_SYNC_GRADE_RESULTS));
+            Assert.Equal(("801", "7"), ((string)grade["id"], (string)grade["grade"]));
+            var course = Assert.Single(environment.Server.Records(Constants.API_LIVE_SYNC_STUDENT_COURSES));
+            Assert.Equal("selected_to_enrol", (string)course["status"]);
+            Assert.Empty(environment.Server.Records(Constants.API_LIVE_SYNC_STUDENT_CLASSES));
+            Assert.Single(environment.Server.Records(Constants.API_LIVE_SYNC_TELEPHONES));
+            using var database = new DbContext();
+            Assert.Equal((string)course["id"], database.Set<StudentCourse>().Single().LiveSyncStudentCourseId);
+            Assert.Single(database.Set<Telephone>());
         }
 
         [Fact]
@@ -104,7 +140,10 @@ namespace AdmissionsPlus.Tests
             var saved = dbContext.Set<Student>().Single(s => s.AppId == viewModel.Student.AppId);
             Assert.Equal((string)uploaded["id"], saved.LiveSyncStudentId);
             Assert.False(saved.NeedReUploadData);
-            Assert.Equal(saved.AppId, dbContext.Set<GradeResult>().Single().AppResultableId);
+            var grade = dbContext.Set<GradeResult>().Single();
+            var uploadedGrade = environment.Server.Records(Constants.API_LIVE_SYNC_GRADE_RESULTS).Single();
+            Assert.Equal((saved.AppId, (string)uploaded["id"], "7"), (grade.AppResultableId, (string)uploadedGrade["student_id"], (string)uploadedGrade["grade"]));
+            Assert.Equal((string)uploadedGrade["id"], grade.LiveSyncGradeResultId);
         }
     }
 }

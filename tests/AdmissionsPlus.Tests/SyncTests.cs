@@ -108,6 +108,34 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
+        public void A_save_then_a_sync_leaves_the_students_other_courses_in_place()
+        {
+            var viewModel = StartInitialSync(School());
+            Assert.True(viewModel.SyncData(isInitialSync: true));
+            Session.IsSyncing = false;
+            Student alex;
+            using (var dbContext = new DbContext())
+            {
+                Session.CurrentApplicationForm = dbContext.Set<ApplicationForm>().Single();
+                alex = dbContext.Set<Student>().Single(s => s.LiveSyncStudentId == "1001");
+            }
+
+            // Biology goes on Alex's offer list; the interested Mathematics row is not part of the upload.
+            var enrolmentProcess = new EnrolmentProcessViewModel(alex);
+            enrolmentProcess.OfferListCourses.Add(enrolmentProcess.AllOfferListCourses.Single(c => c.Title == "Biology"));
+            enrolmentProcess.SaveStudentDataToLiveSync(false);
+            enrolmentProcess.Save(false);
+            Assert.True(viewModel.CheckSyncStatus());
+            Assert.True(viewModel.SyncData());
+
+            using (var dbContext = new DbContext())
+            {
+                Assert.Equal(new[] { "61 interested", "62 offer" }, dbContext.Set<StudentCourse>().Where(sc => sc.StudentId == alex.AppId)
+                    .OrderBy(sc => sc.AdmissionsPlusCourseId).ToList().Select(sc => sc.AdmissionsPlusCourseId + " " + sc.Status));
+            }
+        }
+
+        [Fact]
         public void Staff_download_updates_the_known_staff_member_and_adds_the_new_one()
         {
             _environment = new TestEnvironment(School());
