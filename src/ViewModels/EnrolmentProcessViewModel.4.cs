@@ -383,20 +383,7 @@ namespace AdmissionsPlus.ViewModels
                     dbContext.SaveChanges();
                     // The stored course and class rows take the server's ids the upload before this
                     // save answered for them, and a later save in the dialog starts from them.
-                    StudentCourses = dbContext.Set<StudentCourse>().Where(sc => sc.StudentId == Student.AppId).ToList();
-                    foreach (StudentCourse studentCourse in StudentCourses)
-                    {
-                        studentCourse.Course = AllCourses.FirstOrDefault(c => c.AdmissionsPlusId == studentCourse.AdmissionsPlusCourseId);
-                        studentCourse.LiveSyncStudentCourseId ??= _uploadedStudentCourses.FirstOrDefault(u => u.AdmissionsPlusCourseId == studentCourse.AdmissionsPlusCourseId && u.Status == studentCourse.Status)?.LiveSyncStudentCourseId;
-                    }
-                    _enrolledStudentCourses.Clear();
-                    _enrolledStudentCourses.AddRange(StudentCourses.Where(sc => sc.Status == "enrolled"));
-                    AllStudentClassOfCurrentStudent = dbContext.Set<StudentClass>().Where(sc => sc.StudentId == Student.AppId).ToList();
-                    foreach (StudentClass studentClass in AllStudentClassOfCurrentStudent)
-                    {
-                        studentClass.LiveSyncStudentClassId ??= _uploadedStudentClasses.FirstOrDefault(u => u.AdmissionsPlusClassId == studentClass.AdmissionsPlusClassId && u.Status == studentClass.Status)?.LiveSyncStudentClassId;
-                    }
-                    EnrolledStudentClassOfCurrentStudent = AllStudentClassOfCurrentStudent.Where(sc => sc.Status == "enrolled").ToList();
+                    KeepStoredRows(dbContext);
                     dbContext.SaveChanges();
                     Log.Event("Successfully saved Student " + Student.ToLogString + " information.");
                     // These follow the save only; if SaveChanges throws, the student is not marked
@@ -413,6 +400,28 @@ namespace AdmissionsPlus.ViewModels
                 ErrorMessage = "Cannot enroll student " + Student.FullName + ". Please try again.";
                 Log.Event(ErrorMessage, ex, LogLevel.Error);
             }
+        }
+
+        /// <summary>
+        /// Reads the student's stored course and class rows into the lists a save and an upload start from, giving those
+        /// without a server id the one the last upload answered for them. The caller saves the context.
+        /// </summary>
+        private void KeepStoredRows(DbContext dbContext)
+        {
+            StudentCourses = dbContext.Set<StudentCourse>().Where(sc => sc.StudentId == Student.AppId).ToList();
+            foreach (StudentCourse studentCourse in StudentCourses)
+            {
+                studentCourse.Course = AllCourses.FirstOrDefault(c => c.AdmissionsPlusId == studentCourse.AdmissionsPlusCourseId);
+                studentCourse.LiveSyncStudentCourseId ??= _uploadedStudentCourses.FirstOrDefault(u => u.AdmissionsPlusCourseId == studentCourse.AdmissionsPlusCourseId && u.Status == studentCourse.Status)?.LiveSyncStudentCourseId;
+            }
+            _enrolledStudentCourses.Clear();
+            _enrolledStudentCourses.AddRange(StudentCourses.Where(sc => sc.Status == "enrolled"));
+            AllStudentClassOfCurrentStudent = dbContext.Set<StudentClass>().Where(sc => sc.StudentId == Student.AppId).ToList();
+            foreach (StudentClass studentClass in AllStudentClassOfCurrentStudent)
+            {
+                studentClass.LiveSyncStudentClassId ??= _uploadedStudentClasses.FirstOrDefault(u => u.AdmissionsPlusClassId == studentClass.AdmissionsPlusClassId && u.Status == studentClass.Status)?.LiveSyncStudentClassId;
+            }
+            EnrolledStudentClassOfCurrentStudent = AllStudentClassOfCurrentStudent.Where(sc => sc.Status == "enrolled").ToList();
         }
     }
 }

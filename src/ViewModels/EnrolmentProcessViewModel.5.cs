@@ -141,6 +141,36 @@ namespace AdmissionsPlus.ViewModels
         }
 
         /// <summary>
+        /// Stores on the student's rows the server's ids the last upload answered, for the background re-upload, which
+        /// uploads without a Save after it.
+        /// </summary>
+        public void SaveUploadedIds()
+        {
+            try
+            {
+                using (var dbContext = new DbContext())
+                {
+                    KeepStoredRows(dbContext);
+                    var gradeResultIds = (Student.GradeResults ?? Enumerable.Empty<GradeResult>()).Select(g => g.AppId).ToList();
+                    foreach (var gradeResult in dbContext.Set<GradeResult>().Where(g => gradeResultIds.Contains(g.AppId)).ToList())
+                    {
+                        gradeResult.LiveSyncGradeResultId ??= Student.GradeResults.First(g => g.AppId == gradeResult.AppId).LiveSyncGradeResultId;
+                    }
+                    var telephoneIds = (Student.Telephones ?? Enumerable.Empty<Telephone>()).Select(t => t.AppId).ToList();
+                    foreach (var telephone in dbContext.Set<Telephone>().Where(t => telephoneIds.Contains(t.AppId)).ToList())
+                    {
+                        telephone.LiveSyncTelephoneId ??= Student.Telephones.First(t => t.AppId == telephone.AppId).LiveSyncTelephoneId;
+                    }
+                    dbContext.SaveChanges();
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Event($"Cannot store the uploaded ids of student {Student.ToLogString}", ex, LogLevel.Error);
+            }
+        }
+
+        /// <summary>
         /// Gives the student's grades and telephones the server's ids of the records answered for them, in the order sent.
         /// </summary>
         public static void KeepUploadedIds(Student student, JObject response)

@@ -206,6 +206,7 @@ namespace AdmissionsPlus.ViewModels
                         // students already handled marked as uploaded.
                         if (liveSyncStudentViewModel.NeedReUploadData == false)
                         {
+                            enrolmentProcessViewModel.SaveUploadedIds();
                             theStudent.NeedReUploadData = false;
 
                             if (liveSyncStudentViewModel.LiveSyncStudentId != null)

@@ -116,6 +116,36 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
+        public void The_background_re_upload_stores_the_ids_the_server_answers()
+        {
+            using var environment = new TestEnvironment(School());
+            // Made while the database is empty: loading students into its lists needs WPF.
+            var enrolment = new EnrolmentViewModel();
+            var form = new ApplicationForm { AdmissionsPlusId = "F1", Name = "Sixth form" };
+            var student = new Student { LiveSyncStudentId = "501", AdmissionsPlusId = "A1", AdmissionsPlusApplicationFormId = "F1", LegalForename = "Ben", LegalSurname = "Hall", EnrollmentStatus = "Pending", NeedReUploadData = true };
+            using (var dbContext = new DbContext())
+            {
+                dbContext.Set<ApplicationForm>().Add(form);
+                dbContext.Set<Course>().Add(new Course { AdmissionsPlusId = "C1", AdmissionsPlusApplicationFormId = "F1", Title = "Maths" });
+                dbContext.Set<Student>().Add(student);
+                dbContext.Set<StudentCourse>().Add(new StudentCourse { StudentId = student.AppId, AdmissionsPlusStudentId = "A1", AdmissionsPlusCourseId = "C1", Status = "offer" });
+                dbContext.Set<GradeResult>().Add(new GradeResult { ResultableType = "User", AppResultableId = student.AppId, Title = "Maths", Grade = "6" });
+                dbContext.SaveChanges();
+            }
+            Session.CurrentApplicationForm = form;
+            Session.IsReUploadStudentData = true;
+
+            Assert.True(enrolment.ReUploadStudentData());
+            Session.CurrentApplicationForm = null;
+            Session.IsReUploadStudentData = false;
+
+            using var database = new DbContext();
+            Assert.False(database.Set<Student>().Single().NeedReUploadData);
+            Assert.Equal((string)environment.Server.Records(Constants.API_LIVE_SYNC_STUDENT_COURSES).Single()["id"], database.Set<StudentCourse>().Single().LiveSyncStudentCourseId);
+            Assert.Equal((string)environment.Server.Records(Constants.API_LIVE_SYNC_GRADE_RESULTS).Single()["id"], database.Set<GradeResult>().Single().LiveSyncGradeResultId);
+        }
+
+        [Fact]
         public void A_new_student_reaches_the_server_and_keeps_its_id()
         {
             using var environment = new TestEnvironment(School());
