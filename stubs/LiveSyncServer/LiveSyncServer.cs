@@ -473,7 +473,7 @@ namespace LiveSyncStub
             }
             var records = _lists.TryGetValue(path, out var list) ? list.Where(r => since == null || ToDate(r["updated_at"]) > since).ToList() : new List<JObject>();
             // A student's rows of these lists go together: the app replaces all of a student's rows with what it gets.
-            if (since != null && PerStudentLists.Contains(path))
+            if (since != null && list != null && PerStudentLists.Contains(path))
             {
                 var students = records.Select(r => (string)r["student_id"]).Where(id => !string.IsNullOrEmpty(id)).ToList();
                 records = list.Where(r => records.Contains(r) || students.Contains((string)r["student_id"])).ToList();
@@ -523,9 +523,9 @@ namespace LiveSyncStub
             foreach (var deleted in lists[DeletedObjects]?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
             {
                 var path = ObjectTypes.FirstOrDefault(t => t.Value == (string)deleted["object_type"]).Key;
-                foreach (var id in deleted["object_ids"]?.Values<string>() ?? Enumerable.Empty<string>())
+                foreach (var id in path == null ? Enumerable.Empty<string>() : deleted["object_ids"]?.Values<string>() ?? Enumerable.Empty<string>())
                 {
-                    Delete(path ?? "", id);
+                    Delete(path, id);
                 }
             }
             // Records sent with one student and no student_id (a new student's grades and telephones) are that student's.
