@@ -51,7 +51,8 @@ namespace AdmissionsPlus
 
             Session.Initialize();
             AppSettings = EnrolmentAppSettings.Instance;
-            Session.SetApiUrlSuffix(AppSettings.IsStaging);
+            // The staging or live host, as sign-out sets it, so a school URL saved at sign-in reads back after either.
+            Session.ApiUrlSuffix = AppSettings.IsStaging.ToBoolean() == true ? ".enrolment-staging.example/" : ".enrolment.example/";
             Session.DatabaseDirectory = AppSettings.DatabaseDirectory.IsNotNullOrEmpty() ? AppSettings.DatabaseDirectory : WindowHelpers.GetAppDataRoamingPath("Data");
             // The saved school's live-sync server, which the update check and support tickets use before sign-in.
             Session.CurrentSchoolDomain = (AppSettings.AdmissionsPlusCredential?.Url ?? string.Empty).ToSchoolDomain();

@@ -61,15 +61,6 @@ namespace AdmissionsPlus.Helpers
             CurrentStaff = null;
         }
 
-        /// <summary>
-        /// Sets the school address suffix from the staging flag. Start and sign-out both set it here, so a school URL
-        /// saved at sign-in reads back to the same school after either.
-        /// </summary>
-        public static void SetApiUrlSuffix(bool? isStaging)
-        {
-            ApiUrlSuffix = isStaging == true ? ".enrolment-staging.example/" : ".enrolment.example/";
-        }
-
         public static bool IsSyncing { get; set; }
 
         public static bool IsRefreshing { get; set; }

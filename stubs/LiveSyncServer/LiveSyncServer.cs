@@ -544,7 +544,12 @@ namespace LiveSyncStub
                 var path = ObjectTypes.FirstOrDefault(t => t.Value == (string)deleted["object_type"]).Key;
                 foreach (var id in path == null ? Enumerable.Empty<string>() : deleted["object_ids"]?.Values<string>() ?? Enumerable.Empty<string>())
                 {
-                    Delete(path, id);
+                    if (Delete(path, id))
+                    {
+                        // The app's deletion moves the app time too; the server's time, which every app reads for
+                        // deleted objects, moved with the delete.
+                        Changed(_appChanges, DeletedObjects, ListOf(DeletedObjects).Last());
+                    }
                 }
             }
             // Records sent with one student and no student_id (a new student's grades and telephones) are that student's.

@@ -700,8 +700,8 @@ namespace AdmissionsPlus.Views.Windows
 
             Session.Initialize();
             // After sign-out the API suffix is reset to the staging or live host from the app
-            // settings, as at start.
-            Session.SetApiUrlSuffix(App.AppSettings?.IsStaging);
+            // settings.
+            Session.ApiUrlSuffix = App.AppSettings?.IsStaging.ToBoolean() == true ? ".enrolment-staging.example/" : ".enrolment.example/";
 
             Log.Event("Signed out.");
             Log.Event("Opening Sign in screen.");
