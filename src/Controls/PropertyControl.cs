@@ -48,7 +48,6 @@ public class PropertyControl : BaseControl
         StudentProperty = new StudentProperty
         {
             AdmissionsPlusPropertyId = propertyComponent.Property.AdmissionsPlusId,
-            AdmissionsPlusModelId = student?.AdmissionsPlusId,
             Code = propertyComponent.Property?.Code,
             Property = propertyComponent.Property
         };
