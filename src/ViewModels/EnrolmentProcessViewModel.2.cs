@@ -85,16 +85,17 @@ namespace AdmissionsPlus.ViewModels
                     Student.Guardians = db.Set<Guardian>().Where(g => Student.AdmissionsPlusId != null && g.AdmissionsPlusStudentId == Student.AdmissionsPlusId).ToList();
                     Student.Siblings = siblings.Where(s => s.AdmissionsPlusStudentId != null && s.AdmissionsPlusStudentId != String.Empty && s.AdmissionsPlusStudentId == existingStudent.AdmissionsPlusId).ToList();
                     Student.Sections = db.Set<StudentSection>().Where(ss => ss.StudentId == Student.AppId).ToList();
-                    Student.Properties = db.Set<StudentProperty>().Where(p => p.AdmissionsPlusModelId == Student.AdmissionsPlusId).ToList();
+                    // A student made in the app owns its answers by its AppId until it has an Admissions+ id.
+                    Student.Properties = db.Set<StudentProperty>().Where(p => p.AdmissionsPlusModelId == (Student.AdmissionsPlusId ?? Student.AppId)).ToList();
                     Student.GradeResults = db.Set<GradeResult>().Where(g => g.ResultableType == "User" && g.AppResultableId != null && g.AppResultableId != String.Empty && g.AppResultableId == Student.AppId).ToObservableCollection();
                     Student.Reference = db.Set<StudentReference>().FirstOrDefault(sr => sr.StudentId == Student.AppId);
                     Student.ReferenceRecord = db.Set<StudentReferenceRecord>().FirstOrDefault(srr => srr.StudentId == Student.AppId);
                     Student.Documents = db.Set<Document>().Where(d => d.AdmissionsPlusStudentId == Student.AdmissionsPlusId).ToList();
                     Student.SchoolHistories = db.Set<SchoolHistory>().Where(d => d.AdmissionsPlusStudentId == Student.AdmissionsPlusId).ToList();
-                    // A phone matches on either student id; each side checks that the student's id
-                    // is not null, so a missing id never pairs with phones that also lack it.
+                    // A phone matches on either student id or on the student's AppId; each server id side checks that the
+                    // student's id is not null, so a missing id never pairs with phones that also lack it.
                     Student.Telephones = db.Set<Telephone>().Where(t => (t.LiveSyncStudentId == existingStudent.LiveSyncStudentId && existingStudent.LiveSyncStudentId != null)
-                        || (t.AdmissionsPlusStudentId == existingStudent.AdmissionsPlusId && existingStudent.AdmissionsPlusId != null)).ToObservableCollection();
+                        || (t.AdmissionsPlusStudentId == existingStudent.AdmissionsPlusId && existingStudent.AdmissionsPlusId != null) || t.StudentId == existingStudent.AppId).ToObservableCollection();
                     // Courses, like groups, blocks and steps below, are those of the student's own form.
                     AllCourses = db.Set<Course>().Where(c => c.AdmissionsPlusApplicationFormId != null && applicationForm.AdmissionsPlusId != null && c.AdmissionsPlusApplicationFormId == applicationForm.AdmissionsPlusId).ToList();
                     FormGroups = db.Set<FormGroup>().Where(fg => fg.AdmissionsPlusApplicationFormId != null && applicationForm.AdmissionsPlusId != null && fg.AdmissionsPlusApplicationFormId == applicationForm.AdmissionsPlusId).ToList();

@@ -43,7 +43,7 @@ namespace AdmissionsPlus.ViewModels
                         x.Status == "offer" &&
                         x.Course != null && x.Course.IfHideRejected != true) .ToList();
 
-                    var studentCourseWaitings = StudentCourses.Where(x => x.Status == "waiting list").ToList();
+                    var studentCourseWaitings = StudentCourses.Where(x => x.Status == "waiting list" || x.Status == "waiting_to_enrol").ToList();
 
                     var studentCourseConfirms = StudentCourses.Where(x => x.Status == "selected_to_enrol").ToList();
 
@@ -117,8 +117,7 @@ namespace AdmissionsPlus.ViewModels
                     var removedWaitingListCourseIds = studentCourseWaitings
                         .Where(c => !this.WaitingListCourses.Where(t => t.IsAddedToWaitingList).Select(t => t.AdmissionsPlusId).Contains(c.AdmissionsPlusCourseId))
                         .Select(c => c.AdmissionsPlusCourseId).ToList();
-                    // Rows with status "waiting_to_enrol" are also removed here, though only
-                    // "waiting list" rows are ever added by this method.
+                    // Rows with status "waiting_to_enrol" count as waiting-list rows, so they are removed here too.
                     foreach (StudentCourse waitingListStudentCourse in dbContext.Set<StudentCourse>()
                                  .Where(sc => sc.StudentId == Student.AppId && removedWaitingListCourseIds.Any(c => c == sc.AdmissionsPlusCourseId) && (sc.Status == "waiting list" || sc.Status == "waiting_to_enrol"))
                                  .ToList())
@@ -148,10 +147,10 @@ namespace AdmissionsPlus.ViewModels
                                  .ToList())
                         dbContext.Set<StudentCourse>().Remove(studentConfirmCourse);
 
-                    // Phones are matched by either sync id, and each half requires the student's
-                    // id to be non-null so that rows with a null id never match a student with a
-                    // null id. All matches are deleted and replaced from the in-memory list.
-                    var updatedTelephones = dbContext.Set<Telephone>().Where(t => t.LiveSyncStudentId == existingStudent.LiveSyncStudentId && existingStudent.LiveSyncStudentId != null || t.AdmissionsPlusStudentId == existingStudent.AdmissionsPlusId && existingStudent.AdmissionsPlusId != null).ToObservableCollection();
+                    // Phones are matched by either sync id or the student's AppId, and each sync id half requires the
+                    // student's id to be non-null so that rows with a null id never match a student with a null id.
+                    // All matches are deleted and replaced from the in-memory list.
+                    var updatedTelephones = dbContext.Set<Telephone>().Where(t => t.LiveSyncStudentId == existingStudent.LiveSyncStudentId && existingStudent.LiveSyncStudentId != null || t.AdmissionsPlusStudentId == existingStudent.AdmissionsPlusId && existingStudent.AdmissionsPlusId != null || t.StudentId == existingStudent.AppId).ToObservableCollection();
                     dbContext.Set<Telephone>().RemoveRange(updatedTelephones);
                     dbContext.Set<Telephone>().AddRange(Student.Telephones.Select(t => new Telephone()
                     {
@@ -159,7 +158,7 @@ namespace AdmissionsPlus.ViewModels
                         AdmissionsPlusStudentId = Student.AdmissionsPlusId,
                         LiveSyncId = t.LiveSyncId,
                         LiveSyncTelephoneId = t.LiveSyncTelephoneId,
-                        StudentId = t.StudentId,
+                        StudentId = Student.AppId,
                         Number = t.Number,
                         Type = t.Type,
                         DisplayType = t.DisplayType,
@@ -269,7 +268,7 @@ namespace AdmissionsPlus.ViewModels
                             studentProperty = dbContext.Set<StudentProperty>().Add(new StudentProperty
                             {
                                 AppId = updatedProperty.AppId,
-                                AdmissionsPlusModelId = updatedProperty.AdmissionsPlusModelId ?? Student.AdmissionsPlusId,
+                                AdmissionsPlusModelId = updatedProperty.AdmissionsPlusModelId ?? Student.AdmissionsPlusId ?? Student.AppId,
                                 AdmissionsPlusPropertyId = updatedProperty.AdmissionsPlusPropertyId,
                                 Code = updatedProperty.Code,
                                 Model = updatedProperty.Model
@@ -412,6 +411,7 @@ namespace AdmissionsPlus.ViewModels
             foreach (StudentCourse studentCourse in StudentCourses)
             {
                 studentCourse.Course = AllCourses.FirstOrDefault(c => c.AdmissionsPlusId == studentCourse.AdmissionsPlusCourseId);
+                studentCourse.LiveSyncStudentId ??= Student.LiveSyncStudentId;
                 studentCourse.LiveSyncStudentCourseId ??= _uploadedStudentCourses.FirstOrDefault(u => u.AdmissionsPlusCourseId == studentCourse.AdmissionsPlusCourseId && u.Status == studentCourse.Status)?.LiveSyncStudentCourseId;
             }
             _enrolledStudentCourses.Clear();
@@ -419,6 +419,7 @@ namespace AdmissionsPlus.ViewModels
             AllStudentClassOfCurrentStudent = dbContext.Set<StudentClass>().Where(sc => sc.StudentId == Student.AppId).ToList();
             foreach (StudentClass studentClass in AllStudentClassOfCurrentStudent)
             {
+                studentClass.LiveSyncStudentId ??= Student.LiveSyncStudentId;
                 studentClass.LiveSyncStudentClassId ??= _uploadedStudentClasses.FirstOrDefault(u => u.AdmissionsPlusClassId == studentClass.AdmissionsPlusClassId && u.Status == studentClass.Status)?.LiveSyncStudentClassId;
             }
             EnrolledStudentClassOfCurrentStudent = AllStudentClassOfCurrentStudent.Where(sc => sc.Status == "enrolled").ToList();

@@ -154,11 +154,13 @@ namespace AdmissionsPlus.ViewModels
                     var gradeResultIds = (Student.GradeResults ?? Enumerable.Empty<GradeResult>()).Select(g => g.AppId).ToList();
                     foreach (var gradeResult in dbContext.Set<GradeResult>().Where(g => gradeResultIds.Contains(g.AppId)).ToList())
                     {
+                        gradeResult.LiveSyncStudentId ??= Student.LiveSyncStudentId;
                         gradeResult.LiveSyncGradeResultId ??= Student.GradeResults.First(g => g.AppId == gradeResult.AppId).LiveSyncGradeResultId;
                     }
                     var telephoneIds = (Student.Telephones ?? Enumerable.Empty<Telephone>()).Select(t => t.AppId).ToList();
                     foreach (var telephone in dbContext.Set<Telephone>().Where(t => telephoneIds.Contains(t.AppId)).ToList())
                     {
+                        telephone.LiveSyncStudentId ??= Student.LiveSyncStudentId;
                         telephone.LiveSyncTelephoneId ??= Student.Telephones.First(t => t.AppId == telephone.AppId).LiveSyncTelephoneId;
                     }
                     dbContext.SaveChanges();

@@ -176,6 +176,52 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
+        public void Students_made_in_the_app_keep_their_own_answer_and_phone_and_a_second_save_adds_no_phone()
+        {
+            // Made in the app: no Admissions+ id yet.
+            var students = new[] { (Student: AddStudent(null), Colour: "Blue", Number: "07700900001"), (Student: AddStudent(null), Colour: "Red", Number: "07700900002") };
+            foreach (var (student, colour, number) in students)
+            {
+                var viewModel = new EnrolmentProcessViewModel(student);
+                Assert.Empty(viewModel.Student.Properties);
+                viewModel.Student.Properties.Add(new StudentProperty { AdmissionsPlusPropertyId = "colour", Property = new Property { IsSelectable = true }, Value = colour });
+                viewModel.Student.Telephones.Add(new Telephone { Number = number, Type = "M" });
+                viewModel.Save(false);
+                viewModel.Save(false);
+                Assert.Empty(viewModel.ErrorMessage);
+            }
+
+            foreach (var (student, colour, number) in students)
+            {
+                var viewModel = new EnrolmentProcessViewModel(student);
+                Assert.Equal(colour, viewModel.Student.Properties.Single().ValueData);
+                Assert.Equal(number, viewModel.Student.Telephones.Single().Number);
+            }
+            Assert.Equal(2, Rows<Telephone>(t => true, t => t.Number).Count);
+        }
+
+        [Fact]
+        public void A_ticked_waiting_to_enrol_course_saved_twice_stays_one_row_and_un_ticking_removes_it()
+        {
+            var student = AddStudent("s1", ("physics", "waiting_to_enrol"));
+            var viewModel = new EnrolmentProcessViewModel(student);
+            Assert.True(viewModel.WaitingListCourses.Single(c => c.Title == "Physics").IsAddedToWaitingList);
+
+            viewModel.Save(false);
+            viewModel.Save(false);
+
+            Assert.Equal(new[] { "waiting_to_enrol physics" }, Rows<StudentCourse>(sc => sc.StudentId == student.AppId, sc => sc.Status + " " + sc.AdmissionsPlusCourseId));
+
+            viewModel = new EnrolmentProcessViewModel(student);
+            viewModel.WaitingListCourses.Single(c => c.Title == "Physics").IsAddedToWaitingList = false;
+            viewModel.Save(false);
+
+            Assert.Empty(viewModel.ErrorMessage);
+            Assert.Empty(Rows<StudentCourse>(sc => sc.StudentId == student.AppId, sc => sc.Status));
+            Assert.False(new EnrolmentProcessViewModel(student).WaitingListCourses.Single(c => c.Title == "Physics").IsAddedToWaitingList);
+        }
+
+        [Fact]
         public void Auto_allocation_takes_a_clash_free_combination_within_capacity_and_tells_when_none_fits()
         {
             var student = AddStudent("s1", ("maths", "selected_to_enrol"), ("physics", "selected_to_enrol"));

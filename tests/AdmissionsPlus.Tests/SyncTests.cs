@@ -136,6 +136,42 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
+        public void A_student_made_while_the_server_is_down_re_uploaded_in_the_background_then_synced_has_one_row_per_course()
+        {
+            var viewModel = StartInitialSync(School());
+            Assert.True(viewModel.SyncData(isInitialSync: true));
+            Session.IsSyncing = false;
+            using (var dbContext = new DbContext())
+            {
+                Session.CurrentApplicationForm = dbContext.Set<ApplicationForm>().Single();
+            }
+
+            // The server is down: the new student and its offer are stored here only.
+            _environment.Server.Stop();
+            var addNewStudent = new AddNewStudentViewModel { Student = new Student { LegalForename = "Ada", LegalSurname = "Byron", EnrollmentStatus = "Pending", AdmissionsPlusApplicationFormId = Session.CurrentApplicationForm.AdmissionsPlusId } };
+            addNewStudent.UpdateStudentProperties();
+            addNewStudent.SaveNewStudentToLiveSync();
+            addNewStudent.Save();
+            var enrolmentProcess = new EnrolmentProcessViewModel(addNewStudent.Student);
+            enrolmentProcess.OfferListCourses.Add(enrolmentProcess.AllOfferListCourses.Single(c => c.Title == "Biology"));
+            enrolmentProcess.SaveStudentDataToLiveSync(false);
+            enrolmentProcess.Save(false);
+            Assert.True(enrolmentProcess.Student.NeedReUploadData);
+
+            _environment.Server.Start(new Uri(Session.SchoolLiveSyncApiUrl).Port);
+            Session.IsReUploadStudentData = true;
+            Assert.True(viewModel.ReUploadStudentData());
+            Session.IsReUploadStudentData = false;
+            Assert.True(viewModel.CheckSyncStatus());
+            Assert.True(viewModel.SyncData());
+
+            using (var dbContext = new DbContext())
+            {
+                Assert.Equal(new[] { "62 offer" }, dbContext.Set<StudentCourse>().Where(sc => sc.StudentId == addNewStudent.Student.AppId).ToList().Select(sc => sc.AdmissionsPlusCourseId + " " + sc.Status));
+            }
+        }
+
+        [Fact]
         public void Staff_download_updates_the_known_staff_member_and_adds_the_new_one()
         {
             _environment = new TestEnvironment(School());
