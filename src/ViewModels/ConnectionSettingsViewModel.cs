@@ -94,6 +94,9 @@ namespace AdmissionsPlus.ViewModels
         {
             this.ErrorMessage = string.Empty;
 
+            // Built before the proxy check, so a refused proxy still leaves statuses for the dialog to show.
+            InitConnectionStatus(schoolUrl);
+
             var webProxy = GetProxy(proxy);
 
             // GetProxy reports a bad host or port only through ErrorMessage. It was cleared just
@@ -102,8 +105,6 @@ namespace AdmissionsPlus.ViewModels
             {
                 return false;
             }
-
-            InitConnectionStatus(schoolUrl);
 
             // Iterate over a copy of the keys, because the loop writes back into
             // ConnectionStatuses and writing to a dictionary while enumerating its own Keys would

@@ -51,12 +51,13 @@ namespace AdmissionsPlus.Views.Dialogs
 			var confirmDialog = new ConfirmDialog($"Are you sure you want to delete this telephone: {telephone.Number}?");
 			confirmDialog.ShowModal();
 
-			// Deleting changes only the in-memory list; the telephone box is then redrawn to match
-			// it.
+			// Deleting changes only the in-memory list; the telephone box and the header's phone are then redrawn to
+			// match it.
 			if (!confirmDialog.GetResult().ToBoolean()) return;
 
 			EnrolmentProcessViewModel.Student.Telephones.Remove(telephone);
 			UpdateTelephoneBoxUI();
+			EnrolmentProcessViewModel.CalculateDisplayTelephone();
 		}
 
 		/// <summary>

@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using AdmissionsPlus.Helpers;
+using AdmissionsPlus.ViewModels;
 using AdmissionsPlus.Views.Controls;
 using Common;
 using Common.Controls;
@@ -46,7 +48,7 @@ namespace AdmissionsPlus.Views.Dialogs
         /// <summary>
         /// Load Data
         /// </summary>
-        private void LoadData()
+        private async void LoadData()
         {
             Log.Event("Loading data");
 
@@ -65,6 +67,9 @@ namespace AdmissionsPlus.Views.Dialogs
             TxblLatestVersion.Text = TxblAppLatestVersion.Text = latestVersion.ToString(needToFormatToString ? 4 : 3);
 
             TxblGreetings.Text = "Hello " + Session.UserName + ",";
+
+            // The release notes list the changelog's versions, read off the UI thread as the updater window reads them.
+            GrdAppVersions.DataContext = await Task.Run(() => new UpdaterViewModel());
 
             // This resets the visible panels to the default message state before the loading
             // overlay is removed.

@@ -589,7 +589,7 @@ namespace AdmissionsPlus.Views.Pages
 						}
 					}
 
-					await App.MainWindow.StopSyncAndResetDatabase();
+					await App.MainWindow.StopSyncAndResetDatabase(isForceReset: true);
 					Session.IsForceResetDatabase = false;
 
 					Log.Event("Database reset completed.");
@@ -747,12 +747,11 @@ namespace AdmissionsPlus.Views.Pages
 				await Task.Run(() => hasStudentNeedRecalculateData =
 					App.MainWindow.EnrolmentViewModel.CheckNeedRecalculateStudentDataStatus());
 
-				if (!hasStudentNeedRecalculateData)
+				// With nothing flagged the check still claimed the flag; the reset after the catch releases it.
+				if (hasStudentNeedRecalculateData)
 				{
-					return;
+					await Task.Run(() => { App.MainWindow.EnrolmentViewModel.RecalculateStudentData(); });
 				}
-
-				await Task.Run(() => { App.MainWindow.EnrolmentViewModel.RecalculateStudentData(); });
 
 				// The flag is cleared after the work finishes or after a logged exception.
 				Session.IsRecalculatingStudentData = false;
@@ -815,12 +814,11 @@ namespace AdmissionsPlus.Views.Pages
 				await Task.Run(() =>
 					hasStudentNeedReUploadData = App.MainWindow.EnrolmentViewModel.CheckNeedReUploadStudentDataStatus());
 
-				if (!hasStudentNeedReUploadData)
+				// With nothing flagged the check still claimed the flag; the reset after the catch releases it.
+				if (hasStudentNeedReUploadData)
 				{
-					return;
+					await Task.Run(() => { App.MainWindow.EnrolmentViewModel.ReUploadStudentData(); });
 				}
-
-				await Task.Run(() => { App.MainWindow.EnrolmentViewModel.ReUploadStudentData(); });
 
 				Session.IsReUploadStudentData = false;
 			}

@@ -227,6 +227,8 @@ namespace AdmissionsPlus.Views.Windows
             Log.Event("Button Feedback clicked.");
 
             BtnFeedback.Tag = "HeaderItemActive";
+            new RaiseTicketDialog(SharedEnums.FeedbackType.Suggestion).ShowModal();
+            BtnFeedback.Tag = "HeaderItemInactive";
         }
 
         private void BtnDownloadData_OnClick(object sender, RoutedEventArgs e)
@@ -663,6 +665,10 @@ namespace AdmissionsPlus.Views.Windows
 
             Log.Event($"App idles for {Session.AppTimeOut} minutes");
             Log.Event("App signs out automatically");
+
+            // The session is cleared as the sign-out menu clears it.
+            Session.Initialize();
+            Session.ApiUrlSuffix = App.AppSettings?.IsStaging.ToBoolean() == true ? ".enrolment-staging.example/" : ".enrolment.example/";
 
             // With _isSignOut set, MainWindow_OnClosing closes without asking for confirmation.
             _isSignOut = true;
