@@ -576,9 +576,9 @@ public class Constants
     /// values put the alpha in the first two digits.
     /// </summary>
     public const string STUDENT_COLOR_CODE_WHITE = "#FFFFFF";
-    public const string STUDENT_COLOR_CODE_GREEN = "#93c47d5e";
-    public const string STUDENT_COLOR_CODE_AMBER = "#ffd9665e";
-    public const string STUDENT_COLOR_CODE_RED = "#ff00005b";
+    public const string STUDENT_COLOR_CODE_GREEN = "#5e93c47d";
+    public const string STUDENT_COLOR_CODE_AMBER = "#5effd966";
+    public const string STUDENT_COLOR_CODE_RED = "#5bff0000";
 
     #endregion
 
