@@ -79,8 +79,7 @@ namespace AdmissionsPlus.Helpers
                         {
                             // A failed page leaves currentPage unchanged, so the next pass asks
                             // for the same page again. That retry still uses up one of the
-                            // totalPages passes. If page 1 fails, totalPages stays 1 and the
-                            // result is empty.
+                            // totalPages passes; a page left unread empties the result below.
                             Log.Event("Something went wrong with the API", LogLevel.ERROR);
                         }
                         else
@@ -103,6 +102,13 @@ namespace AdmissionsPlus.Helpers
                             }
                         }
                     }
+                }
+
+                //Verify that every page was downloaded
+                if (currentPage <= totalPages)
+                {
+                    Log.Event("Cannot download all pages of staff data", LogLevel.ERROR);
+                    return new List<LiveStaff>();
                 }
 
                 //Store data
