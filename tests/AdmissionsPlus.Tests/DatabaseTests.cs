@@ -69,9 +69,9 @@ namespace AdmissionsPlus.Tests
         [Fact]
         public void SaveChanges_reports_an_error_and_writes_nothing_when_local_db_is_missing()
         {
-            var otherFile = Path.Combine(this._directory, "other.db");
-            using (var dbContext = new DbContext(otherFile))
+            using (var dbContext = new DbContext())
             {
+                File.Delete(Path.Combine(this._directory, "local.db"));
                 dbContext.Set<AppSetting>().Add(new AppSetting { Key = "School Name", Value = "Test" });
 
                 Assert.Equal(-1, dbContext.SaveChanges());
@@ -79,10 +79,7 @@ namespace AdmissionsPlus.Tests
                 Assert.Equal("The local database file is not available. Please restart the application and try again.", dbContext.ErrorMessage);
             }
 
-            using (var dbContext = new DbContext(otherFile))
-            {
-                Assert.Empty(dbContext.Set<AppSetting>().ToList());
-            }
+            Assert.False(File.Exists(Path.Combine(this._directory, "local.db")));
         }
     }
 }

@@ -87,9 +87,8 @@ namespace AdmissionsPlus.Models.Databases
                 // linger.
                 this.HasError = false;
 
-                // Checks only the file in Session.DatabaseDirectory. A context opened on some
-                // other path is still judged by this file.
-                var filePath = Path.Combine(Session.DatabaseDirectory, "local.db");
+                // Checks the file that this context's own connection points at.
+                var filePath = new SQLiteConnectionStringBuilder(this.Database.Connection.ConnectionString).DataSource;
                 // SQLite would silently create a new empty file if the original were missing. This
                 // check stops changes from being written into a blank database.
                 if (!File.Exists(filePath))
