@@ -820,7 +820,8 @@ namespace AdmissionsPlus.Processes
             skipCapacityClassIds ??= new List<string>();
             var confirmCourses = viewModel.ConfirmCourses.Where(c => c.IsConfirmed).ToList();
 
-            var classesByCourse = viewModel.AllClasses.GroupBy(c => c.AdmissionsPlusCourseId)
+            var classesByCourse = viewModel.AllClasses.Where(c => c.AdmissionsPlusCourseId != null)
+                                                      .GroupBy(c => c.AdmissionsPlusCourseId)
                                                       .ToDictionary(g => g.Key, g => g.ToList());
 
             var blocksByClass = viewModel.ClassBlocks.Where(cb => cb.AdmissionsPlusClassId != null)
@@ -921,7 +922,10 @@ namespace AdmissionsPlus.Processes
                 }
             }
 
-            Backtrack(0);
+            if (confirmCourses.Count > 0)
+            {
+                Backtrack(0);
+            }
 
             if(!combinations.Any())
             {

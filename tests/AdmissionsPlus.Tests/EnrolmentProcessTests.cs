@@ -225,9 +225,10 @@ namespace AdmissionsPlus.Tests
         public void Auto_allocation_takes_a_clash_free_combination_within_capacity_and_tells_when_none_fits()
         {
             var student = AddStudent("s1", ("maths", "selected_to_enrol"), ("physics", "selected_to_enrol"));
+            Add(new Class { AdmissionsPlusId = "X1", Name = "X1", Code = "X1" });
             var viewModel = new EnrolmentProcessViewModel(student);
 
-            // Physics has only P1 in block A, so Maths must take M2 in block B.
+            // A class of no course is left out. Physics has only P1 in block A, so Maths must take M2 in block B.
             viewModel.HandleAutoAllocateClasses();
             viewModel.UpdateTimetableData();
             viewModel.Save(true);
