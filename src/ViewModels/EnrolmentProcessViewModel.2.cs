@@ -90,8 +90,8 @@ namespace AdmissionsPlus.ViewModels
                     Student.GradeResults = db.Set<GradeResult>().Where(g => g.ResultableType == "User" && g.AppResultableId != null && g.AppResultableId != String.Empty && g.AppResultableId == Student.AppId).ToObservableCollection();
                     Student.Reference = db.Set<StudentReference>().FirstOrDefault(sr => sr.StudentId == Student.AppId);
                     Student.ReferenceRecord = db.Set<StudentReferenceRecord>().FirstOrDefault(srr => srr.StudentId == Student.AppId);
-                    Student.Documents = db.Set<Document>().Where(d => d.AdmissionsPlusStudentId == Student.AdmissionsPlusId).ToList();
-                    Student.SchoolHistories = db.Set<SchoolHistory>().Where(d => d.AdmissionsPlusStudentId == Student.AdmissionsPlusId).ToList();
+                    Student.Documents = db.Set<Document>().Where(d => Student.AdmissionsPlusId != null && d.AdmissionsPlusStudentId == Student.AdmissionsPlusId).ToList();
+                    Student.SchoolHistories = db.Set<SchoolHistory>().Where(d => Student.AdmissionsPlusId != null && d.AdmissionsPlusStudentId == Student.AdmissionsPlusId).ToList();
                     // A phone matches on either student id or on the student's AppId; each server id side checks that the
                     // student's id is not null, so a missing id never pairs with phones that also lack it.
                     Student.Telephones = db.Set<Telephone>().Where(t => (t.LiveSyncStudentId == existingStudent.LiveSyncStudentId && existingStudent.LiveSyncStudentId != null)

@@ -180,6 +180,8 @@ namespace AdmissionsPlus.Tests
         {
             // Made in the app: no Admissions+ id yet.
             var students = new[] { (Student: AddStudent(null), Colour: "Blue", Number: "07700900001"), (Student: AddStudent(null), Colour: "Red", Number: "07700900002") };
+            // Another student's document and school, stored before that student has an Admissions+ id.
+            Add(new Document { LiveSyncStudentId = "1001", Name = "Passport" }, new SchoolHistory { StudentId = "other", Name = "Hill School" });
             foreach (var (student, colour, number) in students)
             {
                 var viewModel = new EnrolmentProcessViewModel(student);
@@ -196,6 +198,8 @@ namespace AdmissionsPlus.Tests
                 var viewModel = new EnrolmentProcessViewModel(student);
                 Assert.Equal(colour, viewModel.Student.Properties.Single().ValueData);
                 Assert.Equal(number, viewModel.Student.Telephones.Single().Number);
+                Assert.Empty(viewModel.Student.Documents);
+                Assert.Empty(viewModel.Student.SchoolHistories);
             }
             Assert.Equal(2, Rows<Telephone>(t => true, t => t.Number).Count);
         }
