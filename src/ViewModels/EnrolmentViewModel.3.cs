@@ -312,19 +312,19 @@ namespace AdmissionsPlus.ViewModels
                         // discards every page gathered so far.
                         var result = Task.Run(() => ApiExtensions.Get<LiveStudentCourses>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_COURSES, queryParams)).Result.Item1;
 
-                        // On a null or unparsable response the page counter and total are left
-                        // unchanged, so the next pass retries the same page; since no pass adds to
-                        // the loop bound, a failure on the last page simply ends the loop with
-                        // what was gathered.
+                        // On a null or unparsable response the download stops and the pages
+                        // gathered so far are dropped, so an empty list is returned.
                         if (result == null)
                         {
                             Log.Event("Something went wrong with the API",
                                 Common.Shared.SharedEnums.LogLevel.ERROR);
+                            return new List<LiveStudentCourse>();
                         }
                         else if (result.UpdatedStudentCourses == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data",
                                 Common.Shared.SharedEnums.LogLevel.ERROR);
+                            return new List<LiveStudentCourse>();
                         }
                         else
                         {
