@@ -41,9 +41,8 @@ namespace AdmissionsPlus.ViewModels
                 // The bound is read again on each pass, so it follows the TotalPages of the latest
                 // response. For example, if the first page reports TotalPages = 3, the loop runs
                 // three times and asks for pages 1, 2 and 3, up to 3000 records. If the first page
-                // reports 0, the loop ends after that page. A failed pass still uses up an
-                // iteration, so a failure on the last pass ends the loop without the pages that
-                // follow.
+                // reports 0, the loop ends after that page. A failed page ends the download with
+                // an empty list and sets ErrorMessage.
                 for (int i = 0; i < totalPages; i++)
                 {
                     // Checked before every request so that stopping the sync ends the download
@@ -72,21 +71,22 @@ namespace AdmissionsPlus.ViewModels
                         // AggregateException and is handled by the catch below.
                         DependentCoursesData = Task.Run(() => ApiExtensions.Get<LiveDependentCourses>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_DEPENDENT_COURSES, queryParams)).Result.Item1;
 
-                        // A null result means no usable response. The same page number is asked
-                        // for again on the next pass, if one remains.
+                        // A null result means no usable response. The download ends and no
+                        // partial list is returned.
                         if (DependentCoursesData == null)
                         {
                             Log.Event("Something went wrong with the API", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live dependent course data";
+                            return new List<LiveDependentCourse>();
                         }
 
                         // The response arrived but the record list could not be read. It is
-                        // handled like a failed call: logged, then pageNumber and totalPages are
-                        // left unchanged.
+                        // handled like a failed call.
                         if (DependentCoursesData.UpdatedDependentCourses == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live dependent course data";
+                            return new List<LiveDependentCourse>();
                         }
                         // Pages are appended in the order received. No de-duplication is done, so
                         // a record returned on two pages appears twice.
@@ -132,8 +132,7 @@ namespace AdmissionsPlus.ViewModels
 
             try
             {
-                // Each failed pass uses up an iteration without advancing pageNumber. A failure on
-                // the final pass leaves the remaining pages unread.
+                // A page that fails or cannot be read ends the download with an empty list.
                 for (int i = 0; i < totalPages; i++)
                 {
                     // Stopping the sync discards the pages already gathered.
@@ -161,13 +160,15 @@ namespace AdmissionsPlus.ViewModels
                         if (SpecificRequirementsData == null)
                         {
                             Log.Event("Something went wrong with the API", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live specific requirement data";
+                            return new List<LiveSpecificRequirement>();
                         }
 
                         if (SpecificRequirementsData.UpdatedSpecificRequirements == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live specific requirement data";
+                            return new List<LiveSpecificRequirement>();
                         }
                         // totalPages and pageNumber are updated only after a readable page has
                         // been added.
@@ -210,7 +211,7 @@ namespace AdmissionsPlus.ViewModels
             try
             {
                 // The loop bound follows the TotalPages of the most recent readable response. A
-                // failed pass does not advance the page and still counts as a pass.
+                // failed page ends the download with an empty list.
                 for (int i = 0; i < totalPages; i++)
                 {
                     // Stopping the sync discards the pages already gathered.
@@ -238,13 +239,15 @@ namespace AdmissionsPlus.ViewModels
                         if (SpecificRequirementsGroupData == null)
                         {
                             Log.Event("Something went wrong with the API", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live specific requirement group data";
+                            return new List<LiveSpecificRequirementGroup>();
                         }
 
                         if (SpecificRequirementsGroupData.UpdatedSpecificRequirementGroups == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live specific requirement group data";
+                            return new List<LiveSpecificRequirementGroup>();
                         }
                         // totalPages and pageNumber are updated only after a readable page has
                         // been added.
@@ -285,7 +288,7 @@ namespace AdmissionsPlus.ViewModels
             try
             {
                 // The loop bound follows the TotalPages of the most recent readable response. A
-                // failed pass does not advance the page and still counts as a pass.
+                // failed page ends the download with an empty list.
                 for (int i = 0; i < totalPages; i++)
                 {
                     // Stopping the sync discards the pages already gathered.
@@ -313,13 +316,15 @@ namespace AdmissionsPlus.ViewModels
                         if (ConversionGradeData == null)
                         {
                             Log.Event("Something went wrong with the API", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live conversion grade data";
+                            return new List<LiveConversionGrade>();
                         }
 
                         if (ConversionGradeData.UpdatedConversionGrades == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live conversion grade data";
+                            return new List<LiveConversionGrade>();
                         }
                         // totalPages and pageNumber are updated only after a readable page has
                         // been added.
@@ -360,7 +365,7 @@ namespace AdmissionsPlus.ViewModels
             try
             {
                 // The loop bound follows the TotalPages of the most recent readable response. A
-                // failed pass does not advance the page and still counts as a pass.
+                // failed page ends the download with an empty list.
                 for (int i = 0; i < totalPages; i++)
                 {
                     // Stopping the sync discards the pages already gathered.
@@ -388,13 +393,15 @@ namespace AdmissionsPlus.ViewModels
                         if (FormGroupData == null)
                         {
                             Log.Event("Something went wrong with the API", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live form group data";
+                            return new List<LiveFormGroup>();
                         }
 
                         if (FormGroupData.UpdatedFormGroups == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live form group data";
+                            return new List<LiveFormGroup>();
                         }
                         // totalPages and pageNumber are updated only after a readable page has
                         // been added.
@@ -435,7 +442,7 @@ namespace AdmissionsPlus.ViewModels
             try
             {
                 // The loop bound follows the TotalPages of the most recent readable response. A
-                // failed pass does not advance the page and still counts as a pass.
+                // failed page ends the download with an empty list.
                 for (int i = 0; i < totalPages; i++)
                 {
                     // Stopping the sync discards the pages already gathered.
@@ -463,13 +470,15 @@ namespace AdmissionsPlus.ViewModels
                         if (BlockData == null)
                         {
                             Log.Event("Something went wrong with the API", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live block data";
+                            return new List<LiveBlock>();
                         }
 
                         if (BlockData.UpdatedBlocks == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live block data";
+                            return new List<LiveBlock>();
                         }
                         // totalPages and pageNumber are updated only after a readable page has
                         // been added.
@@ -510,7 +519,7 @@ namespace AdmissionsPlus.ViewModels
             try
             {
                 // The loop bound follows the TotalPages of the most recent readable response. A
-                // failed pass does not advance the page and still counts as a pass.
+                // failed page ends the download with an empty list.
                 for (int i = 0; i < totalPages; i++)
                 {
                     // Stopping the sync discards the pages already gathered.
@@ -538,13 +547,15 @@ namespace AdmissionsPlus.ViewModels
                         if (ClassBlockData == null)
                         {
                             Log.Event("Something went wrong with the API", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live class block data";
+                            return new List<LiveClassBlock>();
                         }
 
                         if (ClassBlockData.UpdatedClassBlocks == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", LogLevel.Error);
-                            continue;
+                            ErrorMessage = "Cannot download live class block data";
+                            return new List<LiveClassBlock>();
                         }
                         // totalPages and pageNumber are updated only after a readable page has
                         // been added.
