@@ -615,6 +615,18 @@ namespace AdmissionsPlus.ViewModels
 
             #endregion
 
+            anyChangesOccurred = updatedApplicationForms.IsNotEmpty() || updatedFormGroups.IsNotEmpty() || updatedStudents.IsNotEmpty()
+                || updatedSpecificRequirementGroups.IsNotEmpty() || updatedGrades.IsNotEmpty() || updatedGuardians.IsNotEmpty()
+                || updatedSteps.IsNotEmpty() || updatedSections.IsNotEmpty() || updatedProperties.IsNotEmpty()
+                || updatedSectionProperties.IsNotEmpty() || updatedStudentProperties.IsNotEmpty() || updatedPropertyFiles.IsNotEmpty()
+                || updatedPropertyOptions.IsNotEmpty() || updatedCourses.IsNotEmpty() || updatedClasses.IsNotEmpty()
+                || updatedStudentCourses.IsNotEmpty() || updatedStudentClasses.IsNotEmpty() || updatedStudentDetails.IsNotEmpty()
+                || updatedSiblings.IsNotEmpty() || updatedDocuments.IsNotEmpty() || updatedTelephones.IsNotEmpty()
+                || updatedGeneralRequirements.IsNotEmpty() || updatedAdmissionGroups.IsNotEmpty() || updatedAdmissionGroupNotes.IsNotEmpty()
+                || updatedSchoolHistories.IsNotEmpty() || updatedAdmissionOffers.IsNotEmpty() || updatedStudentReferences.IsNotEmpty()
+                || updatedStudentReferenceRecords.IsNotEmpty() || updatedQualifications.IsNotEmpty() || updatedDependentCourses.IsNotEmpty()
+                || updatedSpecificRequirements.IsNotEmpty();
+
             // The result reflects only what is assigned to anyChangesOccurred inside this method.
             return anyChangesOccurred;
         }
