@@ -537,7 +537,7 @@ namespace AdmissionsPlus.ViewModels
 
                     // Surname and title are joined and then split on the listed separators. The
                     // matching count below is taken against these tokens.
-                    var surnameAndTitle = (student.NonNull(s => s.Surname) + student.NonNull(s => s.Title)).SplitStringToArray(s => s.Comma()?.Ampersand()?.Mathematical()?.Slash()?.Equal()?.QuestionMark()?.SpaceBar()?.FullStop());
+                    var surnameAndTitle = (student.NonNull(s => s.Surname) + " " + student.NonNull(s => s.Title)).SplitStringToArray(s => s.Comma()?.Ampersand()?.Mathematical()?.Slash()?.Equal()?.QuestionMark()?.SpaceBar()?.FullStop());
                     var filteredName = student.Name.FilterText(s => s.Comma()?.Ampersand()?.Mathematical()?.Slash()?.Equal()?.QuestionMark()?.SpaceBar()?.FullStop());
                     // A local student matches only when all three tests pass. First, the local Id
                     // equals the server SchoolRegistrationId, or the local AdmissionsPlusId equals
@@ -568,11 +568,12 @@ namespace AdmissionsPlus.ViewModels
                     }
                     else if (newStudent.IsNull())
                     {
-                        // A student with no match gets a new Guid as its Id. The server ids are
-                        // not stored on this record.
+                        // A student with no match gets a new Guid as its Id. The server Id is
+                        // stored as its AdmissionsPlusId.
                         newStudent = new Student
                         {
                             Id = Guid.NewGuid().ToString(),
+                            AdmissionsPlusId = student.Id.ToSafeString(),
                             Surname = student.Surname,
                             FirstNames = student.FirstName,
                             Name = student.PreferredName,
@@ -893,9 +894,9 @@ namespace AdmissionsPlus.ViewModels
                             studentDetail.Id = applicationForm.Id;
 
                             // Both fields are stored in their split-array form. A null value is
-                            // replaced by the default passed to NonNull before the split.
-                            studentDetail.ReminderCounter = studentDetail.ReminderCounter.NonNull(d => "0").SplitStringToArray();
-                            studentDetail.ToBEWrittenSubjectCodes = studentDetail.ToBEWrittenSubjectCodes.NonNull(d => "").SplitStringToArray();
+                            // replaced by a default value before the split.
+                            studentDetail.ReminderCounter = (studentDetail.ReminderCounter.NonNull(d => d.ToSafeString()) ?? "0").SplitStringToArray();
+                            studentDetail.ToBEWrittenSubjectCodes = (studentDetail.ToBEWrittenSubjectCodes.NonNull(d => d.ToSafeString()) ?? "").SplitStringToArray();
 
                             StagingLayerDatabase.Import(new[] { studentDetail }, false, Database.ImportMode.Force, new() { ConvertReferences = true });
                         }
