@@ -32,7 +32,7 @@ namespace AdmissionsPlus.ViewModels
         /// <summary>
         /// Downloads every page of live school history through the liveSync API and returns the
         /// records in page order. It returns an empty list, never null, when syncing is off at the
-        /// start or before any page, or when any exception is thrown.
+        /// start or before any page, when a page request fails, or when any exception is thrown.
         /// </summary>
         public List<LiveSchoolHistory> DownloadSchoolHistoryData()
         {
@@ -77,14 +77,18 @@ namespace AdmissionsPlus.ViewModels
                         var LiveSchoolHistory = callToBackendServer.Item1;
 
                         // A null response and a response whose list is null are logged with
-                        // different messages. Neither sets ErrorMessage or stops the loop.
+                        // different messages. Both set ErrorMessage and return an empty list.
                         if (LiveSchoolHistory == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live school history data";
+                            return new List<LiveSchoolHistory>();
                         }
                         else if (LiveSchoolHistory.UpdatedSchoolHistories == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live school history data";
+                            return new List<LiveSchoolHistory>();
                         }
                         else
                         {
@@ -92,10 +96,8 @@ namespace AdmissionsPlus.ViewModels
                             // TotalPages from the latest successful response replaces the bound. A
                             // value of 0 or less ends the loop after this page.
                             totalPagesToPage = LiveSchoolHistory.TotalPages;
-                            // The page number advances only on success, so after a failed request
-                            // the next pass asks for the same page again. Every pass still counts
-                            // toward totalPagesToPage: with TotalPages = 3 and page 2 failing
-                            // once, the passes fetch pages 1, 2 and 2 and then stop.
+                            // The page number advances only on success; a failed request ends
+                            // the download before the next pass.
                             currentPageCounter++;
                         }
                     }
@@ -105,8 +107,7 @@ namespace AdmissionsPlus.ViewModels
             }
             catch (Exception e)
             {
-                // ErrorMessage is set only here, for exceptions. Failed pages handled inside the
-                // loop leave it untouched.
+                // ErrorMessage is set here for exceptions, and inside the loop for failed pages.
                 ErrorMessage = "Cannot download live school history data";
                 Log.Event(ErrorMessage, e, SharedEnums.LogLevel.Error);
                 return new List<LiveSchoolHistory>();
