@@ -58,7 +58,7 @@ namespace AdmissionsPlus.ViewModels
                     var apiResult = Task.Run(() => ApiExtensions.Get<LiveCourses>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_COURSES, queryParams)).Result.Item1;
                     // A failed or unparsable response leaves startPage unchanged, so the same page
                     // is asked for again on the next pass, and that pass still counts toward
-                    // pages.
+                    // pages; a page left unread empties the result below.
                     if (apiResult == null)
                     {
                         Log.Event("Something went wrong with the API", LogLevel.Error);
@@ -80,6 +80,12 @@ namespace AdmissionsPlus.ViewModels
 
                 // Results are copied only after every page has been fetched, so a part-finished
                 // download is never returned.
+                if (startPage <= pages)
+                {
+                    Log.Event("Something went wrong with the API - Not every page could be downloaded", LogLevel.Error);
+                    return new List<LiveCourse>();
+                }
+
                 dataList.AddRange(downloadList);
             }
             catch(Exception ex)
