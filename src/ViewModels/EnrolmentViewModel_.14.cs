@@ -88,6 +88,14 @@ namespace AdmissionsPlus.ViewModels
                     }
                 }
 
+                if (page <= totalPages)
+                {
+                    ErrorMessage = "Cannot download live class data";
+                    Log.Event(ErrorMessage, LogLevel.ERROR);
+
+                    return new List<LiveClass>();
+                }
+
                 allCreatedAndUpdatedClasses.AddRange(createdAndUpdatedClasses);
             }
             catch (Exception ex)
@@ -154,6 +162,14 @@ namespace AdmissionsPlus.ViewModels
                         totalPages = liveDeletedObjects.TotalPages;
                         page++;
                     }
+                }
+
+                if (page <= totalPages)
+                {
+                    ErrorMessage = "Cannot download live deleted objects data";
+                    Log.Event(ErrorMessage, LogLevel.ERROR);
+
+                    return new List<DeletedObject>();
                 }
 
                 allDeletedObjects.AddRange(deletedObjects);
