@@ -121,7 +121,7 @@ namespace AdmissionsPlus.ViewModels
                 // it is retried on the next iteration, but that retry still uses up one of the
                 // continuePage iterations. For example, with TotalPages 3, pages 1, 2 and 3 each
                 // succeed on iterations 0, 1 and 2. If page 2 fails once, iteration 2 fetches page
-                // 2 and the loop ends without requesting page 3.
+                // 2 and the loop ends without requesting page 3, so an empty list is returned.
                 for (var i = 0; i < continuePage; i++)
                 {
                     // This is checked before each request, so switching syncing off stops paging
@@ -163,6 +163,7 @@ namespace AdmissionsPlus.ViewModels
                     }
                 }
 
+                if (current <= continuePage) return new List<LiveStep>();
                 updatedLiveSteps.AddRange(tempUpdatedLiveSteps);
             }
             catch (Exception ex)
@@ -251,6 +252,7 @@ namespace AdmissionsPlus.ViewModels
                     }
                 }
 
+                if (current <= continuePage) return new List<LiveSection>();
                 updatedLiveSections.AddRange(tempUpdatedLiveSections);
             }
             catch (Exception ex)
@@ -340,6 +342,7 @@ namespace AdmissionsPlus.ViewModels
                     }
                 }
 
+                if (current <= continuePage) return new List<LiveProperty>();
                 updatedLiveProperties.AddRange(tempUpdatedLiveProperties);
             }
             catch (Exception ex)
@@ -432,6 +435,7 @@ namespace AdmissionsPlus.ViewModels
                     }
                 }
 
+                if (current <= continuePage) return new List<LiveSectionProperty>();
                 updatedLiveSectionProperties.AddRange(tempUpdatedLiveSectionProperties);
             }
             catch (Exception ex)

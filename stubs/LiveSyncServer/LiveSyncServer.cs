@@ -145,6 +145,11 @@ namespace LiveSyncStub
         /// </summary>
         public List<SupportTicket> SupportTickets { get; } = new List<SupportTicket>();
 
+        /// <summary>
+        /// A list page ("path?page=N") whose next request fails once with 500, as a server that drops one request.
+        /// </summary>
+        public string FailOnce { get; set; }
+
         #endregion
 
         #region Data
@@ -434,6 +439,11 @@ namespace LiveSyncStub
             }
             lock (_lock)
             {
+                if (FailOnce == $"{path}?page={query["page"]}")
+                {
+                    FailOnce = null;
+                    return (500, Message("The request failed"));
+                }
                 switch ((request.HttpMethod, path))
                 {
                     case ("GET", "school_systems/last_updated_time"):

@@ -196,6 +196,34 @@ namespace AdmissionsPlus.Tests
         }
 
         [Fact]
+        public void A_page_that_fails_once_in_a_later_download_leaves_the_whole_table_in_place()
+        {
+            var school = School();
+            var sections = (JArray)school["lists"]["custom_forms"];
+            while (sections.Count <= 1000)
+            {
+                sections.Add(new JObject { ["id"] = (9000 + sections.Count).ToString(), ["application_step_id"] = "11", ["name"] = "More", ["model"] = "Student", ["position"] = sections.Count });
+            }
+            var viewModel = StartInitialSync(school);
+            Assert.True(viewModel.SyncData(isInitialSync: true));
+            Session.IsSyncing = false;
+            using (var dbContext = new DbContext())
+            {
+                Session.CurrentApplicationForm = dbContext.Set<ApplicationForm>().Single();
+            }
+
+            // Sections come 1000 a page: page 2 fails once while the cold data is downloaded again.
+            _environment.Server.FailOnce = "custom_forms?page=2";
+            Assert.True(viewModel.CheckSyncStatus(needDownloadColdData: true));
+            Assert.True(viewModel.SyncData());
+
+            using (var dbContext = new DbContext())
+            {
+                Assert.Equal(1001, dbContext.Set<Section>().Count());
+            }
+        }
+
+        [Fact]
         public void A_server_reset_newer_than_the_local_one_asks_for_a_database_reset_once()
         {
             _environment = new TestEnvironment(School());
