@@ -54,8 +54,8 @@ namespace AdmissionsPlus.ViewModels
 			try
 			{
 				// Each pass counts toward totalPages, which is replaced by the server's TotalPages
-				// after every good page. A page that fails is not advanced, so the same page is
-				// asked for again on the next pass, but that failed pass still uses one iteration.
+				// after every good page. A page that fails ends the download with an empty list,
+				// so a partial result is never returned.
 				// For example, with TotalPages 3 and no failures, passes 0, 1 and 2 fetch pages 1,
 				// 2 and 3.
 				for (var index = 0; index < totalPages; index++)
@@ -93,11 +93,12 @@ namespace AdmissionsPlus.ViewModels
 					// If server replies error
 					if (liveStudentProperties == null)
 					{
-						// A failed page is only logged. Pages that were already downloaded are
-						// kept, and the loop carries on with the same page number.
+						// A failed page is logged and the pages already downloaded are dropped,
+						// so the local table is left as it was.
 						Log.Event(
 							"Something went wrong with the API",
 							Common.Shared.SharedEnums.LogLevel.ERROR);
+						return new List<LiveStudentProperty>();
 					}
 
 					// Server replies success, but the query has no result
@@ -106,6 +107,7 @@ namespace AdmissionsPlus.ViewModels
 						Log.Event(
 							"Something went wrong with the API - The system can not parse the data",
 							Common.Shared.SharedEnums.LogLevel.ERROR);
+						return new List<LiveStudentProperty>();
 					}
 
 					// Server replies success, the query has result
@@ -144,8 +146,8 @@ namespace AdmissionsPlus.ViewModels
 				return new List<LiveStudentProperty>();
 			}
 
-			// This can be a partial list if some pages failed without throwing. The sync step then
-			// replaces the whole local table with that partial list.
+			// Every page was fetched at this point. The sync step then replaces the whole local
+			// table with this list.
 			return updatedLiveStudentProperties;
 		}
 
@@ -253,7 +255,7 @@ namespace AdmissionsPlus.ViewModels
 			try
 			{
 				// This uses the same paging rule as the student property download. A failed page
-				// is retried on the next pass but still counts toward totalPages.
+				// ends the download with an empty list.
 				for (var index = 0; index < totalPages; index++)
 				{
 					// Return empty list if the app is not syncing
@@ -290,6 +292,7 @@ namespace AdmissionsPlus.ViewModels
 						Log.Event(
 							"Something went wrong with the API",
 							Common.Shared.SharedEnums.LogLevel.ERROR);
+						return new List<LivePropertyFile>();
 					}
 
 					// Server replies success, but the query has no result
@@ -298,6 +301,7 @@ namespace AdmissionsPlus.ViewModels
 						Log.Event(
 							"Something went wrong with the API - The system can not parse the data",
 							Common.Shared.SharedEnums.LogLevel.ERROR);
+						return new List<LivePropertyFile>();
 					}
 
 					// Server replies success, the query has result
@@ -431,8 +435,8 @@ namespace AdmissionsPlus.ViewModels
 
 			try
 			{
-				// This uses the same paging rule as the other downloads. Each pass, including a
-				// failed one, counts toward the server's TotalPages.
+				// This uses the same paging rule as the other downloads. A failed page ends the
+				// download with an empty list.
 				for (var index = 0; index < totalPages; index++)
 				{
 					// Return empty list if the app is not syncing
@@ -469,6 +473,7 @@ namespace AdmissionsPlus.ViewModels
 						Log.Event(
 							"Something went wrong with the API",
 							Common.Shared.SharedEnums.LogLevel.ERROR);
+						return new List<LivePropertyOption>();
 					}
 
 					// Server replies success, but the query has no result
@@ -477,6 +482,7 @@ namespace AdmissionsPlus.ViewModels
 						Log.Event(
 							"Something went wrong with the API - The system can not parse the data",
 							Common.Shared.SharedEnums.LogLevel.ERROR);
+						return new List<LivePropertyOption>();
 					}
 
 					// Server replies success, the query has result
@@ -610,8 +616,8 @@ namespace AdmissionsPlus.ViewModels
 
 			try
 			{
-				// This uses the same paging rule as the other downloads. A failed page is retried,
-				// but the failed pass still counts.
+				// This uses the same paging rule as the other downloads. A failed page ends the
+				// download with an empty list.
 				for (var index = 0; index < totalPages; index++)
 				{
 					// Return empty list if the app is not syncing
@@ -648,6 +654,7 @@ namespace AdmissionsPlus.ViewModels
 						Log.Event(
 							"Something went wrong with the API",
 							Common.Shared.SharedEnums.LogLevel.ERROR);
+						return new List<LiveSibling>();
 					}
 
 					// Server replies success, but the query has no result
@@ -656,6 +663,7 @@ namespace AdmissionsPlus.ViewModels
 						Log.Event(
 							"Something went wrong with the API - The system can not parse the data",
 							Common.Shared.SharedEnums.LogLevel.ERROR);
+						return new List<LiveSibling>();
 					}
 
 					// Server replies success, the query has result
