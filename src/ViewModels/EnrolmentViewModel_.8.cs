@@ -227,15 +227,15 @@ namespace AdmissionsPlus.ViewModels
                         if (liveStudentClasses == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.ERROR);
-                            // A failed page uses up one pass without advancing page, so the same
-                            // page is requested again on the next pass, if one is left.
-                            continue;
+                            // A failed page ends the download with an empty result, so no
+                            // partial set is returned.
+                            return new List<LiveStudentClass>();
                         }
 
                         if (liveStudentClasses.UpdatedLiveStudentClasses == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.ERROR);
-                            continue;
+                            return new List<LiveStudentClass>();
                         }
 
                         // Pages are collected in a separate list and copied to the result only
@@ -431,14 +431,14 @@ namespace AdmissionsPlus.ViewModels
                         if (liveDocuments == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.ERROR);
-                            // A failed page uses up one pass without advancing page.
-                            continue;
+                            // A failed page ends the download with an empty result.
+                            return new List<LiveDocument>();
                         }
 
                         if (liveDocuments.UpdatedDocuments == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.ERROR);
-                            continue;
+                            return new List<LiveDocument>();
                         }
 
                         tempUpdatedLiveDocuments = tempUpdatedLiveDocuments.Concat(liveDocuments.UpdatedDocuments.ToList()).ToList();
