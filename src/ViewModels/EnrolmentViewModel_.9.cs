@@ -160,8 +160,7 @@ public partial class EnrolmentViewModel : BaseViewModel
                 if (!Helpers.Session.IsSyncing) return new List<LiveTelephone>();
 
                 // Each pass advances the loop counter, but currentPage only moves after a page
-                // that parses. A page that fails here is asked for again only if passes remain
-                // under the current bound.
+                // that parses. A page that fails here ends the download with an empty list.
                 if (currentPage <= maximumPage)
                 {
                     var queryParams = new
@@ -181,18 +180,18 @@ public partial class EnrolmentViewModel : BaseViewModel
                     
                     var telephoneData = response.Item1;
                     
-                    // Skipping the page leaves maximumPage and currentPage unchanged for the next
-                    // pass.
+                    // A missing page is passed to the catch below, so no partial list is
+                    // returned.
                     if (telephoneData == null)
                     {
                         Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live telephone page returned no data");
                     }
 
                     if (telephoneData.UpdatedTelephones == null)
                     {
                         Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live telephone page could not be parsed");
                     }
 
                     updatedTelephoneList = updatedTelephoneList.Concat(telephoneData.UpdatedTelephones.ToList())
@@ -258,13 +257,13 @@ public partial class EnrolmentViewModel : BaseViewModel
                     if (applicationFormData == null)
                     {
                         Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live application form page returned no data");
                     }
 
                     if (applicationFormData.UpdatedApplicationForms == null)
                     {
                         Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live application form page could not be parsed");
                     }
 
                     updatedApplicationFormsList = updatedApplicationFormsList
@@ -323,13 +322,13 @@ public partial class EnrolmentViewModel : BaseViewModel
                     if (generalRequirementData == null)
                     {
                         Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live general requirement page returned no data");
                     }
 
                     if (generalRequirementData.UpdatedGeneralRequirements == null)
                     {
                         Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live general requirement page could not be parsed");
                     }
 
                     updatedLiveScreeningCheckList = updatedLiveScreeningCheckList
@@ -387,13 +386,13 @@ public partial class EnrolmentViewModel : BaseViewModel
                     if (admissionGroupNoteData == null)
                     {
                         Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live admission group note page returned no data");
                     }
 
                     if (admissionGroupNoteData.UpdatedAdmissionGroupNotes == null)
                     {
                         Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live admission group note page could not be parsed");
                     }
 
                     updatedLiveAdmissionGroupNoteList = updatedLiveAdmissionGroupNoteList
@@ -450,13 +449,13 @@ public partial class EnrolmentViewModel : BaseViewModel
                     if (admissionGroupData == null)
                     {
                         Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live admission group page returned no data");
                     }
 
                     if (admissionGroupData.UpdatedAdmissionGroups == null)
                     {
                         Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
-                        continue;
+                        throw new InvalidOperationException("Live admission group page could not be parsed");
                     }
 
                     updatedLiveAdmissionGroupList = updatedLiveAdmissionGroupList
