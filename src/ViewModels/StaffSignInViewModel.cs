@@ -84,7 +84,8 @@ namespace AdmissionsPlus.ViewModels
             // Handle the error
             if (status != ApiStatus.Success)
             {
-                Log.Event($"{ErrorMessage} & response: {response}", LogLevel.Error);
+                ErrorMessage = message;
+                Log.Event($"{ErrorMessage} & response: {response} & exception: {exception}", LogLevel.Error);
             }
 
             // An e401 error code means bad credentials and is reported to the user separately from
