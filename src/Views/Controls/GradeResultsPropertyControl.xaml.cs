@@ -343,8 +343,11 @@ public partial class GradeResultsPropertyControl : PropertyControl
             // no message is shown. They are hidden again after the await, which is harmless.
             if (updatingGrade == null || newGradeResult == null)
             {
-                _enrolmentProcessDialog?.OvcLoading?.HideLoading();
-                _addNewStudentDialog?.OvcLoading?.HideLoading();
+                Dispatcher.Invoke(() =>
+                {
+                    _enrolmentProcessDialog?.OvcLoading?.HideLoading();
+                    _addNewStudentDialog?.OvcLoading?.HideLoading();
+                });
                 return;
             }
 
