@@ -98,7 +98,7 @@ public partial class GradeResultPropertyControl
         {
             // The first row's height stands in for the height of the new row. Before layout it can
             // be 0, and then 60 is used. For example, an offset of 200 with height 0 becomes 260.
-            var height = ((FrameworkElement)LsbGradeResults.ItemContainerGenerator.ContainerFromIndex(0)).ActualHeight;
+            var height = (LsbGradeResults.ItemContainerGenerator.ContainerFromIndex(0) as FrameworkElement)?.ActualHeight ?? 0;
 
             var offset = _enrolmentProcessDialog.ScvStepDetails.VerticalOffset +
                          (height <= 0 ? 60 : height);
