@@ -209,6 +209,13 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                 return;
             }
 
+            // Space raises no text-input event, so it is consumed here; it is never valid.
+            if (e.Key == Key.Space)
+            {
+                e.Handled = true;
+                return;
+            }
+
             // Tab and Enter confirm the value and are consumed, so Tab does not also move focus.
             if (e.Key == Key.Tab ||
                 e.Key == Key.Return)
