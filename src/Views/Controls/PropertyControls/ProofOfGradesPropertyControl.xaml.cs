@@ -14,8 +14,8 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
     public partial class ProofOfGradesPropertyControl : PropertyControl
     {
         /// <summary>
-        /// Null when the constructor received a null student; the checkbox handlers still write
-        /// through it, so a toggle on such a control would throw.
+        /// Null when the constructor received a null student, and until the checkbox states are
+        /// loaded; the checkbox handlers skip the update while it is null.
         /// </summary>
         private readonly Student _student;
 
@@ -28,8 +28,6 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             if (student == null)
                 return;
 
-            _student = student;
-
             CdPropertyTitle.Width = new GridLength(320);
             TxblTitle.Text = string.Empty;
 
@@ -40,6 +38,8 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             ChkSchoolExamSlip.IsChecked = proofOfGrades.Any(pg => pg.ToLowerTrim() == GetCheckBoxText(ChkSchoolExamSlip).ToLowerTrim());
             ChkSchoolDatabase.IsChecked = proofOfGrades.Any(pg => pg.ToLowerTrim() == GetCheckBoxText(ChkSchoolDatabase).ToLowerTrim());
             ChkExamCertificate.IsChecked = proofOfGrades.Any(pg => pg.ToLowerTrim() == GetCheckBoxText(ChkExamCertificate).ToLowerTrim());
+
+            _student = student;
         }
 
         /// <summary>
@@ -57,6 +57,9 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         /// </summary>
         private void UpdateProofOfGrades()
         {
+            if (_student == null)
+                return;
+
             _student.ProofOfGrades = new List<string>();
 
             if (ChkAttachment.IsChecked.ToBoolean())
@@ -73,8 +76,8 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         }
 
         /// <summary>
-        /// Setting IsChecked in the constructor raises this too, which rewrites the student's list
-        /// during construction.
+        /// Setting IsChecked in the constructor raises this too, before the student is assigned,
+        /// so the update is skipped during construction.
         /// </summary>
         private void ChkProofOfGrades_OnChecked(object sender, RoutedEventArgs e)
         {
