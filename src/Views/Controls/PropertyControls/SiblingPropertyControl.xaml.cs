@@ -18,6 +18,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         private readonly Student _student;
         private readonly List<PropertyComponent> _propertyComponents;
         private readonly bool _isCurrentSibling;
+        private bool _isDataLoaded;
 
         private const string FULL_NAME = "full_name";
         private const string YEAR_GROUP = "year_group";
@@ -123,6 +124,9 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
         private void SiblingPropertyControl_OnLoaded(object sender, RoutedEventArgs e)
         {
+            if (_isDataLoaded)
+                return;
+            _isDataLoaded = true;
             LoadData();
         }
     }
