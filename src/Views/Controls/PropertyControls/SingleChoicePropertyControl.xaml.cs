@@ -53,10 +53,11 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                     if (StudentProperty.Code == "gender" && _propertyModel == "Student")
                     {
                         // An empty gender is never stored. The list goes back to the gender the
-                        // student had before saving, and StudentProperty.Value stays unchanged.
+                        // student had before saving, and StudentProperty.Value is not set to the empty value.
                         if (valueData.IsNullOrWhiteSpace())
                         {
-                            LsbOptions.SelectedItem = App.MainWindow.EnrolmentProcessDialog.EnrolmentProcessViewModel.BeforeSaveStudent.Gender;
+                            var beforeGender = App.MainWindow.EnrolmentProcessDialog.EnrolmentProcessViewModel.BeforeSaveStudent.Gender;
+                            LsbOptions.SelectedItem = _options.FirstOrDefault(o => o.Value.ToLowerTrim() == beforeGender?.ToLowerTrim());
                             return;
                         }
                         else
