@@ -347,11 +347,12 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         #region Event Functions
 
         /// <summary>
-        /// Rows are built on Loaded, not in the constructor. Each Loaded raise adds the rows again,
-        /// because SpnProperties is never cleared.
+        /// Rows are built on Loaded, not in the constructor. Each Loaded raise clears SpnProperties
+        /// before the rows are added again.
         /// </summary>
         private void StudentReferenceRecordPropertyControl_OnLoaded(object sender, RoutedEventArgs e)
         {
+            SpnProperties.Children.Clear();
             LoadData();
         }
 
