@@ -81,6 +81,8 @@ namespace AdmissionsPlus.Views.Controls
 
         private void StudentReferenceInfoPropertyControl_OnLoaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            SpnProperties.Children.Clear();
+            _currentPropertyIndex = 0;
             LoadData();
         }
 
