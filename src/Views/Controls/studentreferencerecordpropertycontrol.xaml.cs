@@ -88,11 +88,13 @@ namespace AdmissionsPlus.Views.Controls
         }
 
         /// <summary>
-        /// Builds one read-only row per configured property. If Loaded fires again, rows are added
-        /// again, because SpnProperties is never cleared.
+        /// Builds one read-only row per configured property. If Loaded fires again, the existing
+        /// rows are cleared and built again.
         /// </summary>
         private void LoadData()
         {
+            SpnProperties.Children.Clear();
+            _currentPropertyIndex = 0;
             if (_student?.ReferenceRecord == null)
             {
                 GrdNoData.Show();
