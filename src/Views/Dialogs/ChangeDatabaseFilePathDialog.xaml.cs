@@ -75,6 +75,11 @@ namespace AdmissionsPlus.Views.Dialogs
             try
             {
                 var newDataFileDirectory = TxtDatabaseFileDirectory.Text.Trim();
+                if (string.IsNullOrEmpty(newDataFileDirectory))
+                {
+                    SnbChangeDatabaseFilePath.ShowMessage("Database file directory is required", MessageType.Error);
+                    return;
+                }
                 // The check runs against local.db inside the chosen folder, not the folder itself.
                 var newDataFilePath = Path.Combine(TxtDatabaseFileDirectory.Text.Trim(), "local.db");
                 if (IsDatabaseLocked(newDataFilePath))
