@@ -113,7 +113,9 @@ namespace AdmissionsPlus.Views.Dialogs
             Version.TryParse(Session.AppLatestVersion, out var latestVersion);
             // An unparsable or missing latest version falls back to the running version, so both
             // labels show the same number.
-            latestVersion = latestVersion ?? appVersion;
+            latestVersion = latestVersion == null
+                ? appVersion
+                : new Version(latestVersion.Major, latestVersion.Minor, Math.Max(latestVersion.Build, 0), Math.Max(latestVersion.Revision, 0));
 
             var fieldCount = appVersion != latestVersion && (appVersion.Revision > 0 || latestVersion.Revision > 0) ? 4 : 3;
 
