@@ -113,6 +113,11 @@ namespace AdmissionsPlus.Views.Dialogs
                 // is closed again further down.
                 e.Cancel = true;
                 Log.Event("User clicked on 'Save Changes & Close'");
+                if (!ValidateGradeResults())
+                {
+                    return;
+                }
+
                 await SaveChanges(false);
                 _dialogResult = true;
 
