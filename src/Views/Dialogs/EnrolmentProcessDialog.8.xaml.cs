@@ -155,12 +155,11 @@ namespace AdmissionsPlus.Views.Dialogs
                 if (newClasses.IsNotNull())
                 {
                     CourseClasses.Clear();
-                    // Keeps only the new first course's classes whose course id matches the
-                    // previously first course. When the removed course was the first one, this
-                    // yields nothing and CourseClasses stays empty.
+                    // Keeps only the new first course's classes whose course id matches that
+                    // course.
                     var existingClasses = newClasses.Where(c =>
                                 c.AdmissionsPlusCourseId.IsNotNullOrWhiteSpace() && existingSelectedCourse.IsNotNull())
-                            .Where(c => c.AdmissionsPlusCourseId == existingSelectedCourse.AdmissionsPlusId)
+                            .Where(c => c.AdmissionsPlusCourseId == ConfirmedCourses.First().AdmissionsPlusId)
                             .ToList() ??
                         new List<Class>();
                     Log.Event($"Adding From CourseClasses {existingClasses.Count}");
@@ -251,9 +250,12 @@ namespace AdmissionsPlus.Views.Dialogs
             }
 
             @class.IsSelected = true;
-            foreach (var studentClass in @class.Studentclasses)
+            if (!ReferenceEquals(course.SelectedClass, @class))
             {
-                course.SelectedClass.Studentclasses.Add(studentClass);
+                foreach (var studentClass in @class.Studentclasses)
+                {
+                    course.SelectedClass.Studentclasses.Add(studentClass);
+                }
             }
         }
 
