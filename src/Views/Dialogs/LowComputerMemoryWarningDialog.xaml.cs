@@ -27,12 +27,6 @@ namespace AdmissionsPlus.Views.Dialogs
             Common.Log.Event("Initialized");
 
             var availableRam = App.AvailableRam();
-            if (availableRam > 512)
-            {
-                var r = new System.Random();
-                var r2 =  r.NextDouble() * (0.9 - 0.5) + 0.5;
-                availableRam = (ulong)(512 * r2);
-            }
 
             // The 512 MB minimum is written as a literal here and in Try again, so keep every copy
             // equal.
