@@ -59,7 +59,9 @@ namespace AdmissionsPlus.Views.Dialogs
             // A missing or unparsable latest version leaves null here. The fallback then shows the
             // current version in both places.
             Version.TryParse(Session.AppLatestVersion, out latestVersion);
-            latestVersion = latestVersion ?? currentVersion;
+            latestVersion = latestVersion == null
+                ? currentVersion
+                : new Version(latestVersion.Major, latestVersion.Minor, Math.Max(latestVersion.Build, 0), Math.Max(latestVersion.Revision, 0));
 
             var needToFormatToString = currentVersion != latestVersion && (currentVersion.Revision > 0 || latestVersion.Revision > 0);
 
