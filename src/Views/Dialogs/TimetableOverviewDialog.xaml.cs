@@ -30,6 +30,7 @@ namespace AdmissionsPlus.Views.Dialogs
         private DispatcherTimer _loadingTimer;
         private DispatcherTimer _refreshTimer;
         private bool _isDataLoaded;
+        private bool _isClosed;
 
         /// <summary>
         /// Called once by the loading timer. The view model is built off the UI thread, then the
@@ -47,6 +48,9 @@ namespace AdmissionsPlus.Views.Dialogs
             DataContext = TimetableOverviewViewModel;
 
             await ThreadHelpers.Sleep();
+
+            if (_isClosed)
+                return;
 
             // InitTimers has normally created this timer already. The check covers the case where
             // it was cleared.
@@ -170,6 +174,8 @@ namespace AdmissionsPlus.Views.Dialogs
         private void TimetableOverviewDialog_OnClosed(object sender, EventArgs e)
         {
             Log.Event("TimetableOverviewDialog_OnClosed");
+            _isClosed = true;
+            _loadingTimer?.Stop();
             // Stopping the timer on close stops refresh ticks from touching a closed window.
             if (_refreshTimer == null)
                 return;
