@@ -1192,10 +1192,22 @@ namespace AdmissionsPlus.Views.Pages
 
 		private void EnrolmentPage_OnLoaded(object sender, RoutedEventArgs e)
 		{
-			// A page that has already loaded its data does not recreate its timers when it is
-			// loaded again.
+			// A page that has already loaded its data does not load it again when it is loaded
+			// again; only the periodic timers are recreated and started.
 			if (_isDataLoaded)
 			{
+				InitSyncTimer();
+				_syncTimer!.Start();
+				InitStudentStatusTimer();
+				_studentStatusTimer!.Start();
+				InitRecalculateStudentDataTimer();
+				_recalculateStudentDataTimer!.Start();
+				InitReDownloadColdDataTimer();
+				_reDownloadColdDataTimer!.Start();
+				InitReUploadStudentDataTimer();
+				_reUploadStudentDataTimer!.Start();
+				InitCheckEmbargoTimer();
+				_checkEmbargoTimer!.Start();
 				return;
 			}
 
