@@ -381,6 +381,7 @@ namespace AdmissionsPlus.Views.Windows
 
                     if (!result)
                     {
+                        e.Handled = true;
                         return;
                     }
 
@@ -1104,6 +1105,14 @@ namespace AdmissionsPlus.Views.Windows
             {
                 Log.Event("Cannot download data", ex);
                 SnbMain.ShowMessage("Cannot download data from Pelvania servers", SharedEnums.MessageType.Error);
+                GrdWelcome.Show();
+                SpnError.Show();
+                BdrConnectionSettings.Hide();
+                BdrDownloadData.Show();
+                BdrSignInError.Hide();
+                BdrApplicationFormError.Hide();
+                HideOverlayPanels();
+                OvcLoading.HideLoading();
                 return false;
             }
 
