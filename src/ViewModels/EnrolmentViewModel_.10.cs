@@ -153,15 +153,18 @@ namespace AdmissionsPlus.ViewModels
                         if (LiveAdmissionOffer == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live admission offer data";
+                            return new List<LiveAdmissionOffer>();
                         }
                         else if (LiveAdmissionOffer.UpdatedAdmissionOffers == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live admission offer data";
+                            return new List<LiveAdmissionOffer>();
                         }
                         else
                         {
-                            // Records are appended in the order the pages arrive, so a page
-                            // fetched again after a failure is appended at that later point.
+                            // Records are appended in the order the pages arrive.
                             LiveAdmissionOfferResult = LiveAdmissionOfferResult.Concat(LiveAdmissionOffer.UpdatedAdmissionOffers.ToList()).ToList();
                             totalPagesToPage = LiveAdmissionOffer.TotalPages;
                             currentPageCounter++;
@@ -214,10 +217,14 @@ namespace AdmissionsPlus.ViewModels
                         if (liveStudentDetail == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live student detail data";
+                            return new List<LiveStudentDetail>();
                         }
                         else if (liveStudentDetail.UpdatedStudentDetails == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live student detail data";
+                            return new List<LiveStudentDetail>();
                         }
                         else
                         {
@@ -273,10 +280,14 @@ namespace AdmissionsPlus.ViewModels
                         if (liveCourseSpecificRequirement == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live course specific requirement data";
+                            return new List<LiveCourseSpecificRequirement>();
                         }
                         else if (liveCourseSpecificRequirement.UpdatedCourseSpecificRequirements == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live course specific requirement data";
+                            return new List<LiveCourseSpecificRequirement>();
                         }
                         else
                         {
@@ -333,10 +344,14 @@ namespace AdmissionsPlus.ViewModels
                         if (liveStudentReferenceRecord == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live student reference record data";
+                            return new List<LiveStudentReferenceRecord>();
                         }
                         else if (liveStudentReferenceRecord.UpdatedStudentReferenceRecords == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live student reference record data";
+                            return new List<LiveStudentReferenceRecord>();
                         }
                         else
                         {
@@ -393,10 +408,14 @@ namespace AdmissionsPlus.ViewModels
                         if (liveStudentReference == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live student reference data";
+                            return new List<LiveStudentReference>();
                         }
                         else if (liveStudentReference.UpdatedStudentReferences == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live student reference data";
+                            return new List<LiveStudentReference>();
                         }
                         else
                         {
@@ -454,10 +473,14 @@ namespace AdmissionsPlus.ViewModels
                         if (liveQualification == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live qualification data";
+                            return new List<LiveQualification>();
                         }
                         else if (liveQualification.UpdatedQualifications == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
+                            ErrorMessage = "Cannot download live qualification data";
+                            return new List<LiveQualification>();
                         }
                         else
                         {
