@@ -35,8 +35,8 @@ namespace AdmissionsPlus.ViewModels
                 // `page` only bounds the number of passes, while curPage is the page actually
                 // requested. A pass that gets no usable result still uses up one pass but leaves
                 // curPage unchanged, so the same page is asked for again on the next pass. With
-                // totalPages = 3 and page 2 failing once, pages 1, 2 and 2 are requested and page
-                // 3 is never reached.
+                // totalPages = 3 and page 2 failing once, pages 1, 2 and 2 are requested, page 3
+                // is never reached and an empty list is returned.
                 for (var page = 0; page < totalPages; page++)
                 {
                     if (!Session.IsSyncing)
@@ -84,6 +84,13 @@ namespace AdmissionsPlus.ViewModels
                     // less ends the loop after this page.
                     totalPages = result.TotalPages;
                     curPage++;
+                }
+
+                if (curPage <= totalPages)
+                {
+                    ErrorMessage = "Cannot download live student data";
+                    Log.Event(ErrorMessage, logLevel: LogLevel.Error);
+                    return new();
                 }
 
                 liveStudents.AddRange(newStudents);
@@ -394,6 +401,13 @@ namespace AdmissionsPlus.ViewModels
 
                     totalPages = result.TotalPages;
                     curPage++;
+                }
+
+                if (curPage <= totalPages)
+                {
+                    ErrorMessage = "Cannot download live grade data";
+                    Log.Event(ErrorMessage, logLevel: LogLevel.Error);
+                    return new();
                 }
 
                 liveGradeResults.AddRange(newGradeResults);
