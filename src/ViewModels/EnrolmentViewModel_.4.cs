@@ -797,8 +797,8 @@ namespace AdmissionsPlus.ViewModels
                 // totalPages starts at 1 and is replaced by the server's count after each good
                 // page, so the loop bound grows as pages arrive. A failed or unparsable page
                 // leaves totalPages and currentRequestPage unchanged, so that iteration is spent
-                // and the page is not retried; if the first page fails, the method returns an
-                // empty list without raising.
+                // and the page is not retried; a download that misses a page returns an empty
+                // list without raising.
                 for (int i = 0; i < totalPages; i++)
                 {
                     // Checked before every page so that stopping a sync mid-download discards the
@@ -841,6 +841,13 @@ namespace AdmissionsPlus.ViewModels
                             currentRequestPage++;
                         }
                     }
+                }
+
+                if (currentRequestPage <= totalPages)
+                {
+                    ErrorMessage = "Cannot download live guardian data";
+                    Log.Event(ErrorMessage, LogLevel.Error);
+                    return new List<LiveGuardian>();
                 }
 
                 updatedGuardians.AddRange(records);
