@@ -64,6 +64,13 @@ namespace AdmissionsPlus.ViewModels
                         page++;
                     }
                 }
+
+                if (page <= totalPages)
+                {
+                    ErrorMessage = "Cannot download live enrolment setting data";
+                    Log.Event(ErrorMessage, LogLevel.Error);
+                    return new List<LiveEnrolmentSetting>();
+                }
             }
             catch (Exception ex)
             {
