@@ -290,7 +290,8 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls {
         
         private void GuardianPropertyControl_OnLoaded(object sender, RoutedEventArgs e) {
             // Rows are built on Loaded, not in the constructor, so the template parts and the
-            // base-class state are ready. Loaded can fire more than once.
+            // base-class state are ready. Loaded can fire more than once, so earlier rows are cleared.
+            SpnProperties.Children.Clear();
             LoadData();
         }
         
