@@ -125,6 +125,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         #region Event Functions
         private void StudentReferencePropertyControl_OnLoaded(object sender, RoutedEventArgs e)
         {
+            SpnProperties.Children.Clear();
             LoadData();
         }
 
