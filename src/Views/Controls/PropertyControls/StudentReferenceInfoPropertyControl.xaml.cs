@@ -177,6 +177,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls {
         }
         
         private void StudentReferenceInfoPropertyControl_OnLoaded(object sender, RoutedEventArgs e) {
+            SpnProperties.Children.Clear();
             LoadData();
         }
         
