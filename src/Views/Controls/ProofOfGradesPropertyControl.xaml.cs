@@ -29,6 +29,8 @@ namespace AdmissionsPlus.Views.Controls
         /// </summary>
         private void UpdateProofOfGrades()
         {
+            if (this._student == null)
+                return;
             this._student.ProofOfGrades = new List<string>();
             if (this.ChkAttachment.IsChecked.ToBoolean())
                 this._student.ProofOfGrades.Add(this.GetCheckBoxText(this.ChkAttachment));
@@ -47,11 +49,10 @@ namespace AdmissionsPlus.Views.Controls
             if (property == null || student == null)
                 return;
             // Without a property and student the control stays blank and _student stays unset.
-            this._student = student;
             this.CdPropertyTitle.Width = new GridLength(320.0);
             this.TxblTitle.Text = string.Empty;
-            // Matching runs against a copy, because setting IsChecked below raises Checked, which
-            // replaces the student's list while it is being read.
+            // Setting IsChecked below raises Checked before _student is set, so displaying the
+            // student leaves the list as stored.
             List<string> list = student.ProofOfGrades.Clone<List<string>>();
             // Stored entries match captions ignoring case and surrounding spaces, so "attachment "
             // ticks Attachment; entries matching no caption are dropped at the next change.
@@ -59,6 +60,7 @@ namespace AdmissionsPlus.Views.Controls
             this.ChkSchoolExamSlip.IsChecked = new bool?(list.Any<string>((Func<string, bool>) (pg => pg.ToLowerTrim() == this.GetCheckBoxText(this.ChkSchoolExamSlip).ToLowerTrim())));
             this.ChkSchoolDatabase.IsChecked = new bool?(list.Any<string>((Func<string, bool>) (pg => pg.ToLowerTrim() == this.GetCheckBoxText(this.ChkSchoolDatabase).ToLowerTrim())));
             this.ChkExamCertificate.IsChecked = new bool?(list.Any<string>((Func<string, bool>) (pg => pg.ToLowerTrim() == this.GetCheckBoxText(this.ChkExamCertificate).ToLowerTrim())));
+            this._student = student;
         }
 
         private void ChkProofOfGrades_OnChecked(object sender, RoutedEventArgs e)
