@@ -44,6 +44,8 @@ namespace AdmissionsPlus.Views.Controls
 
         private void StudentReferencePropertyControl_OnLoaded(object sender, RoutedEventArgs e)
         {
+            SpnProperties.Children.Clear();
+            _currentPropertyIndex = 0;
             LoadData();
         }
 
