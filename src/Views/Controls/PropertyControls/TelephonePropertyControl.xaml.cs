@@ -85,7 +85,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             {
                 // Uses the first row's height as the scroll step, falling back to 60 when that row
                 // has not been measured yet.
-                var tpExampleHeight = ((FrameworkElement)LsbTelephones.ItemContainerGenerator.ContainerFromIndex(0)).ActualHeight;
+                var tpExampleHeight = (LsbTelephones.ItemContainerGenerator.ContainerFromIndex(0) as FrameworkElement)?.ActualHeight ?? 0;
                 var scrollTo = _enrolmentProcessDialog.ScvStepDetails.VerticalOffset + (tpExampleHeight > 0 ? tpExampleHeight : 60);
                 _enrolmentProcessDialog.ScvStepDetails.ScrollToVerticalOffset(scrollTo);
             }
