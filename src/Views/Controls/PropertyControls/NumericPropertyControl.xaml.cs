@@ -252,6 +252,13 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                 return;
             }
 
+            // Space raises no text-input event, so it is consumed here; it is never valid.
+            if (e.Key == Key.Space)
+            {
+                e.Handled = true;
+                return;
+            }
+
             // Tab and Enter commit the value and are swallowed, so focus does not move and no
             // newline is entered.
             if (e.Key == Key.Tab || e.Key == Key.Return)
