@@ -136,6 +136,11 @@ namespace AdmissionsPlus.Views.Dialogs
                 return;
             }
 
+            if (!ValidateGradeResults())
+            {
+                return;
+            }
+
             // Both statuses are set before the save so they are persisted in the same save.
             EnrolmentProcessViewModel.Student.EnrollmentStatus = "Enrolled";
             EnrolmentProcessViewModel.Student.ApplicationStatus = "Completed";
