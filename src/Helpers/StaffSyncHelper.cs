@@ -66,7 +66,7 @@ namespace AdmissionsPlus.Helpers
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = currentPage,
-                            per_list = 1000
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_STAFF_PER_PAGE
                         };
 
                         //Call API

@@ -60,7 +60,7 @@ namespace AdmissionsPlus.ViewModels
                     // check only matters once page has moved past the server's count.
                     if (page <= totalPages)
                     {
-                        var queryParams = new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = page, per_list = 1000 };
+                        var queryParams = new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = page, per_list = Helpers.Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE };
 
                         // Task.Run with .Result blocks this thread until the reply arrives. A
                         // fault in the call surfaces as an exception and lands in the catch below.

@@ -64,7 +64,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = pageNumber,
-                            per_list = 1000
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                         };
                         // Run on the thread pool and blocked on with .Result, so this method is
                         // synchronous for its caller. A fault in the call surfaces here as an
@@ -150,7 +150,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = pageNumber,
-                            per_list = 1000
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
@@ -229,7 +229,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = pageNumber,
-                            per_list = 1000
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
@@ -306,7 +306,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = pageNumber,
-                            per_list = 1000
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
@@ -383,7 +383,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = pageNumber,
-                            per_list = 1000
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
@@ -460,7 +460,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = pageNumber,
-                            per_list = 1000
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught
@@ -537,7 +537,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = pageNumber,
-                            per_list = 1000
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                         };
 
                         // Blocks until the call finishes. Exceptions from the call are caught

@@ -50,7 +50,7 @@ namespace AdmissionsPlus.ViewModels
                         return new List<LiveCourse>();
                     }
 
-                    var queryParams = new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = startPage, per_list = 1000 };
+                    var queryParams = new { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = startPage, per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE };
                     // Running the call on the thread pool and blocking on Result keeps the async
                     // continuation off the calling (UI) synchronisation context, which a direct
                     // .Result on an awaited call from the UI thread could deadlock on. Only Item1

@@ -311,7 +311,7 @@ public partial class EnrolmentViewModel : BaseViewModel
                         api_key = Helpers.Session.LiveSyncApiKey,
                         api_secret = Helpers.Session.LiveSyncApiSecret,
                         page = currentPage,
-                        per_list = 1000
+                        per_list = Helpers.Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                     };
 
                     var response = Task.Run(() => ApiExtensions.Get<LiveGeneralRequirements>(Helpers.Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_GENERAL_REQUIREMENTS, queryParams))
@@ -375,7 +375,7 @@ public partial class EnrolmentViewModel : BaseViewModel
                         api_key = Helpers.Session.LiveSyncApiKey,
                         api_secret = Helpers.Session.LiveSyncApiSecret,
                         page = currentPage,
-                        per_list = 1000
+                        per_list = Helpers.Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                     };
 
                     var response = Task.Run(() => ApiExtensions.Get<LiveAdmissionGroupNotes>(Helpers.Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_ADMISSION_GROUP_NOTES, queryParams))
@@ -438,7 +438,7 @@ public partial class EnrolmentViewModel : BaseViewModel
                         api_key = Helpers.Session.LiveSyncApiKey,
                         api_secret = Helpers.Session.LiveSyncApiSecret,
                         page = currentPage,
-                        per_list = 1000
+                        per_list = Helpers.Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
                     };
 
                     var response = Task.Run(() => ApiExtensions.Get<LiveAdmissionGroups>(Helpers.Session.SchoolLiveSyncApiUrl, Helpers.Constants.API_LIVE_SYNC_ADMISSION_GROUPS, queryParams))

@@ -132,7 +132,7 @@ namespace AdmissionsPlus.ViewModels
                         // The key and secret travel with every page request. The limit of 1000
                         // sets the page size that TotalPages is counted against.
                         var queryParams = new
-                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = 1000 };
+                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE };
                         // Task.Run moves the call onto the thread pool before blocking on Result,
                         // so the request does not wait to resume on the calling UI thread. Only
                         // Item1 of the returned tuple is used.
@@ -230,7 +230,7 @@ namespace AdmissionsPlus.ViewModels
                     if (current <= continuePage)
                     {
                         var queryParams = new
-                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = 1000 };
+                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE };
                         var liveSections = Task.Run(() => ApiExtensions.Get<LiveSections>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_SECTIONS, queryParams)).Result.Item1;
 
                         if (liveSections == null)
@@ -320,7 +320,7 @@ namespace AdmissionsPlus.ViewModels
                     if (current <= continuePage)
                     {
                         var queryParams = new
-                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = 1000 };
+                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE };
                         var liveProperties = Task.Run(() => ApiExtensions.Get<LiveProperties>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_PROPERTIES, queryParams)).Result.Item1;
 
                         if (liveProperties == null)
@@ -413,7 +413,7 @@ namespace AdmissionsPlus.ViewModels
                     if (current <= continuePage)
                     {
                         var queryParams = new
-                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = 1000 };
+                        { api_key = Session.LiveSyncApiKey, api_secret = Session.LiveSyncApiSecret, page = current, per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE };
                         var liveSectionProperties = Task.Run(() => ApiExtensions.Get<LiveSectionProperties>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_SECTIONS_PROPERTIES, queryParams)).Result.Item1;
 
                         if (liveSectionProperties == null)

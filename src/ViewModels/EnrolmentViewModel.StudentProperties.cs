@@ -83,7 +83,7 @@ namespace AdmissionsPlus.ViewModels
 						api_key = Session.LiveSyncApiKey,
 						api_secret = Session.LiveSyncApiSecret,
 						page = currentPage,
-						per_list = 1000
+						per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
 					};
 
 					// Call the API
@@ -279,7 +279,7 @@ namespace AdmissionsPlus.ViewModels
 						api_key = Session.LiveSyncApiKey,
 						api_secret = Session.LiveSyncApiSecret,
 						page = currentPage,
-						per_list = 1000
+						per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
 					};
 
 					// Call the API
@@ -460,7 +460,7 @@ namespace AdmissionsPlus.ViewModels
 						api_key = Session.LiveSyncApiKey,
 						api_secret = Session.LiveSyncApiSecret,
 						page = currentPage,
-						per_list = 1000
+						per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
 					};
 
 					// Call the API
@@ -641,7 +641,7 @@ namespace AdmissionsPlus.ViewModels
 						api_key = Session.LiveSyncApiKey,
 						api_secret = Session.LiveSyncApiSecret,
 						page = currentPage,
-						per_list = 1000
+						per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE
 					};
 
 					// Call the API

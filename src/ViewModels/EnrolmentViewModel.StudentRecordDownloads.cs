@@ -67,7 +67,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            per_list = 1000,
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE,
                         };
                         // .Result blocks this thread until the request completes. A fault surfaces
                         // as an AggregateException, which the catch below turns into an empty
@@ -209,7 +209,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            per_list = 1000,
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE,
                         };
                         var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveStudentDetails>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_DETAILS, queryParams)).Result;
                         var liveStudentDetail = callToBackendServer.Item1;
@@ -272,7 +272,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            per_list = 1000,
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE,
                         };
                         var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveCourseSpecificRequirements>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_COURSE_SPECIFIC_REQUIREMENTS, queryParams)).Result;
                         var liveCourseSpecificRequirement= callToBackendServer.Item1;
@@ -336,7 +336,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            per_list = 1000,
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE,
                         };
                         var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveStudentReferenceRecords>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_REFERENCE_RECORDS, queryParams)).Result;
                         var liveStudentReferenceRecord = callToBackendServer.Item1;
@@ -400,7 +400,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            per_list = 1000,
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE,
                         };
                         var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveStudentReferences>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_STUDENT_REFERENCES, queryParams)).Result;
                         var liveStudentReference = callToBackendServer.Item1;
@@ -465,7 +465,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = currentPageCounter,
-                            per_list = 1000,
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_PER_PAGE,
                         };
                         var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveQualifications>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_QUALIFICATIONS, queryParams)).Result;
                         var liveQualification = callToBackendServer.Item1;

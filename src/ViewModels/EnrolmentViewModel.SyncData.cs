@@ -818,7 +818,7 @@ namespace AdmissionsPlus.ViewModels
                             api_key = Session.LiveSyncApiKey,
                             api_secret = Session.LiveSyncApiSecret,
                             page = currentRequestPage,
-                            per_list = 2000
+                            per_list = Constants.API_LIVE_SYNC_DEFAULT_GUARDIAN_PER_PAGE
                         };
 
                         var response = Task.Run(() => ApiExtensions.Get<LiveGuardians>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_GUARDIANS, queryParams)).Result.Item1;

@@ -28,9 +28,7 @@ namespace AdmissionsPlus.Views.Dialogs
 
             var availableRam = App.AvailableRam();
 
-            // The 512 MB minimum is written as a literal here and in Try again, so keep every copy
-            // equal.
-            TxblMinimumRam.Text = $"{512} MB";
+            TxblMinimumRam.Text = $"{Helpers.Constants.APP_MINIMUM_AVAILABLE_RAM} MB";
             TxblCurrentAvailableRam.Text = $"{availableRam} MB"; 
             
         }
@@ -46,7 +44,7 @@ namespace AdmissionsPlus.Views.Dialogs
             var availableRam = App.AvailableRam();
             // Below 512 MB the dialog stays open and only the shown figure is refreshed. Exactly
             // 512 counts as enough.
-            if (availableRam < 512)
+            if (availableRam < Helpers.Constants.APP_MINIMUM_AVAILABLE_RAM)
             {
                 TxblCurrentAvailableRam.Text = $"{availableRam} MB"; 
                 
@@ -57,7 +55,7 @@ namespace AdmissionsPlus.Views.Dialogs
                 return;
             }
 
-            TxblMinimumRam.Text = $"{512} MB";
+            TxblMinimumRam.Text = $"{Helpers.Constants.APP_MINIMUM_AVAILABLE_RAM} MB";
             SnbLowComputerMemory.ShowMessage("There is enough RAM (computer memory) for the A+ SIMS App to work properly.", MessageType.Success);
             // Keeps the success message visible for three seconds before the dialog closes.
             await ThreadHelpers.Sleep(3.Seconds());

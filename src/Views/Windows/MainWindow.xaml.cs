@@ -835,7 +835,7 @@ namespace AdmissionsPlus.Views.Windows
             await Common.Helpers.ThreadHelpers.Sleep();
 
             // A value below 512 from App.AvailableRam only warns the user; loading continues.
-            if (App.AvailableRam() < 512)
+            if (App.AvailableRam() < Helpers.Constants.APP_MINIMUM_AVAILABLE_RAM)
             {
                 new LowComputerMemoryWarningDialog().ShowModal();
             }

@@ -40,7 +40,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                                           ? SharedConstants.COLOR_SEPARATOR_BACKGROUND
                                           : SharedConstants.COLOR_WHITE;
 
-            CdPropertyTitle.Width = new GridLength(320);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
 
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace()
                                  ? propertyComponent.SectionProperty.CustomName

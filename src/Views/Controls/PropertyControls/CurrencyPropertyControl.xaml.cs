@@ -55,7 +55,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             GrdContainer.Background = currentPropertyIndex % 2 == 0 ? 
                 SharedConstants.COLOR_SEPARATOR_BACKGROUND : SharedConstants.COLOR_WHITE;
             
-            CdPropertyTitle.Width = new GridLength(320d);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? 
                 propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
@@ -119,7 +119,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             TxbxValue.IsReadOnly = true;
             // A left padding of 32 leaves room for the overlaid pound sign, and 8 is used when
             // there is no value. The right padding clears the action icons.
-            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? 32d : 8d, 
+            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? Helpers.Constants.PROPERTY_SYMBOL_MARGIN : 8d, 
                 8d, SpnActions.ActualWidth + 4d, 8d);
             
             // Focus is moved to this control and then cleared, so the text box loses the caret and
@@ -222,13 +222,13 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
         private void CurrencyPropertyControl_OnLoaded(object sender, RoutedEventArgs e)
         {
-            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? 32d : 8d, 8d, 
+            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? Helpers.Constants.PROPERTY_SYMBOL_MARGIN : 8d, 8d, 
                 SpnActions.ActualWidth + 4d, 8d);
         }
 
         private void CurrencyPropertyControl_OnGotFocus(object sender, RoutedEventArgs e)
         {
-            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? 32d : 8d, 8d, 
+            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? Helpers.Constants.PROPERTY_SYMBOL_MARGIN : 8d, 8d, 
                 SpnActions.ActualWidth + 4d, 8d);
         }
 

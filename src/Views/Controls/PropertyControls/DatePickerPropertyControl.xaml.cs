@@ -177,7 +177,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
             ColumnSize = 1;
             GrdContainer.Background = currentPropertyIndex % 2 == 0 ? SharedConstants.COLOR_SEPARATOR_BACKGROUND : SharedConstants.COLOR_WHITE;
-            CdPropertyTitle.Width = new GridLength(320);
+            CdPropertyTitle.Width = new GridLength(Constants.SIZE_PROPERTY_TITLE_WIDTH);
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
 
             // A birthday already on the student model takes precedence over the stored property

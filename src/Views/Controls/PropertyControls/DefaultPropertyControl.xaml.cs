@@ -36,7 +36,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             if (bool.TryParse(studentProperty, out var isBoolean))
                 studentProperty = isBoolean ? "Yes" : "No";
 
-            CdPropertyTitle.Width = new System.Windows.GridLength(320);
+            CdPropertyTitle.Width = new System.Windows.GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
             TxtValue.Text = studentProperty;
 

@@ -27,7 +27,7 @@ public partial class FileInputPropertyControl : PropertyControl
         this.ColumnSize = 1;
 
         this.GrdContainer.Background = (currentPropertyIndex % 2 == 0 ? SharedConstants.COLOR_SEPARATOR_BACKGROUND : SharedConstants.COLOR_WHITE);
-        this.CdPropertyTitle.Width = new System.Windows.GridLength(320);
+        this.CdPropertyTitle.Width = new System.Windows.GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
         this.TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
 
         // Falls back to the field's default when the student has no stored value, and to an empty

@@ -66,7 +66,7 @@ public partial class GradeResultPropertyControl
     public GradeResultPropertyControl()
     {
         InitializeComponent();
-        ColumnSize = 3;
+        ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
         BtnAddNewGrade.Disable();
             
         // Only this constructor takes the enrolment dialog. A control built for a Student never
@@ -77,7 +77,7 @@ public partial class GradeResultPropertyControl
     public GradeResultPropertyControl(Student student)
     {
         InitializeComponent();
-        ColumnSize = 3;
+        ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
         _student = student;
     }
 
@@ -101,7 +101,7 @@ public partial class GradeResultPropertyControl
             var height = (LsbGradeResults.ItemContainerGenerator.ContainerFromIndex(0) as FrameworkElement)?.ActualHeight ?? 0;
 
             var offset = _enrolmentProcessDialog.ScvStepDetails.VerticalOffset +
-                         (height <= 0 ? 60 : height);
+                         (height <= 0 ? Helpers.Constants.SIZE_GRADE_RESULT_ROW_HEIGHT : height);
 
             _enrolmentProcessDialog.ScvStepDetails.ScrollToVerticalOffset(offset);
         }

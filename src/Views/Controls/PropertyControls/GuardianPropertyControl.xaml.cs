@@ -280,9 +280,9 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls {
             InitializeComponent();
             // Set before any rows are generated, because the base class uses ColumnSize and the
             // title column width when it lays out each row.
-            ColumnSize = 3;
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
             // Fixes the no-data panel's title column at 320 pixels.
-            CdPropertyTitle.Width = new GridLength(320);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             _student            = student;
             _propertyComponents = propertyComponents;
             _isMainContacts     = isMainContacts;

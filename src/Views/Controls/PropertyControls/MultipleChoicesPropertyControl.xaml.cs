@@ -35,7 +35,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             SpnActions.Visibility  = false.ToVisibility();
             ColumnSize             = 1;
             GrdContainer.Background        = currentPropertyIndex % 2 == 0 ? SharedConstants.COLOR_SEPARATOR_BACKGROUND : SharedConstants.COLOR_WHITE;
-            CdPropertyTitle.Width = new GridLength(320.00d);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
 
             // Options with no Position sort last; OrderBy is stable, so those keep their original

@@ -26,7 +26,7 @@ public partial class MultipleFilesInputPropertyControl : PropertyControl
 
         // Alternates row shading by the field's position on the form, so even and odd rows differ.
         this.GrdContainer.Background = (currentPropertyIndex % 2 == 0 ? SharedConstants.COLOR_SEPARATOR_BACKGROUND : SharedConstants.COLOR_WHITE);
-        this.CdPropertyTitle.Width = new System.Windows.GridLength(320);
+        this.CdPropertyTitle.Width = new System.Windows.GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
         this.TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
 
         // Lazy projection: it is enumerated again each time the ItemsControl reads its source,

@@ -135,7 +135,7 @@ public partial class MultipleLineTextPropertyControl : PropertyControl
         this.ColumnSize = 1;
 
         this.GrdContainer.Background = (currentPropertyIndex % 2 == 0 ? SharedConstants.COLOR_SEPARATOR_BACKGROUND : SharedConstants.COLOR_WHITE);
-        this.CdPropertyTitle.Width = new System.Windows.GridLength(320);
+        this.CdPropertyTitle.Width = new System.Windows.GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
         this.TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
 
         // Same fallback as the single-file control: stored value, then the default, then empty.

@@ -42,7 +42,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                                           ? SharedConstants.COLOR_SEPARATOR_BACKGROUND
                                           : SharedConstants.COLOR_WHITE;
 
-            CdPropertyTitle.Width = new GridLength(320);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
 
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace()
                                  ? propertyComponent.SectionProperty.CustomName
@@ -92,7 +92,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
             TxbxValue.IsReadOnly = true;
             // A left padding of 32 leaves room for the percent sign when it is shown.
-            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? 32 : 8, 8, SpnActions.ActualWidth + 4, 8);
+            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? Helpers.Constants.PROPERTY_SYMBOL_MARGIN : 8, 8, SpnActions.ActualWidth + 4, 8);
             
             // Moving logical focus to the control and clearing keyboard focus ends editing in the
             // text box.
@@ -171,12 +171,12 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
         private void PercentPropertyControl_OnLoaded(object sender, RoutedEventArgs e)
         {
-            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? 32 : 8, 8, SpnActions.ActualWidth + 4, 8);
+            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? Helpers.Constants.PROPERTY_SYMBOL_MARGIN : 8, 8, SpnActions.ActualWidth + 4, 8);
         }
 
         private void PercentPropertyControl_OnGotFocus(object sender, RoutedEventArgs e)
         {
-            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? 32 : 8, 8, SpnActions.ActualWidth + 4, 8);
+            TxbxValue.Padding = new Thickness(TxbxValue.Text.IsNotNullOrWhiteSpace() ? Helpers.Constants.PROPERTY_SYMBOL_MARGIN : 8, 8, SpnActions.ActualWidth + 4, 8);
         }
 
         private void PercentPropertyControl_OnLostFocus(object sender, RoutedEventArgs e)

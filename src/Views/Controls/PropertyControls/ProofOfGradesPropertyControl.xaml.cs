@@ -23,12 +23,12 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         {
             InitializeComponent();
 
-            ColumnSize = 3;
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
 
             if (student == null)
                 return;
 
-            CdPropertyTitle.Width = new GridLength(320);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             TxblTitle.Text = string.Empty;
 
             // Checkbox states come from a case- and whitespace-insensitive match of each stored

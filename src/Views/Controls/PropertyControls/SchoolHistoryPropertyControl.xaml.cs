@@ -16,7 +16,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             InitializeComponent();
 
             // Unlike the single-column property controls, this one spans three columns.
-            ColumnSize = 3;
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
             
             LsbSchoolHistories.ItemsSource = student.SchoolHistories;
 

@@ -33,8 +33,8 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         public SiblingPropertyControl(Student student, List<PropertyComponent> propertyComponents, bool isCurrentSibling = true)
         {
             InitializeComponent();
-            ColumnSize = 3;
-            CdPropertyTitle.Width = new GridLength(320);
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             _student = student;
             _propertyComponents = propertyComponents;
             _isCurrentSibling = isCurrentSibling;

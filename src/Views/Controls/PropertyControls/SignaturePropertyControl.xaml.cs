@@ -27,7 +27,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             GrdContainer.Background = currentPropertyIndex % 2 == 0 ? 
                 SharedConstants.COLOR_SEPARATOR_BACKGROUND : SharedConstants.COLOR_WHITE;
             
-            CdPropertyTitle.Width = new GridLength(320d);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? 
                 propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;

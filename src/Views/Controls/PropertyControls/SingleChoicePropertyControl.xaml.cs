@@ -147,7 +147,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             ColumnSize = 1;
 
             GrdContainer.Background = currentPropertyIndex % 2 == 0 ? SharedConstants.COLOR_SEPARATOR_BACKGROUND : (Brush)SharedConstants.COLOR_WHITE;
-            CdPropertyTitle.Width = new GridLength(320);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
 
             // Options with no Position go last, since null counts as int.MaxValue. OrderBy is

@@ -45,7 +45,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
             GrdContainer.Background = currentPropertyIndex % 2 == 0 ? COLOR_SEPARATOR_BACKGROUND : COLOR_WHITE;
 
-            CdPropertyTitle.Width = new System.Windows.GridLength(320);
+            CdPropertyTitle.Width = new System.Windows.GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
             
             // For the name fields the value is taken from the dialog's student, overriding what

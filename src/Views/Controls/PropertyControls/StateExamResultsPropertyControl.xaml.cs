@@ -19,7 +19,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             Initialize(propertyComponent);
             ColumnSize = 1;
 
-            CdPropertyTitle.Width = new GridLength(320);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
 
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
 

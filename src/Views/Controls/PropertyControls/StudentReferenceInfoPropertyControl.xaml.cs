@@ -170,8 +170,8 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls {
             InitializeComponent();
             // Layout settings must be in place before LoadData runs on Loaded; the title column is
             // fixed at 320 pixels.
-            ColumnSize = 3;
-            CdPropertyTitle.Width = new GridLength(320);
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             _student = student;
             _propertyComponents = propertyComponents;
         }

@@ -113,8 +113,8 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         public StudentReferencePropertyControl(Student student, List<PropertyComponent> propertyComponents)
         {
             InitializeComponent();
-            ColumnSize = 3;
-            CdPropertyTitle.Width = new GridLength(320);
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
 
             _student = student;
             _propertyComponents = propertyComponents;

@@ -330,10 +330,10 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         public StudentReferenceRecordPropertyControl(Student student, List<PropertyComponent> propertyComponents, List<Course> applicationFormCourses)
         {
             InitializeComponent();
-            ColumnSize = 3;
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
             // 320 matches the title column width set by the other property controls, so their
             // titles line up.
-            CdPropertyTitle.Width = new GridLength(320);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
 
             _student = student;
             _propertyComponents = propertyComponents;

@@ -29,7 +29,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         public TelephonePropertyControl()
         {
             InitializeComponent();
-            ColumnSize = 3;
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
             BtnAddNewTelephone.Disable();
             _enrolmentProcessDialog = App.MainWindow.EnrolmentProcessDialog;
         }
@@ -37,7 +37,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         public TelephonePropertyControl(Student student, Section section)
         {
             InitializeComponent();
-            ColumnSize = 3;
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
             _student = student;
             _section = section;
             _enrolmentProcessDialog = App.MainWindow.EnrolmentProcessDialog;
@@ -86,7 +86,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
                 // Uses the first row's height as the scroll step, falling back to 60 when that row
                 // has not been measured yet.
                 var tpExampleHeight = (LsbTelephones.ItemContainerGenerator.ContainerFromIndex(0) as FrameworkElement)?.ActualHeight ?? 0;
-                var scrollTo = _enrolmentProcessDialog.ScvStepDetails.VerticalOffset + (tpExampleHeight > 0 ? tpExampleHeight : 60);
+                var scrollTo = _enrolmentProcessDialog.ScvStepDetails.VerticalOffset + (tpExampleHeight > 0 ? tpExampleHeight : Helpers.Constants.SIZE_TELEPHONE_ROW_HEIGHT);
                 _enrolmentProcessDialog.ScvStepDetails.ScrollToVerticalOffset(scrollTo);
             }
 

@@ -36,7 +36,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             GrdContainer.Background    = currentPropertyIndex % 2 == 0
                                              ? SharedConstants.COLOR_SEPARATOR_BACKGROUND
                                              : SharedConstants.COLOR_WHITE;
-            CdPropertyTitle.Width = new GridLength(320.00d);
+            CdPropertyTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
             TxblTitle.Text = propertyComponent.SectionProperty.CustomName.IsNotNullOrWhiteSpace() ? propertyComponent.SectionProperty.CustomName : propertyComponent.SectionProperty.Name;
 
             // A saved answer wins only when it has non-whitespace text; otherwise the property's

@@ -23,7 +23,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         public UploadedDocumentsPropertyControl(Student student, Section section)
         {
             InitializeComponent();
-            ColumnSize = 3;
+            ColumnSize = Helpers.Constants.PROPERTY_MAX_COLUMN_SIZE;
 
             // Where is lazy, so the filters run when each ItemsControl enumerates, not at this
             // point.
@@ -35,13 +35,13 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
 
             IcEnrolmentFormOtherDocumentsExams.ItemsSource = student.Documents.Where(d => d.Type == "enrolment_others");
 
-            CdApplicationFormExamDocumentsTitle.Width = new GridLength(320);
+            CdApplicationFormExamDocumentsTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
 
-            CdApplicationFormOtherDocumentsTitle.Width = new GridLength(320);
+            CdApplicationFormOtherDocumentsTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
 
-            CdEnrolmentFormExamDocumentsTitle.Width = new GridLength(320);
+            CdEnrolmentFormExamDocumentsTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
 
-            CdEnrolmentFormOtherDocumentsTitle.Width = new GridLength(320);
+            CdEnrolmentFormOtherDocumentsTitle.Width = new GridLength(Helpers.Constants.SIZE_PROPERTY_TITLE_WIDTH);
         }
 
         /// <summary>
