@@ -74,17 +74,17 @@ namespace AdmissionsPlus.ViewModels
                         // list, dropping any pages gathered so far. Only Item1 of the returned
                         // tuple is read.
                         var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveSchoolHistories>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_SCHOOL_HISTORIES, queryParams)).Result;
-                        var LiveSchoolHistory = callToBackendServer.Item1;
+                        var liveSchoolHistory = callToBackendServer.Item1;
 
                         // A null response and a response whose list is null are logged with
                         // different messages. Both set ErrorMessage and return an empty list.
-                        if (LiveSchoolHistory == null)
+                        if (liveSchoolHistory == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
                             ErrorMessage = "Cannot download live school history data";
                             return new List<LiveSchoolHistory>();
                         }
-                        else if (LiveSchoolHistory.UpdatedSchoolHistories == null)
+                        else if (liveSchoolHistory.UpdatedSchoolHistories == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
                             ErrorMessage = "Cannot download live school history data";
@@ -92,10 +92,10 @@ namespace AdmissionsPlus.ViewModels
                         }
                         else
                         {
-                            LiveSchoolHistoryResult = LiveSchoolHistoryResult.Concat(LiveSchoolHistory.UpdatedSchoolHistories.ToList()).ToList();
+                            LiveSchoolHistoryResult = LiveSchoolHistoryResult.Concat(liveSchoolHistory.UpdatedSchoolHistories.ToList()).ToList();
                             // TotalPages from the latest successful response replaces the bound. A
                             // value of 0 or less ends the loop after this page.
-                            totalPagesToPage = LiveSchoolHistory.TotalPages;
+                            totalPagesToPage = liveSchoolHistory.TotalPages;
                             // The page number advances only on success; a failed request ends
                             // the download before the next pass.
                             currentPageCounter++;
@@ -148,15 +148,15 @@ namespace AdmissionsPlus.ViewModels
                             updated_after = _isInitialAdmissionOfferSync ? null : _admissionOfferLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'")
                         };
                         var callToBackendServer = Task.Run(() => ApiExtensions.Get<LiveAdmissionOffers>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_ADMISSION_OFFERS, queryParams)).Result;
-                        var LiveAdmissionOffer = callToBackendServer.Item1;
+                        var liveAdmissionOffer = callToBackendServer.Item1;
 
-                        if (LiveAdmissionOffer == null)
+                        if (liveAdmissionOffer == null)
                         {
                             Log.Event("Something went wrong with the API", SharedEnums.LogLevel.Error);
                             ErrorMessage = "Cannot download live admission offer data";
                             return new List<LiveAdmissionOffer>();
                         }
-                        else if (LiveAdmissionOffer.UpdatedAdmissionOffers == null)
+                        else if (liveAdmissionOffer.UpdatedAdmissionOffers == null)
                         {
                             Log.Event("Something went wrong with the API - The system can not parse the data", SharedEnums.LogLevel.Error);
                             ErrorMessage = "Cannot download live admission offer data";
@@ -165,8 +165,8 @@ namespace AdmissionsPlus.ViewModels
                         else
                         {
                             // Records are appended in the order the pages arrive.
-                            LiveAdmissionOfferResult = LiveAdmissionOfferResult.Concat(LiveAdmissionOffer.UpdatedAdmissionOffers.ToList()).ToList();
-                            totalPagesToPage = LiveAdmissionOffer.TotalPages;
+                            LiveAdmissionOfferResult = LiveAdmissionOfferResult.Concat(liveAdmissionOffer.UpdatedAdmissionOffers.ToList()).ToList();
+                            totalPagesToPage = liveAdmissionOffer.TotalPages;
                             currentPageCounter++;
                         }
                     }
