@@ -138,7 +138,7 @@ namespace AdmissionsPlus.ViewModels
             // still built from the local table.
             if (!readyToSyncStudentResult.IsNull() && new List<SharedEnums.ApiStatus>() { SharedEnums.ApiStatus.Success }.Contains(readyToSyncStudentResult.Status))
             {
-                RemoveStudentIds(StagingLayerDatabase.GetAll<Student>().Where(s => s.AdmissionsPlusId.IsNullOrWhiteSpace() || !readyToSyncStudentResult.Response.Contains(s.AdmissionsPlusId)).Map(s => s.Id));
+                RemoveStudentIds(StagingLayerDatabase.GetAll<Student>().Where(s => !s.AdmissionsPlusId.IsNullOrWhiteSpace() && !readyToSyncStudentResult.Response.Contains(s.AdmissionsPlusId)).Map(s => s.Id));
             }
 
             var unsyncedIds = StagingLayerDatabase.GetAll<Student>().Where(s => !s.AdmissionsPlusId.IsNullOrWhiteSpace() && !s.HasBeenSynced.ToBoolOrDefault()).Map(s => s.AdmissionsPlusId).ToHashSet();
@@ -180,7 +180,7 @@ namespace AdmissionsPlus.ViewModels
             }
 
             // delete students that no longer exist in control database
-            RemoveStudentIds(StagingLayerDatabase.GetAll<Student>().Where(s => s.AdmissionsPlusId.IsNullOrWhiteSpace() || !readyToSyncStudentResult.Response.Contains(s.AdmissionsPlusId)).Map(s => s.Id));
+            RemoveStudentIds(StagingLayerDatabase.GetAll<Student>().Where(s => !s.AdmissionsPlusId.IsNullOrWhiteSpace() && !readyToSyncStudentResult.Response.Contains(s.AdmissionsPlusId)).Map(s => s.Id));
 
             if (tokenSource is not null && tokenSource.Token.IsCancellationRequested) return;
             // This is built after the removal above, so it holds only students the server still
