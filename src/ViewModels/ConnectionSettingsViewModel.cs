@@ -178,7 +178,7 @@ namespace AdmissionsPlus.ViewModels
                 return false;
             }
 
-            var queryParams = new
+            var credentials = new
             {
                 email = username.Trim(),
                 password = password.Trim(),
@@ -188,7 +188,7 @@ namespace AdmissionsPlus.ViewModels
             // The post is run on a pool thread so the UI stays responsive while waiting on the
             // network.
             var (data, status, jsonString, _) = await Task.Run(() =>
-                Session.SchoolLiveSyncApiUrl.Post<Authentication>("staffs/login", null, queryParams));
+                Session.SchoolLiveSyncApiUrl.Post<Authentication>("staffs/login", credentials));
 
             var loginAuthentication = data;
 

@@ -22,9 +22,9 @@ namespace AdmissionsPlus.ViewModels
 
             // Both username and password are trimmed, so surrounding spaces never reach the
             // service.
-            var queryParams = new { username = username.Trim(), password = password.Trim() };
+            var credentials = new { username = username.Trim(), password = password.Trim() };
             var (authentication, status, _, exception) = await Task.Run(() =>
-                Helpers.Session.SchoolApiUrl.Get<Models.App.Authentication>(queryParams, "login"));
+                Helpers.Session.SchoolApiUrl.Post<Models.App.Authentication>("login", credentials));
 
             if (status != Common.Shared.SharedEnums.ApiStatus.SUCCESS || authentication == null)
             {

@@ -63,14 +63,14 @@ namespace AdmissionsPlus.ViewModels
             }
 
             // SignIn request
-            var queryParams = new
+            var credentials = new
             {
                 email = username.Trim(),
                 password = password.Trim(),
                 version = Assembly.GetExecutingAssembly().GetName().Version.ToString()
             };
 
-            var (response, status, message, exception) = await Task.Run(() => ApiExtensions.Post<Authentication>(Session.SchoolLiveSyncApiUrl, "staffs/login", queryParams: queryParams));
+            var (response, status, message, exception) = await Task.Run(() => ApiExtensions.Post<Authentication>(Session.SchoolLiveSyncApiUrl, "staffs/login", credentials));
 
             // Cache the authentication
             var session = response;

@@ -416,7 +416,8 @@ namespace LiveSyncStub
             }
             if (request.HttpMethod == "POST" && path == "staffs/login")
             {
-                return (200, SignIn(query["email"], query["password"]));
+                var credentials = body.Length > 0 ? ParseObject(Encoding.UTF8.GetString(body)) : new JObject();
+                return (200, SignIn((string)credentials["email"], (string)credentials["password"]));
             }
             // The changelog and support tickets are open before sign-in (the splash screen, the reinstall window).
             if (request.HttpMethod == "GET" && path == "app_versions")

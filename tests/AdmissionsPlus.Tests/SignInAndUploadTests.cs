@@ -26,7 +26,7 @@ namespace AdmissionsPlus.Tests
         private static Authentication SignIn(string password)
         {
             return ApiExtensions.Post<Authentication>(Session.SchoolLiveSyncApiUrl, Constants.API_LIVE_SYNC_LOGIN,
-                queryParams: new { email = "ann@school.example", password, version = "1.0.0.0" }).Response;
+                new { email = "ann@school.example", password, version = "1.0.0.0" }).Response;
         }
 
         [Fact]
