@@ -119,25 +119,25 @@ namespace AdmissionsPlus.ViewModels
                                 break;
                         }
 
-                        // Update the app deleted objects Since we do not override appSettings with web data
-                        var appSettings = dbContext.Set<AppSetting>().ToList();
-                        var appDeletedObjectSetting = appSettings.FirstOrDefault(a => a.Key == "App Deleted Objects Last Sync At");
-                        var webDeletedObjectSetting = appSettings.FirstOrDefault(a => a.Key == "Web Deleted Objects Last Sync At");
-
-                        if (appDeletedObjectSetting is not null && _appDeletedObjectsLastSyncAt.HasValue)
-                            appDeletedObjectSetting.Value = _appDeletedObjectsLastSyncAt.Value.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'");
-                        
-                        if (webDeletedObjectSetting is not null)
-                            webDeletedObjectSetting.Value = _webDeletedObjectsLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'");
-
-                        if (!Session.IsSyncing)
-                            return;
-
-                        dbContext.SaveChanges();
-
-                        _isInitialDeletedObjectsSync = false;
-
                     }
+
+                    // Update the app deleted objects Since we do not override appSettings with web data
+                    var appSettings = dbContext.Set<AppSetting>().ToList();
+                    var appDeletedObjectSetting = appSettings.FirstOrDefault(a => a.Key == "App Deleted Objects Last Sync At");
+                    var webDeletedObjectSetting = appSettings.FirstOrDefault(a => a.Key == "Web Deleted Objects Last Sync At");
+
+                    if (appDeletedObjectSetting is not null && _appDeletedObjectsLastSyncAt.HasValue)
+                        appDeletedObjectSetting.Value = _appDeletedObjectsLastSyncAt.Value.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'");
+                    
+                    if (webDeletedObjectSetting is not null)
+                        webDeletedObjectSetting.Value = _webDeletedObjectsLastSyncAt?.ToString("yyyy-MM-dd HH:mm:ss.fff'Z'");
+
+                    if (!Session.IsSyncing)
+                        return;
+
+                    dbContext.SaveChanges();
+
+                    _isInitialDeletedObjectsSync = false;
 
                 }
 
