@@ -23,6 +23,7 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
         public DefaultPropertyControl(PropertyComponent propertyComponent, int currentPropertyIndex)
         {
             InitializeComponent();
+            StudentProperty = propertyComponent.StudentProperty;
 
             ColumnSize = 1;
 
