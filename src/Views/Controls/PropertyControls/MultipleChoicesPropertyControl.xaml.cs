@@ -47,8 +47,18 @@ namespace AdmissionsPlus.Views.Controls.PropertyControls
             // default is used, and with neither the YAML is empty.
             string yamlValue = (StudentProperty?.ValueData != null && !StudentProperty.ValueData.IsNullOrWhiteSpace()) ? StudentProperty.ValueData : (propertyComponent.Property?.DefaultValue ?? string.Empty);
 
-            // Empty YAML deserializes to null, which becomes an empty list so nothing is selected.
-            var options = new DeserializerBuilder().Build().Deserialize<List<string>>(yamlValue) ?? new List<string>();
+            // Empty YAML deserializes to null, which becomes an empty list so nothing is selected;
+            // a value that is not a list of strings is logged and selects nothing too.
+            List<string> options;
+            try
+            {
+                options = new DeserializerBuilder().Build().Deserialize<List<string>>(yamlValue) ?? new List<string>();
+            }
+            catch (Exception ex)
+            {
+                Log.Event("Cannot parse option data", ex);
+                options = new List<string>();
+            }
 
             SetValueData(options, yamlValue);
         }
