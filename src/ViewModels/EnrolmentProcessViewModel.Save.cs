@@ -37,8 +37,7 @@ namespace AdmissionsPlus.ViewModels
                     }
 
                     // Offers for courses that hide rejected entries, or with no loaded Course, are
-                    // left out, so they are never removed below and a matching offer in
-                    // OfferListCourses is added again.
+                    // left out, so they are never removed below.
                     var studentCourseOffers = StudentCourses.Where(x => 
                         x.Status == "offer" &&
                         x.Course != null && x.Course.IfHideRejected != true) .ToList();
@@ -74,7 +73,7 @@ namespace AdmissionsPlus.ViewModels
 
                     foreach (var offerListCourse in this.OfferListCourses)
                     {
-                        if (studentCourseOffers.FirstOrDefault(x => x.AdmissionsPlusCourseId == offerListCourse.AdmissionsPlusId) == null)
+                        if (StudentCourses.FirstOrDefault(x => x.Status == "offer" && x.AdmissionsPlusCourseId == offerListCourse.AdmissionsPlusId) == null)
                         {
                             dbContext.Set<StudentCourse>().Add(new StudentCourse()
                             {
